@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.Timers;
+using log4net;
+
+namespace FendeLio
+{
+    /// <summary>
+    /// Contains some "global" stuff that should be available for both processes:
+    /// <br/> - AccountStates Dictionary
+    /// <br/> - Settings Dictionary
+    /// </summary>
+	internal class Globals
+    {
+        /// <summary>
+        /// Both tables are static and never initialized here, so they are null until some other
+        /// code assigns them; reading them before that throws NullReferenceException.
+        /// </summary>
+        internal static Dictionary<string, int> AccountStates;
+        internal static Dictionary<string, int> Settings;
+    }
+
+	/// <summary>
+	/// FendeLio application states
+	/// </summary>
+	public enum FendeLioAppState
+    {
+        /// <summary>
+        /// status of the activation is not known
+        /// </summary>
+		ActivationStatusUnknown = 0,
+        /// <summary>
+        /// we explicitly recorded that we have problems with the activation
+        /// </summary>
+        ActivationInitFailed,
+        /// <summary>
+        /// Trial period is over
+        /// </summary>
+		TrailIsOver,
+        /// <summary>
+        /// Could not communicate with Outlook, because connection to it failed
+        /// </summary>
+		AddinCommNotConnected,
+        /// <summary>
+        /// FendeLio started and it is ready to communicate with Outlook and do the requested job
+        /// </summary>
+		Ready,
+        /// <summary>
+        /// Unrecoverable failure of some type - COM comm, filter lib, etc.
+        /// </summary>
+		UnrecoverableFailure,
+        /// <summary>
+        /// FendeLio is in the process of terminating
+        /// </summary>
+		Terminating,
+    };
+
+    /// <summary>
+    /// Logging levels
+    ///<br/> Note: below numeric values are important, as they are interpreted in registry settings for logging level!
+    /// </summary>
+	public enum ERLogLevel
+    {
+		/// <summary>
+		/// loglNone must stay 0, the default an int takes when no level has been read.
+		/// </summary>
+		loglNone = 0,
+        /// <summary>
+        /// Levels rise with detail, so "level &gt;= loglMin" style comparisons depend on this
+        /// order.
+        /// </summary>
+        loglMin = 1,
+        loglAverage = 2,
+        loglFull = 3,
+    }
+
+    /// <summary>
+    /// Enumeration of all possible images
+    /// </summary>
+	public enum ERImageID
+    {
+        /// <summary>
+        /// None is 0 so a default or uninitialized ERImageID means no image.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Values after None are implicit, so inserting or reordering entries shifts every later
+        /// number; anything that stores or indexes by the numeric value changes with it.
+        /// </summary>
+        AddRemStatus,
+        EditSchedules,
+        EmailResponder,
+        Filter,
+        Options,
+
+        /// <summary>
+        /// Each status comes in a pair, the plain image followed by its "_Fw" variant.
+        /// </summary>
+        Status_Busy,
+        Status_Busy_Fw,
+        Status_Disabled,
+        Status_Free,
+        Status_Free_Fw,
+        Status_FromCalendar,
+        Status_FromCalendar_Fw,
+        Status_FromSchedule,
+        Status_FromSchedule_Fw,
+        Status_FromSkype,
+        Status_FromSkype_Fw,
+        Status_Meeting,
+        Status_Meeting_Fw,
+        Status_OutOfOffice,
+        Status_OutOfOffice_Fw,
+        Status_OutToLunch,
+        Status_OutToLunch_Fw,
+        Status_Tentative,
+        Status_Tentative_Fw,
+        Status_UsrDef,
+        Status_UsrDef_Fw,
+        Status_Vacation,
+        Status_Vacation_Fw,
+        Status_WorkingElsewhere,
+        Status_WorkingElsewhere_Fw,
+
+        Wizard,
+    };
+
+    /// <summary>
+    /// Enumeration of all possible menu entries
+    /// </summary>
+	public enum ERMenuEntry
+    {
+        /// <summary>
+        /// None is 0 so a default ERMenuEntry means no menu entry.
+        /// </summary>
+        None = 0,
+
+		/// <summary>
+		/// Implicit numbering: adding an entry anywhere but the end renumbers the entries after it.
+		/// </summary>
+		Menu_StdStatuses,
+        Menu_UsrStatuses,
+        Menu_Disabled,
+        Menu_Enabled,
+        Menu_AutoFwd,
+        Menu_Accounts,
+        Menu_Filter,
+        Menu_AddRemStatus,
+        Menu_Options,
+        Menu_Help,
+        Menu_About,
+        Menu_Exit,
+        Menu_CloseOlAndExit,
+        Menu_OpenTemplateFolder,
+        Menu_LauchERService,
+        Menu_OpenTemplateFolder2,
+        Menu_EditSchedules,
+		Menu_Wizard,
+        Menu_Debug,
+    };
+}

@@ -1,0 +1,31 @@
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Interop.Outlook;
+using FendeLio.Utilities;
+
+namespace FendeLio.Schedules
+{
+    public enum ERecurrenceInstance
+    {
+        /// <summary>
+        /// Values start at 1 and Last is 5, so 0 is not a valid instance.
+        /// </summary>
+        First = 1,
+        Second = 2,
+        Third = 3,
+        Fourth = 4,
+        Last = 5
+    }
+
+    public enum ERecurrenceType
+    {
+        /// <summary>
+        /// Numbered from 1 with a gap at 6 and 7 before Custom, so values must not be renumbered.
+        /// </summary>
+        Daily1 = 1,
+        Daily2 = 2,
+        Weekly = 3,
+        Monthly = 4,
+        MonthNth = 5,
+        Custom = 8
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using FendeLio.Statuses;
+
+namespace FendeLio.Settings
+{
+    /// <summary>
+    /// MigratedFromOldVB marks a store carried over from older settings.
+    /// </summary>
+    public enum SettingStoreFlags { None, MigratedFromOldVB }
+    public delegate void SettingsAltered(SettingStore settings, IList<int> settingIds);
+}
