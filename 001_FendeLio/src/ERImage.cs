@@ -372,7 +372,6 @@ namespace FendeLio
                 }
 
                 // Any unlisted ID yields null images, so a new ERImageID needs its own case here.
-                case ERImageID.UnRecognized:
                 default:
                 {
                     m_ico = null;

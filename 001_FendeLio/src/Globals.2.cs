@@ -9,7 +9,7 @@ namespace FendeLio
     /// <br/> - AccountStates Dictionary
     /// <br/> - Settings Dictionary
     /// </summary>
-	internal class Globals
+	public static partial class Globals
     {
         /// <summary>
         /// Both tables are static and never initialized here, so they are null until some other
@@ -52,6 +52,12 @@ namespace FendeLio
         /// FendeLio is in the process of terminating
         /// </summary>
 		Terminating,
+
+        // The tray program's spellings.
+        Normal = Ready,
+        NotConfigured = AddinCommNotConnected,
+        FatalError_Init1 = ActivationInitFailed,
+        FatalError = TrailIsOver,
     };
 
     /// <summary>
@@ -157,5 +163,33 @@ namespace FendeLio
         Menu_EditSchedules,
 		Menu_Wizard,
         Menu_Debug,
+
+        // Entries only the add-in's menus have.
+        Menu_Current,
+        Menu_SettingsMenu,
+        Menu_QuickStart,
+        Menu_Purchase,
+        Menu_LicenseKey,
+        Menu_Report,
+
+        // The other spellings of the entries above, as the add-in and the tray program write them;
+        // the values cross the process boundary, so they share one numbering.
+        StandardMenu = Menu_StdStatuses, Standard = Menu_StdStatuses,
+        UsrDefMenu = Menu_UsrStatuses, UsrStatus = Menu_UsrStatuses,
+        DISABLE_MENUITEM = Menu_Disabled, Disable = Menu_Disabled, DisabledSwitch = Menu_Disabled, MENU_DISABLED = Menu_Disabled,
+        Enable = Menu_Enabled, EnabledSwitch = Menu_Enabled,
+        AUTOFWD_MENUITEM = Menu_AutoFwd, EnableAutoForwarding = Menu_AutoFwd, AutoFwdSwitch = Menu_AutoFwd,
+        MANAGE_FILTERS_MENUITEM = Menu_Filter, Filters = Menu_Filter, Filter = Menu_Filter,
+        MANAGE_STATUSES_MENUITEM = Menu_AddRemStatus, AddRemoveStatus = Menu_AddRemStatus, EditCatalog = Menu_AddRemStatus,
+        MANAGE_CONFIGURATION_MENUITEM = Menu_Options, Options = Menu_Options, Settings = Menu_Options,
+        HELP_MENUITEM = Menu_Help, Help = Menu_Help,
+        About = Menu_About, MENU_ABOUT = Menu_About,
+        OpenTemplateFolder = Menu_OpenTemplateFolder, OpenFolder = Menu_OpenTemplateFolder,
+        LaunchERService = Menu_LauchERService, StartERService = Menu_LauchERService,
+        MANAGE_SCHEDULES_MENUITEM = Menu_EditSchedules, EditSchedules = Menu_EditSchedules,
+        START_WIZARD_MENUITEM = Menu_Wizard, Wizard = Menu_Wizard, MENU_WIZARD = Menu_Wizard,
+        TEST_MENUITEM = Menu_Debug, ShowDebug = Menu_Debug,
+        Current = Menu_Current, SettingsMenu = Menu_SettingsMenu,
+        MENU_QUICK_START = Menu_QuickStart, MENU_PURCHASE = Menu_Purchase, MENU_LICENSE_KEY = Menu_LicenseKey, MENU_REPORT_TO_FORTEAM = Menu_Report,
     };
 }

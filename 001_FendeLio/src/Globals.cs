@@ -14,7 +14,7 @@ namespace FendeLio {
     /// Static helpers for settings kept under HKCU\REG_PATH, logging through one shared ERLogger,
     /// icons, help and language.
     /// </summary>
-    public static class Globals {
+    public static partial class Globals {
         public const string REG_PATH = @"Software\braveBex\EmailResponder";
         private const string REG_PARAM_DEBUG = "Debug";
         private const string REG_PARAM_LOG_LEVEL = "LogLevel";
@@ -174,7 +174,7 @@ namespace FendeLio {
                 logError("Globals.GetAppLogPath", e);
             }
             if ((strPath.Length == 0))
-                strPath = Path.GetDirectoryName(Application.ExecutablePath);
+                strPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             return strPath;
         }
 

@@ -308,7 +308,7 @@ namespace FendeLio {
 		//////////////////////////////////////////////////////////////////////
 		public abstract string Key { get; }
 
-		protected enum EExecFrom { TimerProc, DirectCall }
+		protected enum EExecFrom { TimerProc, DirectCall, ExecNow = DirectCall }
 		protected abstract void Exec(EExecFrom nFrom);
 		//////////////////////////////////////////////////////////////////////
 

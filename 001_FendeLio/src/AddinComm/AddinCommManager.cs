@@ -850,7 +850,7 @@ namespace FendeLio.AddinComm
 
 				// Closes the link only if a mode is still active, since hard termination may
 				// already have closed it.
-				if (AddinCommConfig.CurrentMode != AddinCommConfig.Mode.None) AddinCommConfig.Disconnect(false);
+				if (AddinCommConfig.CurrentMode != AddinCommMode.NONE) AddinCommConfig.Disconnect(false);
 
 				if (disconnectAsyncCallback != null)
 				{

@@ -87,7 +87,7 @@ namespace FendeLio.AddinComm
         /// clean tells an orderly disconnect apart from a lost connection.
         /// </summary>
         void SH_ClientDisconnected(IClientHooks hooks, bool clean);
-        void SH_ActivationStateChanged(FendeLio.Application.FendeLioAppState newState);
+        void SH_ActivationStateChanged(FendeLio.FendeLioAppState newState);
         void SH_SettingsChanged(IList<int> settingIds, IList<object> storage);
         void SH_TerminateHostApplication();
     }

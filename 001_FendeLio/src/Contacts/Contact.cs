@@ -405,6 +405,23 @@ namespace FendeLio.Contacts
             WriteToXml(writer, "contact");
         }
 
+        XmlSchema System.Xml.Serialization.IXmlSerializable.GetSchema() { return null; }
+
+        void System.Xml.Serialization.IXmlSerializable.ReadXml(XmlReader reader)
+        {
+            Firstname = reader.GetAttribute("firstname");
+            Lastname = reader.GetAttribute("lastname");
+            EAddress = reader.GetAttribute("address");
+            ERUtils.XmlSkipElement(reader);
+        }
+
+        void System.Xml.Serialization.IXmlSerializable.WriteXml(XmlWriter writer)
+        {
+            if (!string.IsNullOrEmpty(Firstname)) writer.WriteAttributeString("firstname", Firstname);
+            if (!string.IsNullOrEmpty(Lastname)) writer.WriteAttributeString("lastname", Lastname);
+            writer.WriteAttributeString("address", EAddress);
+        }
+
        
         #endregion
 

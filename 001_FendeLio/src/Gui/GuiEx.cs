@@ -423,7 +423,7 @@ namespace FendeLio.Gui
                 }
             }
 
-            Application.UseWaitCursor = true;
+            System.Windows.Forms.Application.UseWaitCursor = true;
 
             // Zero shows the window at once, and a negative value gives the wait cursor only.
             if (showAfter == 0)
@@ -479,7 +479,7 @@ namespace FendeLio.Gui
             SetProgressInternal(string.Empty, 0);
             this.Step = 1;
 
-            Application.UseWaitCursor = false;
+            System.Windows.Forms.Application.UseWaitCursor = false;
             Cursor.Current = Cursors.Default;
         }
 

@@ -11,6 +11,10 @@ namespace FendeLio.Launcher
         INVALID_PATH,
         PROCESS_DIED,
         TIMEOUT,
-        OK
+        OK,
+
+        TIMEOUT_EXPIRED = TIMEOUT,
+        TimedOut = TIMEOUT,
+        Successful = OK,
     }
 }

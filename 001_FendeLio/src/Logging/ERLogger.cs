@@ -21,14 +21,16 @@ namespace FendeLio.Logging
 		{
 			YES_NO = 0,
 			YES_NO_CANCEL,
-			OK_CANCEL
+			OK_CANCEL,
+			YesNo = YES_NO
 		};
 		/// <summary> Answer kinds for Question() method </summary>
 		public enum Answer
 		{
 			YES	= 0,
 			NO,
-			CANCEL
+			CANCEL,
+			Yes = YES
 		}
 
 		private static bool		initialized = false;	// Static class initialization flag

@@ -10,6 +10,7 @@ namespace FendeLio.Messages
     {
         Unrecognized,
         ChangeStatus,
-        TurnOffOutlook
+        TurnOffOutlook,
+        GetLicense
     };
 }

@@ -4,5 +4,5 @@ namespace FendeLio.PagerMobile
     /// Property selector for a pager or mobile provider entry.
     /// </summary>
     public enum Prop { Name, Domain };
-    public enum ProviderType { NotInStore, Pager, Mobile };
+    public enum ProviderType { NotInStore, Pager, Mobile, Undefined = NotInStore };
 }

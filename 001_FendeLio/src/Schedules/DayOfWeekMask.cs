@@ -26,6 +26,10 @@ namespace FendeLio.Schedules
         /// </summary>
         Days = Sunday | Monday | Tuesday | Wednesday | Thursday | Friday | Saturday, 
         WeekDays = Monday | Tuesday | Wednesday | Thursday | Friday, 
-        WeekendDays = Sunday | Saturday    
+        WeekendDays = Sunday | Saturday,
+
+        EveryDay = Days,
+        WorkDay = WeekDays,
+        WeekEndDay = WeekendDays,
     }
 }

@@ -26,6 +26,17 @@ namespace FendeLio.Schedules
         Weekly = 3,
         Monthly = 4,
         MonthNth = 5,
-        Custom = 8
+        Custom = 8,
+
+        // The dialogs' spellings.
+        DailyInterval1 = Daily1,
+        DailyInterval2 = Daily2,
+        MonthlyDayOfMonth = Monthly,
+        MonthlyDayOfWeekMaskOfNth = MonthNth,
+        CustomIntervals = Custom,
+        // The debug window's spellings, from before the types at 6 and 7 went away.
+        Daily = Daily1,
+        OnceOnly = Daily2,
+        Yearly = MonthNth,
     }
 }

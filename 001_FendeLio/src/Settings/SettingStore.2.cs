@@ -6,6 +6,6 @@ namespace FendeLio.Settings
     /// <summary>
     /// MigratedFromOldVB marks a store carried over from older settings.
     /// </summary>
-    public enum SettingStoreFlags { None, MigratedFromOldVB }
+    public enum SettingStoreFlags { None, MigratedFromOldVB, FREEBUSY_MIGRATION, LoadedSuccessfuly = FREEBUSY_MIGRATION }
     public delegate void SettingsAltered(SettingStore settings, IList<int> settingIds);
 }

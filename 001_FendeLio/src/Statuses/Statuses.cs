@@ -17,7 +17,14 @@ namespace FendeLio.Statuses
         User,
         RemoteUser,
         VirtualProvider,
-        AutoRule
+        AutoRule,
+        Wizard,
+
+        // The tray program's spellings.
+        Client = User,
+        Command = RemoteUser,
+        PollingService = AutoRule,
+        StatusProvider = VirtualProvider,
     }
     
     /// <summary>
@@ -40,7 +47,14 @@ namespace FendeLio.Statuses
         FromSchedule = 128, 
 
         // types that indicate as root sub-menu
-        VirtualRootTypes = FromCalendar | FromSkype | FromSchedule
+        VirtualRootTypes = FromCalendar | FromSkype | FromSchedule,
+
+        // The tray program's spellings.
+        StandardStatus = Standard_Menu,
+        CalendarStandard = FromCalendar,
+        CalendarRTF = FromCalendar,
+        SkypeStandard = FromSkype,
+        SkypeRTF = FromSkype,
     }
 
     /// <summary>

@@ -20,7 +20,14 @@ namespace FendeLio.AddinComm.Messages
 			TestCmdMailOpen,
 			SaveToInbox,
 			SaveToSentItem,
-			BackupSettings
+			BackupSettings,
+
+			// The tray program's and the add-in's spellings; SaveMail | Send = BackupSettings.
+			None = TestCmdMailOpen,
+			SaveMail = SaveToInbox,
+			Send = SaveToSentItem,
+			Open = TestCmdMailOpen,
+			Backup = BackupSettings,
 		}
 
 		public ACClient_CreateNewMail(string to, string subject, string body, string[] attachnames, byte[][] attachdata, Actions action)
@@ -38,7 +45,7 @@ namespace FendeLio.AddinComm.Messages
 		/// arrays of length one.
 		/// </summary>
 		public ACClient_CreateNewMail(string to, string subject, string body, string attachname, byte[] attachdata, Actions action) :
-			this(to, subject, body, null, null, action)
+			this(to, subject, body, (string[])null, (byte[][])null, action)
 		{
 			AttachNames = new string[] { attachname };
 			AttachData = new byte[][] { attachdata };
@@ -48,7 +55,7 @@ namespace FendeLio.AddinComm.Messages
 		/// Without attachments both arrays stay null.
 		/// </summary>
 		public ACClient_CreateNewMail(string to, string subject, string body, Actions action) :
-			this(to, subject, body, null, null, action)
+			this(to, subject, body, (string[])null, (byte[][])null, action)
 		{
 		}
 

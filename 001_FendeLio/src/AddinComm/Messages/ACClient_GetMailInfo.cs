@@ -11,7 +11,9 @@ namespace FendeLio.AddinComm.Messages
 
 		public enum Actions
 		{
-			RestoreSettings
+			RestoreSettings,
+			ShowNativeFileSaveDialog = RestoreSettings,
+			Restore = RestoreSettings,
 		}
 
 		public ACClient_GetMailInfo(Actions action, string to, string subject, string body)
