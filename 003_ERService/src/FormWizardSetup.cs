@@ -399,8 +399,8 @@ namespace ERService
                 page.BorderStyle = BorderStyle.None;
                 this.AddWizardPage(page);
 
-				page = new WizardPageEditSchedules(this, keyEditSchedulesPage, statusDependSchedulesMode: true, 
-                    schedules:m_wd.StatusScheduleList);
+				page = new WizardPageEditSchedules(this, keyEditSchedulesPage, DisableAddBtn: true, 
+                    lstSchedules:m_wd.StatusScheduleList);
                 page.Name = "pageEditSchedules";
                 page.BorderStyle = BorderStyle.None;
                 this.AddWizardPage(page);

@@ -90,6 +90,7 @@ namespace ERService
                 if (parentProcess != null)
                 {
                     parentProcess.WaitForExit();
+                    while (!parentProcess.HasExited) Thread.Sleep(100); // Mono returns at once for a process that is not our child
                 }
                 // The flag is cleared so the switch below sees only the kill bits.
                 sa &= ~CommandLineArgument.RestartedFrom;
@@ -233,7 +234,7 @@ namespace ERService
             }
             catch (UnrecoverableFailureException ex)
             {
-                log.Log(ex.Level, ex);
+                log.Log(ex.Level, ex.Message, ex);
                 return -1;
             }
             catch (Exception ex)

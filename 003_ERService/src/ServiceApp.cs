@@ -472,7 +472,7 @@ namespace ERService
                         message = FendeLio.Globals.Lang["ERR_OUTLOOK_NOT_RESPONDING"];
                     }
                 }
-                else if (lr != LauncherResult.Successful) {
+                else if (lr != LauncherResult.Successful && lr != LauncherResult.UNKNOWN) { // UNKNOWN: started, the add-in not yet connected
                     message = FendeLio.Globals.Lang["ERR_OUTLOOK_UNABLE_TO_START"];
                 }
                 else {

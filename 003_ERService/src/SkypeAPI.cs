@@ -53,6 +53,24 @@ namespace ERService
 		{
 		}
 
+		/// <summary>
+		/// Creates the Skype4COM object and hooks its events; attaches at once when asked to.
+		/// nTimeout (ms) is not used: Attach never waits.
+		/// </summary>
+		public SkypeAPI(bool bAutoAttach, int nTimeout)
+		{
+			m_SkypeAPI = new SkypeClass();
+			m_bAutoAttach = bAutoAttach;
+
+			m_delegateAttachmentStatus = new _ISkypeEvents_AttachmentStatusEventHandler(SkypeAPI_AttachmentStatus);
+			m_delegateOnlineStatus = new _ISkypeEvents_OnlineStatusEventHandler(SkypeAPI_OnlineStatus);
+			((_ISkypeEvents_Event)m_SkypeAPI).AttachmentStatus += m_delegateAttachmentStatus;
+			((_ISkypeEvents_Event)m_SkypeAPI).OnlineStatus += m_delegateOnlineStatus;
+
+			if( m_bAutoAttach )
+				Attach();
+		}
+
 		#endregion Constructor & Destructor
 
 		#region Public methods

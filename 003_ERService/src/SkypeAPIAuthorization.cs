@@ -6,6 +6,8 @@ namespace ERService {
         Unknown = 0,
         Pending = 1,
         Refused = 2,
-        Granted = 3
+        Granted = 3,
+        Denied = Refused,
+        PendingAuthorization = Pending
     }
 }

@@ -1,7 +1,6 @@
 using FendeLio.AddinComm;
 using FendeLio.Statuses;
 using FendeLio;
-using FendeLio.PollingService2;
 
 namespace ERService
 {

@@ -196,7 +196,7 @@ namespace ERService
 
 
 
-		public WizardPageEditSchedule(FormWizard_ wizard, string key, RecurrencePattern oPattern, bool ShowSchedulesBtn)
+		public WizardPageEditSchedule(FormWizard_ wizard, string key, RecurrencePattern oPattern, bool ShowSchedulesBtn = false)
 			: base(wizard, key)
 		{
 			this.InitializeComponent();

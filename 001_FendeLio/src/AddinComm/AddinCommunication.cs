@@ -10,5 +10,7 @@ namespace FendeLio.AddinComm
     /// <summary>
     /// Outcome of the connection attempt; OK only after a working link, INITIAL before any attempt.
     /// </summary>
-    public enum AddinCommStatus { INITIAL, OK, WAITER_CLIENT, WAITER_SERVER, SERVICE_UNAVAILABLE, ABNORMAL_DISCONNECT, DISCONNECT, PORT_IS_BUSY, SECURITY, OTHER }
+    public enum AddinCommStatus { INITIAL, OK, WAITER_CLIENT, WAITER_SERVER, SERVICE_UNAVAILABLE, ABNORMAL_DISCONNECT, DISCONNECT, PORT_IS_BUSY, SECURITY, OTHER,
+        // The tray program's spellings.
+        WaitingforClient = WAITER_CLIENT, Terminal_TmpFileMissing = PORT_IS_BUSY, SuccessSis = OK, SecondInstanceOfERService = PORT_IS_BUSY }
 }

@@ -7,7 +7,9 @@ namespace FendeLio.AddinComm
     /// <summary>
     /// Lifecycle of a queued add-in message; NOT_RUN, COMPLETED and FAILED are end states.
     /// </summary>
-    public enum ACMessageState { NEW, QUEUED, PROCESSING, NOT_RUN, COMPLETED, FAILED }
+    public enum ACMessageState { NEW, QUEUED, PROCESSING, NOT_RUN, COMPLETED, FAILED,
+        // The tray program's spellings.
+        Succeeded = COMPLETED, Processed = COMPLETED, acsResponded = COMPLETED }
     public delegate void CmdCompleted(AddinCommManager manager, ACMessage cmd);
 
     /// <summary>

@@ -20,6 +20,10 @@ namespace FendeLio.Settings
 {
 	public class SettingStore : ERCommonStorage
 	{
+		// Setting ids as the tray program names them; no setting of the second name exists, so it is never reported.
+		public const int YES_AUTOFWD = (int)AppSetting.AutofwdEnabled;
+		public const int RESTART_WHEN_OUTLOOK_IS_RESTARTED = -1;
+
 		private static ERLogger log;
 
 		private ISetting[] settings;

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using FendeLio.Messages;
 using FendeLio.PagerMobile;
+using ERService.Gui.Internal;
 namespace ERService.Gui
 {
 	public class AutofwdWizardPageBase : WizardPageBase

@@ -18,7 +18,8 @@ namespace ERService.Gui.Internal
         {
             Email = 0,
             Mobile = 1,
-            Pager = 2
+            Pager = 2,
+            Account = Email
         }
 
         private IContainer components = null;

@@ -7,12 +7,6 @@ using System.Windows.Forms;
 namespace ERService.Gui.Internal
 {
     /// <summary>
-    /// Returns true when the value may be added; otherwise errMessage carries the text to show the
-    /// user.
-    /// </summary>
-    public delegate bool FilterNewValueValidator(CtlFilter.Mode theMode, string theNewValue, out string errMessage);
-
-    /// <summary>
     /// Filter editor backed by a multi-select list box of plain string values, for example account
     /// names.
     /// </summary>

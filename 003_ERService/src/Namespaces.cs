@@ -1,0 +1,3 @@
+// Namespaces that ERService's files import; no type of theirs is used.
+namespace FendeLio.ERProtocol { }
+namespace FendeLio.RegDb { }
