@@ -20,10 +20,10 @@ namespace ERService.Properties {
         internal static Bitmap AutoFwdWizard_BackGradient { get { return (Bitmap)ResourceManager.GetObject("AutoFwdWizard_BackGradient"); } }
         internal static Bitmap Autofwd_Attachment_Icon { get { return (Bitmap)ResourceManager.GetObject("Autofwd_Attachment_Icon"); } }
         internal static Bitmap Autofwd_Enable_Icon { get { return (Bitmap)ResourceManager.GetObject("Autofwd_Enable_Icon"); } }
-        internal static Bitmap icoScheduleConflict { get { return (Bitmap)ResourceManager.GetObject("icoScheduleConflict"); } }
-        internal static Bitmap icoScheduleDone { get { return (Bitmap)ResourceManager.GetObject("icoScheduleDone"); } }
-        internal static Bitmap icoScheduleFullConflict { get { return (Bitmap)ResourceManager.GetObject("icoScheduleFullConflict"); } }
-        internal static Bitmap icoScheduleOK { get { return (Bitmap)ResourceManager.GetObject("icoScheduleOK"); } }
+        internal static Icon icoScheduleConflict { get { return (Icon)ResourceManager.GetObject("icoScheduleConflict"); } }
+        internal static Icon icoScheduleDone { get { return (Icon)ResourceManager.GetObject("icoScheduleDone"); } }
+        internal static Icon icoScheduleFullConflict { get { return (Icon)ResourceManager.GetObject("icoScheduleFullConflict"); } }
+        internal static Icon icoScheduleOK { get { return (Icon)ResourceManager.GetObject("icoScheduleOK"); } }
         internal static Bitmap testicon { get { return (Bitmap)ResourceManager.GetObject("testicon"); } }
     }
 }
