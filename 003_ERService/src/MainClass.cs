@@ -125,9 +125,8 @@ namespace ERService
 
             log = new ERLogger(typeof(MainClass));
             log.DebugFormat("{0} on {1} is starting ...", ERUtils.AppNameAndVersion(), Environment.OSVersion.ToString());
-            // Runs before the mode is chosen, so killer mode is also refused while another live
-            // instance is running.
-            if (CheckForAnotherERServiceInstance() == -1)
+            // Killer mode is not refused: the instances it is asked to end are the ones found here.
+            if (sa == CommandLineArgument.None && CheckForAnotherERServiceInstance() == -1)
             {
                 return -3;
             }

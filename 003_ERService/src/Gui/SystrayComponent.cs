@@ -7,6 +7,7 @@ using FendeLio.AddinComm;
 using FendeLio.AddinComm.Messages;
 using FendeLio.Application;
 using FendeLio.Gui;
+using FendeLio.Logging;
 using FendeLio.Settings;
 using FendeLio.Statuses;
 
@@ -19,6 +20,8 @@ namespace ERService.Gui
     /// </summary>
     internal class SystrayComponent
     {
+        private static readonly ERLogger log = new ERLogger(typeof(SystrayComponent));
+
         /// <summary>The icon itself; the launcher shows its balloons on it.</summary>
         public readonly NotifyIcon sysTray;
 
@@ -70,6 +73,7 @@ namespace ERService.Gui
 
         public void SetMenuMode(MenuMode newMode)
         {
+            log.InfoFormat("Tray menu mode: {0}", newMode);
             mode = newMode;
             Rebuild();
         }

@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Tests.Tray
+{
+    // These tests start ERService.exe (and kill "Outlook" and ERService processes by name), so
+    // they run alone, after the parallel tests.
+    [CollectionDefinition("Tray", DisableParallelization = true)]
+    public class TrayCollection { }
+
+    /// <summary>ERService.exe run by Mono as the README starts it, in a home folder of its own (registry, log).</summary>
+    sealed class TrayHome : IDisposable
+    {
+        public readonly string Home = Path.Combine(Path.GetTempPath(), "tray-" + Guid.NewGuid().ToString("N"));
+        readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
+
+        public static string BinDir
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(dir, "003_ERService")))
+                    dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+                return Path.Combine(dir, "bin", "Debug");
+            }
+        }
+
+        public string Log
+        {
+            get
+            {
+                string file = Path.Combine(Home, ".config", "braveBex", "EmailResponder", "ERService.log");
+                if (!File.Exists(file))
+                    return "";
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }
+        }
+
+        public bool WaitForLog(string text, int seconds)
+        {
+            for (int i = 0; i < seconds * 10; i++, Thread.Sleep(100))
+                if (Log.Contains(text))
+                    return true;
+            return false;
+        }
+
+        public Process Run(string file, string args)
+        {
+            var info = new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = BinDir };
+            info.EnvironmentVariables["HOME"] = Home;
+            info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Process p = Process.Start(info);
+            started.Add(p);
+            return p;
+        }
+
+        public Process Start(string args = "")
+        {
+            return Run("mono", "ERService.exe " + args);
+        }
+
+        /// <summary>A process that any process list shows as OUTLOOK.EXE.</summary>
+        public Process StartFakeOutlook()
+        {
+            string exe = Path.Combine(Home, "OUTLOOK.EXE");
+            File.Copy("/bin/sleep", exe);
+            Process.Start("chmod", "+x " + exe).WaitForExit();
+            return Run(exe, "600");
+        }
+
+        public TrayHome()
+        {
+            Directory.CreateDirectory(Home);
+        }
+
+        public void Dispose()
+        {
+            foreach (Process p in started)
+                try { if (!p.HasExited) p.Kill(); } catch (InvalidOperationException) { }
+            try { Directory.Delete(Home, true); } catch (IOException) { }
+        }
+    }
+
+    [Collection("Tray")]
+    public class TrayTests
+    {
+        const int NoAddinTimeout = 90;
+
+        [Fact]
+        public void Start_SettlesWithoutAddin_AndTheKillerEndsWhatItIsAskedFor()
+        {
+            using (var home = new TrayHome())
+            {
+                Process er = home.Start();
+                Assert.True(home.WaitForLog("OnAddinCommStateChanged", NoAddinTimeout), home.Log);
+                Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
+                Process outlook = home.StartFakeOutlook();
+
+                Process killer = home.Start("/killERService");
+                Assert.True(killer.WaitForExit(60000));
+                Assert.Equal(0, killer.ExitCode);
+                Assert.True(er.WaitForExit(10000));
+                Assert.False(outlook.HasExited);
+
+                killer = home.Start("/killOutlook");
+                Assert.True(killer.WaitForExit(60000));
+                Assert.Equal(0, killer.ExitCode);
+                Assert.True(outlook.WaitForExit(10000));
+            }
+        }
+
+        [Fact]
+        public void SecondStart_IsRefused()
+        {
+            using (var home = new TrayHome())
+            {
+                Process first = home.Start();
+                Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
+
+                Process second = home.Start();
+                Assert.True(second.WaitForExit(120000));
+                Assert.Equal(253, second.ExitCode); // -3: another instance answers
+                Assert.False(first.HasExited);
+            }
+        }
+
+        [Fact]
+        public void RestartedInstance_WaitsUntilTheOldOneIsGone()
+        {
+            using (var home = new TrayHome())
+            {
+                Process old = home.Run("sleep", "4");
+                home.Start("/RestartedFrom " + old.Id);
+                Thread.Sleep(2000);
+                Assert.DoesNotContain("OnAddinCommStateChanged", home.Log);
+                Assert.True(home.WaitForLog("OnAddinCommStateChanged", NoAddinTimeout));
+                Assert.True(old.HasExited);
+            }
+        }
+    }
+}
