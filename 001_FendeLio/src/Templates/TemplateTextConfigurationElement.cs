@@ -21,6 +21,12 @@ namespace FendeLio.Templates
         /// </summary>
         protected override void DeserializeElement(XmlReader reader, bool serializeCollectionKey)
         {
+            // Mono's base skips the text content instead of rejecting it, so plain content is read here.
+            if (!reader.HasAttributes)
+            {
+                innerText = reader.ReadElementContentAsString();
+                return;
+            }
             try
             {
                 base.DeserializeElement(reader, serializeCollectionKey);
