@@ -25,6 +25,11 @@ namespace FendeLio.Statuses
         Command = RemoteUser,
         PollingService = AutoRule,
         StatusProvider = VirtualProvider,
+
+        // The add-in's spellings: its own automatic report (InnerCode) and two local changes.
+        LocalAutomatic = InnerCode,
+        MoreGeneric = Wizard + 1,
+        MoreSpecific = Wizard + 2,
     }
     
     /// <summary>
@@ -55,6 +60,13 @@ namespace FendeLio.Statuses
         CalendarRTF = FromCalendar,
         SkypeStandard = FromSkype,
         SkypeRTF = FromSkype,
+
+        // The add-in's spellings; MANUAL_OFFICE is a flag no default status carries.
+        Standard = Standard_Menu,
+        ERStandard = Standard_Menu,
+        VirtualType = Virtual,
+        UserDef = UserDefined,
+        MANUAL_OFFICE = 256,
     }
 
     /// <summary>
