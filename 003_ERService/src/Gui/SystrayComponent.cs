@@ -263,7 +263,8 @@ namespace ERService.Gui
 
         private void AddEntry(ERMenuEntry entry)
         {
-            ToolStripMenuItem mi = new ToolStripMenuItem(ERMenuDB.GetMenuText(entry), ERMenuDB.GetImage(entry).IconAsBitmap);
+            ERImage image = ERMenuDB.GetImage(entry);
+            ToolStripMenuItem mi = new ToolStripMenuItem(ERMenuDB.GetMenuText(entry), image == null ? null : image.IconAsBitmap);
             mi.Click += delegate { OnEntryClick(entry); };
             menu.Items.Add(mi);
             entries[entry] = mi;
