@@ -193,6 +193,9 @@ namespace FendeLio
                                 ids.Add(p.Id);
                                 break;
                             }
+                            // Only the runtime and its options come before the program (not e.g. "timeout 9 mono X.exe").
+                            else if (!args[i].StartsWith("-") && !Path.GetFileName(args[i]).StartsWith("mono"))
+                                break;
                     }
                 }
                 catch (Exception) { }
