@@ -190,6 +190,8 @@ namespace FendeLio.Application
                 }
 
                 newSettings = MigrateSettings( oldSettings );
+                if( null != newSettings )
+                    newSettings.Flag = SettingStoreFlags.FREEBUSY_MIGRATION;
             }
 
             // If we still didn't load settings, we will load from registry to load system settings, new settings are loaded when some client opens

@@ -247,7 +247,7 @@ namespace FendeLio.Schedules
 		    if (oInterval1.Start < oInterval2.End)
 			{
 				oResult = new DateTimeInterval(
-					oInterval1.Start,
+					(oInterval1.Start >= oInterval2.Start) ? oInterval1.Start : oInterval2.Start,
 					oInterval2.End
 				);
 			}
@@ -257,7 +257,7 @@ namespace FendeLio.Schedules
 			 if (oInterval1.End > oInterval2.Start)
 			 {
 				 oResult = new DateTimeInterval(
-					oInterval2.Start,
+					(oInterval1.Start >= oInterval2.Start) ? oInterval1.Start : oInterval2.Start,
 					oInterval1.End
 				 );
 			 }

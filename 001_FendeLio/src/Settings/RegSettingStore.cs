@@ -158,7 +158,7 @@ namespace FendeLio.Settings
                     regItem.ChangePath(regStat.CurrentKey, name);
                     items.Add(
                         new Statuses.StatusItem(
-                            name,
+                            regItem.GetString("Name") ?? name, // Mono lower-cases key names
                             regItem.GetString("Caption"),
                             regItem.GetBool("Enabled"),
                             regItem.GetBool("Forward"),
@@ -204,6 +204,7 @@ namespace FendeLio.Settings
                         regT = new RegistryFrontend(false, true);
                         foreach (Statuses.StatusItem item in items) {
                             regT.ChangePath(regStat.CurrentKey, item.Name);
+                            regT.SetString("Name", item.Name);
                             regT.SetString("Caption", item.Caption);
                             regT.SetBool("Enabled", item.Enabled);
                             regT.SetBool("Forward", item.Forward);

@@ -384,17 +384,25 @@ namespace FendeLio.Settings {
 			}
 		}
 
+		/// <summary>
+		/// Sorted by name, as Windows lists them; Mono lists them in no order (and lower-cased).
+		/// </summary>
 		public string[] Subkeys {
 			get {
 				try {
 					Open();
-					return key.GetSubKeyNames();
+					return Sorted(key.GetSubKeyNames());
 				}
 				catch(System.IO.IOException) {
 					Reopen();
-					return key.GetSubKeyNames();
+					return Sorted(key.GetSubKeyNames());
 				}
 			}
+		}
+
+		private static string[] Sorted(string[] names) {
+			Array.Sort(names, StringComparer.OrdinalIgnoreCase);
+			return names;
 		}
 
 		public int SubkeyCount {
@@ -413,7 +421,7 @@ namespace FendeLio.Settings {
 		public bool HasSubkey(string name) { // checks if there's a subkey by that name
 			Open();
 			foreach(string subkeyname in Subkeys) {
-				if(string.Equals(subkeyname , name))
+				if(string.Equals(subkeyname , name, StringComparison.OrdinalIgnoreCase)) // key names ignore case
 					return true;
 			}
 			return false;
