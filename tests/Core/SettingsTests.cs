@@ -84,7 +84,6 @@ namespace Tests.Core
             pop.AccountType = ERAccountType.NonOutlook;
             pop.Pop.Server = "pop.x.com";
             pop.Pop.Port = 995;
-            pop.Smtp.Server = "smtp.x.com";
             pop.Smtp.SSL = true;
             s.Accounts.Add(pop);
             s.AutorespSenders.Add(new Contact("John Smith", "john@x.com"));

@@ -96,7 +96,7 @@ namespace FendeLio.Accounts
 			count = startIndex + count;
 			
 			for (int i = startIndex; i < count; ++i)
-				if (this[i] != null) return true;
+				if (storage[i] != null) return true;
 			return false;
 		}
 
