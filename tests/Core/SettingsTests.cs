@@ -127,11 +127,13 @@ namespace Tests.Core
         [Fact]
         public void RegistryStoreLoadsWhatWasCommitted()
         {
-            RegSettingStore s = new RegSettingStore(true);
-            Fill(s);
-            s.CommitSettings(false);
-            s.Dispose();
-            AssertFilled(new RegSettingStore(false));
+            using (RegSettingStore s = new RegSettingStore(true))
+            {
+                Fill(s);
+                s.CommitSettings(false);
+            }
+            using (RegSettingStore s = new RegSettingStore(false))
+                AssertFilled(s);
         }
 
         [Fact]
