@@ -150,11 +150,11 @@ namespace FendeLio.AddinComm
                             // log.
                             if (previousState == AddinCommStatus.SECURITY)
                             {
-                                log.Warn(msg, exception);
+                                log.Warn(msg, e);
                             }
                             else
                             {
-                                log.Fatal(msg, exception);
+                                log.Fatal(msg, e);
                             }
 
                             nextDelay = 300;
@@ -189,8 +189,8 @@ namespace FendeLio.AddinComm
                                 else
                                 {
                                     // we finally declare that this is the err!
-                                    log.Error(string.Format(Globals.Lang["ERR_ADDINCOMM_CONNECTION_IN_USE"], exception.Message),
-                                              exception);
+                                    log.Error(string.Format(Globals.Lang["ERR_ADDINCOMM_CONNECTION_IN_USE"], e.Message),
+                                              e);
                                     ++portIsBusyTry;
                                 }
 

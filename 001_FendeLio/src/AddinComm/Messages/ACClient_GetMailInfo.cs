@@ -27,8 +27,9 @@ namespace FendeLio.AddinComm.Messages
 		public override void Run()
 		{
 			// To, Subject and Body are passed by ref and overwritten with what the peer returns.
-			bool ok = AddinCommConfig.CmdsObj.Client_GetMailInfo((int)(this.Action), ref this.To, ref this.Subject, ref this.Body);
-			SetResult(ok);
+			// The result is the backup's bytes (null on error, the reason then in Body).
+			byte[] data = AddinCommConfig.CmdsObj.Client_GetMailInfo((int)(this.Action), ref this.To, ref this.Subject, ref this.Body);
+			SetResult(data);
 		}
 	}
 }
