@@ -42,7 +42,7 @@ namespace EROLAddin
         /// </summary>
         public bool TerminateWaiter()
         {
-            return (ACommState == AddinCommStatus.Connected) &&
+            return (ACommState == AddinCommStatus.Waiting) &&
                 base.ExecCmdBlock(new ACInternal_TerminateWaiter(this), 500, false);
         }
 
