@@ -54,6 +54,7 @@ namespace Tests.Tray
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["ER_ADDINCOMM_PORT"] = "ERTray." + Path.GetFileName(Home);
             Process p = Process.Start(info);
             started.Add(p);
             return p;
