@@ -33,7 +33,7 @@ namespace Tests.Comm
                 while (true) { Thread.Sleep(300); app.ACommManager.WakeupManager(); }
             }
             ClientHooks hooks = new ClientHooks();
-            new ClientManager(hooks).StartManager();
+            new ClientManager(hooks, args).StartManager();
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -84,7 +84,8 @@ namespace Tests.Comm
         class ClientManager : AddinCommManager
         {
             readonly IClientHooks hooks;
-            public ClientManager(IClientHooks hooks) : base(60, (o, n) => Say("state " + n), e => Say("failure " + e)) { this.hooks = hooks; }
+            readonly string[] args;  // "client" [licence state to report [status to ask for]], as the add-in does once connected
+            public ClientManager(IClientHooks hooks, string[] args) : base(60, (o, n) => Say("state " + n), e => Say("failure " + e)) { this.hooks = hooks; this.args = args; }
 
             protected override int ManageConnection(RemotingException inputException)
             {
@@ -92,7 +93,11 @@ namespace Tests.Comm
                 AddinCommStatus result = AddinCommConfig.TestOrInitClientConnection(hooks, out e);
                 if (result == AddinCommStatus.Disconnected) Disconnect(false, delegate { });
                 if (result == AddinCommStatus.Connected && ACommState != result)
+                {
                     ExecCmdNonBlock(new ACServer_GetSettings(), (m, c) => Say("settings " + ((object[])((ACResultMessage)c).Result)[(int)AppSetting.CmdPasswd]));
+                    if (args.Length > 1) ExecCmdNonBlock(new ACNotifyServer_ActivationStatusChanged((FendeLioAppState)Enum.Parse(typeof(FendeLioAppState), args[1])));
+                    if (args.Length > 2) ExecCmdNonBlock(new ACServer_ActiveStatusItemChanging(args[2], false));
+                }
                 SetACommState(result);
                 return 500;
             }

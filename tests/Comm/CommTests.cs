@@ -80,7 +80,7 @@ namespace Tests.Comm
         }
 
         /// <summary>A CommPeer process; Expect takes its first line (in any order) that starts as given.</summary>
-        sealed class Peer : IDisposable
+        internal sealed class Peer : IDisposable
         {
             static string host;
             readonly string role;

@@ -17,6 +17,8 @@ namespace Tests.Tray
         public readonly string Home = Path.Combine(Path.GetTempPath(), "tray-" + Guid.NewGuid().ToString("N"));
         readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
 
+        public string Port { get { return "ERTray." + Path.GetFileName(Home); } }
+
         public static string BinDir
         {
             get
@@ -54,7 +56,7 @@ namespace Tests.Tray
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            info.EnvironmentVariables["ER_ADDINCOMM_PORT"] = "ERTray." + Path.GetFileName(Home);
+            info.EnvironmentVariables["ER_ADDINCOMM_PORT"] = Port;
             Process p = Process.Start(info);
             started.Add(p);
             return p;
@@ -76,7 +78,11 @@ namespace Tests.Tray
 
         public TrayHome()
         {
-            Directory.CreateDirectory(Home);
+            // A status is switched at once: no setup wizard, no splash screen.
+            string settings = Path.Combine(Home, ".mono/registry/CurrentUser/software/bravebex/emailresponder/settings");
+            Directory.CreateDirectory(settings);
+            File.WriteAllText(Path.Combine(settings, "values.xml"), "<values><value name=\"ShowSplash\" type=\"int\">0</value>" +
+                "<value name=\"ShowWizardAtStatusChanging\" type=\"int\">0</value></values>");
         }
 
         public void Dispose()
@@ -112,6 +118,27 @@ namespace Tests.Tray
                 Assert.True(killer.WaitForExit(60000));
                 Assert.Equal(0, killer.ExitCode);
                 Assert.True(outlook.WaitForExit(10000));
+            }
+        }
+
+        [Fact]
+        public void Tray_FollowsTheAddinsState_AndAStatusAskedForReachesEveryClient()
+        {
+            using (var home = new TrayHome())
+            {
+                home.Start();
+                Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
+                using (var first = new Comm.CommTests.Peer("client Ready", home.Port))
+                using (var second = new Comm.CommTests.Peer("client Ready Busy", home.Port))
+                {
+                    Assert.True(home.WaitForLog("Tray menu mode: Normal", 30), home.Log);
+                    first.Expect("CH_ActiveStatusItemChanged Busy");
+                    second.Expect("CH_ActiveStatusItemChanged Busy");
+                    using (new Comm.CommTests.Peer("client TrailIsOver", home.Port))
+                        Assert.True(home.WaitForLog("Tray menu mode: HelpAboutExit", 30), home.Log);
+                    using (new Comm.CommTests.Peer("client ActivationInitFailed", home.Port))
+                        Assert.True(home.WaitForLog("Tray menu mode: HelpExit", 30), home.Log);
+                }
             }
         }
 
