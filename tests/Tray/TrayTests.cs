@@ -42,10 +42,10 @@ namespace Tests.Tray
             }
         }
 
-        public bool WaitForLog(string text, int seconds)
+        public bool WaitForLog(string text, int seconds, int times = 1)
         {
             for (int i = 0; i < seconds * 10; i++, Thread.Sleep(100))
-                if (Log.Contains(text))
+                if (Log.Split(new[] { text }, StringSplitOptions.None).Length > times)
                     return true;
             return false;
         }
@@ -126,6 +126,8 @@ namespace Tests.Tray
         {
             using (var home = new TrayHome())
             {
+                home.Run("trayer", "");  // a system tray: the icon is shown, and hidden again at the restart
+                Thread.Sleep(1000);
                 home.Start();
                 Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
                 using (var first = new Comm.CommTests.Peer("client Ready", home.Port))
@@ -139,6 +141,10 @@ namespace Tests.Tray
                     using (new Comm.CommTests.Peer("client ActivationInitFailed", home.Port))
                         Assert.True(home.WaitForLog("Tray menu mode: HelpExit", 30), home.Log);
                 }
+                // The add-ins are gone: within a minute ERService restarts itself, and the new one waits for the old one.
+                Assert.True(home.WaitForLog("restarting ERService.exe", NoAddinTimeout), home.Log);
+                Assert.True(home.WaitForLog("OnAddinCommStateChanged: INITIAL->OK", NoAddinTimeout, 2), home.Log);
+                Assert.Equal(0, home.Start("/killERService").WaitForExit(60000) ? 0 : 1);
             }
         }
 

@@ -55,9 +55,16 @@ namespace ERService.Gui
             return menu;
         }
 
+        /// <summary>May be set from any thread (Terminate runs on the channel's threads too): the icon is changed on the UI thread.</summary>
         public bool Visible
         {
-            set { sysTray.Visible = value; }
+            set
+            {
+                if (STAInvoker.Instance.IsSTAThread())
+                    sysTray.Visible = value;
+                else
+                    STAInvoker.Instance.Invoke(new STAInvoker.SimpleDelegate(delegate { sysTray.Visible = value; }));
+            }
         }
 
         public bool AutoFwd
