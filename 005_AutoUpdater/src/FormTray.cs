@@ -132,10 +132,14 @@ namespace Auto_Updater
 			//Hide form window.
 			this.Visible = false;
 			this.ShowInTaskbar = false;
+			// Mono shows the form after Load whatever Load set, so it is hidden once Load is done.
+			this.BeginInvoke(new MethodInvoker(this.Hide));
 		}
 
 		void RunNotificationThread()
 		{
+			// The balloons are shown through this form, so it needs its window first.
+			this.CreateHandle();
 			ThreadPool.QueueUserWorkItem(this.ThreadPoolCallback);
 		}
 
@@ -146,6 +150,7 @@ namespace Auto_Updater
 				// This loop runs on a thread pool thread, which has its own UI culture, and the
 				// user may pick another language between notices. The culture is checked on every
 				// pass so the resource texts below follow the current choice.
+				// The balloon is a window under Mono, so it is shown on the UI thread, which paints it.
 				if (String.Compare(Thread.CurrentThread.CurrentUICulture.Name, this.language, StringComparison.OrdinalIgnoreCase) != 0)
 				{
 					Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
@@ -157,7 +162,7 @@ namespace Auto_Updater
 				switch (notify.Type)
 				{
 					case NotificationType.Upgrade:
-						this.ntfIcon.ShowBalloonTip(60000, String.Format(UpgradeTexts.TrayUpgradeTitle, notify.Name), GetUpgradeNotifyText(notify.Date, notify.Name), ToolTipIcon.None);
+						this.Invoke(new Action<int, String, String, ToolTipIcon>(this.ntfIcon.ShowBalloonTip), 60000, String.Format(UpgradeTexts.TrayUpgradeTitle, notify.Name), GetUpgradeNotifyText(notify.Date, notify.Name), ToolTipIcon.None);
 						// The flag is set in NtfIconBalloonTipShown and cleared when the balloon
 						// closes or is clicked. It is polled every 5 s, so the loop can wait up to
 						// 5 s after the balloon is gone. The balloon timeout asked for is 60000
@@ -170,7 +175,7 @@ namespace Auto_Updater
 						break;
 
 					case NotificationType.Update:
-						this.ntfIcon.ShowBalloonTip(60000, String.Format(UpdateTexts.TrayUpdateTitle, notify.Name), String.Format(UpdateTexts.TrayUpdate, notify.Name), ToolTipIcon.None);
+						this.Invoke(new Action<int, String, String, ToolTipIcon>(this.ntfIcon.ShowBalloonTip), 60000, String.Format(UpdateTexts.TrayUpdateTitle, notify.Name), String.Format(UpdateTexts.TrayUpdate, notify.Name), ToolTipIcon.None);
 						while (this.balloonIsShowing)
 						{
 							Application.DoEvents();
@@ -179,7 +184,7 @@ namespace Auto_Updater
 						break;
 
 					case NotificationType.Reminder:
-						this.ntfIcon.ShowBalloonTip(60000, ReminderTexts.TrayReminderTitle, String.Format(ReminderTexts.TrayReminder, notify.Name), ToolTipIcon.None);
+						this.Invoke(new Action<int, String, String, ToolTipIcon>(this.ntfIcon.ShowBalloonTip), 60000, ReminderTexts.TrayReminderTitle, String.Format(ReminderTexts.TrayReminder, notify.Name), ToolTipIcon.None);
 						while (this.balloonIsShowing)
 						{
 							Application.DoEvents();
@@ -252,12 +257,16 @@ namespace Auto_Updater
 
 		void NtfIconBalloonTipClicked(object sender, EventArgs e)
 		{
-			this.ManageNotificationClicks(ref currentNotify, false);
+			// A copy, since the balloon may close, and clear currentNotify, while the dialog is open.
+			NotifyObject clicked = this.currentNotify;
+			this.ManageNotificationClicks(ref clicked, false);
 		}
 
 		void FormTrayFormClosing(object sender, FormClosingEventArgs e)
 		{
 			MainApplication.ScheduleTask();
+			// Mono does not dispose a hidden form on Close; the icon left to its finalizer crashes the exit.
+			this.ntfIcon.Dispose();
 		}
 
 		void ProductToolStripMenuItemClick(object sender, EventArgs e)
@@ -265,7 +274,8 @@ namespace Auto_Updater
 			ToolStripItem itm = (ToolStripItem)sender;
 			if (itm.Tag != null && !String.IsNullOrEmpty(itm.Tag.ToString()))
 			{
-				Process.Start(itm.Tag.ToString());
+				// Mono 6's Process.Start(url) fails on Linux, so there the link goes to xdg-open itself.
+				if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", "\"" + itm.Tag + "\""); else Process.Start(itm.Tag.ToString());
 			}
 		}
 
@@ -355,9 +365,9 @@ namespace Auto_Updater
 					ProductInfo product = this.productList.Exists(productName);
 					if (product != null)
 					{
-						// The menu text drops the first 6 characters of the product name, so every
-						// name here needs at least 6 characters.
-						ToolStripItem ctxProduct = new ToolStripMenuItem(product.Name.Substring(6), null, this.ProductToolStripMenuItemClick);
+						// The menu text drops the brand "braveBex " from the product name, so every
+						// name here needs at least 9 characters.
+						ToolStripItem ctxProduct = new ToolStripMenuItem(product.Name.Substring(9), null, this.ProductToolStripMenuItemClick);
 						// The link carries the product id, the CLSID (empty when it is
 						// Guid.Empty), the current version and the upper-case language.
 						ctxProduct.Tag = String.Format("http://updates.example/check_update.asp?prid={0}&CLSID={1}&vers={2}&lang={3}", product.Id, product.UserCLSID == Guid.Empty ? String.Empty : product.UserCLSID.ToString(), product.CurrentVersion, this.language.ToUpper());
@@ -398,7 +408,7 @@ namespace Auto_Updater
 					ProductInfo product = this.productList.Exists(productName);
 					if (product != null)
 					{
-						ToolStripMenuItem ctxProduct = new ToolStripMenuItem(product.Name.Substring(6), null, this.ProductToolStripMenuItemClick);
+						ToolStripMenuItem ctxProduct = new ToolStripMenuItem(product.Name.Substring(9), null, this.ProductToolStripMenuItemClick);
 						ctxProduct.Tag = String.Format("http://updates.example/check_update.asp?prid={0}&CLSID={1}&vers={2}&lang={3}", product.Id, product.UserCLSID == Guid.Empty ? String.Empty : product.UserCLSID.ToString(), product.CurrentVersion, this.language.ToUpper());
 						ctxProduct.Name = product.Name;
 						orderedList.Add(ctxProduct);
@@ -427,8 +437,10 @@ namespace Auto_Updater
 					{
 						if (this.notifyList != null)
 						{
-							ToolStripMenuItem ctxProduct = new ToolStripMenuItem(String.Format(ReminderTexts.ContextReminder, product.Name.Substring(6)), null, this.ProductToolStripMenuItemClick);
+							ToolStripMenuItem ctxProduct = new ToolStripMenuItem(String.Format(ReminderTexts.ContextReminder, product.Name.Substring(9)), null, this.ProductToolStripMenuItemClick);
 							ctxProduct.Tag = String.Format("http://updates.example/check_update.asp?prid={0}&CLSID={1}&vers={2}&lang={3}", product.Id, product.UserCLSID == Guid.Empty ? String.Empty : product.UserCLSID.ToString(), product.CurrentVersion, this.language.ToUpper());
+							// Named like the other product items: Mono finds an unnamed item already in the menu.
+							ctxProduct.Name = product.Name;
 							orderedList.Add(ctxProduct);
 							this.notifyList.Add(new NotifyObject(product.Name, product.ReminderDate, ctxProduct.Tag.ToString(), NotificationType.Reminder));
 							if (this.firstNotify == null)
@@ -643,12 +655,13 @@ namespace Auto_Updater
 
 				case NotificationType.Reminder:
 					// the reminder shows up only once, so we can open the page without checking for any opened windows
-					Process.Start(notify.Link);
+					// Mono 6's Process.Start(url) fails on Linux, so there the link goes to xdg-open itself.
+					if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", "\"" + notify.Link + "\""); else Process.Start(notify.Link);
 					Close();
 					break;
 			}
-			// Clearing the flag releases the waiting notification loop. A balloon click clears
-			// currentNotify through the ref. A left click keeps firstNotify so it works again.
+			// Clearing the flag releases the waiting notification loop. A balloon click clears its
+			// copy; closing the balloon clears currentNotify. A left click keeps firstNotify so it works again.
 			this.balloonIsShowing = false;
 			if (!isFirstNotify)
 			{
@@ -823,6 +836,7 @@ namespace Auto_Updater
 			this.FormBorderStyle = FormBorderStyle.None;
 			this.Icon = (Icon)resources.GetObject("$this.Icon");
 			this.Name = "FormTray";
+			this.ShowInTaskbar = false;
 			this.Text = "FormTray";
 			this.FormClosing += this.FormTrayFormClosing;
 			this.Load += this.FormTrayLoad;

@@ -47,7 +47,8 @@ namespace Auto_Updater
             // Only absolute http or https links are opened. Any other link is skipped, but the
             // dialog still closes with OK.
             if (TryGetWebLink(notifyObject.Link, out link))
-                System.Diagnostics.Process.Start(link.AbsoluteUri);
+                // Mono 6's Process.Start(url) fails on Linux, so there the link goes to xdg-open itself.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + link.AbsoluteUri + "\""); else System.Diagnostics.Process.Start(link.AbsoluteUri);
             DialogResult = DialogResult.OK;
         }
 

@@ -70,7 +70,8 @@ namespace Auto_Updater
         {
             Uri link;
             if (TryGetWebLink(notifyObject.Link, out link))
-                System.Diagnostics.Process.Start(link.AbsoluteUri);
+                // Mono 6's Process.Start(url) fails on Linux, so there the link goes to xdg-open itself.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + link.AbsoluteUri + "\""); else System.Diagnostics.Process.Start(link.AbsoluteUri);
             Close();
         }
 
