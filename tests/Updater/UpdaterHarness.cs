@@ -32,6 +32,8 @@ namespace Tests.Updater
 
         protected UpdaterHarness()
         {
+            // Each tray's notice thread then sleeps an hour in the pool: keep threads free for the next.
+            ThreadPool.SetMinThreads(50, 50);
             if (Directory.Exists(Tmp)) Directory.Delete(Tmp, true);
             Directory.CreateDirectory(Path.Combine(Tmp, "bin"));
             string opener = Path.Combine(Tmp, "bin", "xdg-open");
@@ -116,7 +118,7 @@ namespace Tests.Updater
             var thread = new Thread(() =>
             {
                 Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
-                OnForm<FormTray>(tray =>
+                System.Windows.Forms.Timer timer = OnForm<FormTray>(tray =>
                 {
                     try { act(tray); }
                     catch (Exception ex) { error = ex; tray.Close(); }
@@ -124,6 +126,7 @@ namespace Tests.Updater
                 // Run as a program, so that Main finds its entry assembly.
                 try { AppDomain.CurrentDomain.ExecuteAssemblyByName(typeof(MainApplication).Assembly.FullName); }
                 catch (Exception ex) { error = error ?? ex; }
+                timer.Dispose();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -134,7 +137,7 @@ namespace Tests.Updater
         /// <summary>
         /// Runs act on the first open form of type T, once the message loop shows it.
         /// </summary>
-        protected static void OnForm<T>(Action<T> act) where T : Form
+        protected static System.Windows.Forms.Timer OnForm<T>(Action<T> act) where T : Form
         {
             var timer = new System.Windows.Forms.Timer {Interval = 300};
             timer.Tick += delegate
@@ -145,6 +148,7 @@ namespace Tests.Updater
                 act(form);
             };
             timer.Start();
+            return timer;
         }
 
         /// <summary>
