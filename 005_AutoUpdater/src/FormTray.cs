@@ -519,7 +519,8 @@ namespace Auto_Updater
 				{
 					// display the context menu on all other cases
 					MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
-					mi.Invoke(this.ntfIcon, null);
+					// Mono's NotifyIcon has no such method: there the menu is shown where the mouse is.
+					if (mi != null) mi.Invoke(this.ntfIcon, null); else this.ctxMenuTray.Show(Cursor.Position);
 				}
 				else
 				{
