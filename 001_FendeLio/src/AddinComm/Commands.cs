@@ -7,7 +7,16 @@ namespace FendeLio.AddinComm
     /// <summary>
     /// Lifecycle of a queued add-in message; NOT_RUN, COMPLETED and FAILED are end states.
     /// </summary>
-    public enum ACMessageState { NEW, QUEUED, PROCESSING, NOT_RUN, COMPLETED, FAILED }
+    public enum ACMessageState
+    {
+        NEW, QUEUED, PROCESSING, NOT_RUN, COMPLETED, FAILED,
+        /// <summary>A result arrived that reports an error (the add-in's mail command accepts it like COMPLETED).</summary>
+        ReceiveError,
+
+        // The add-in's and the tray program's spellings of the two end states.
+        Completed = COMPLETED, Executed = COMPLETED, Finalized = COMPLETED, Failed = FAILED,
+        Succeeded = COMPLETED, Processed = COMPLETED, acsResponded = COMPLETED,
+    }
     public delegate void CmdCompleted(AddinCommManager manager, ACMessage cmd);
 
     /// <summary>
