@@ -58,6 +58,16 @@ namespace FendeLio
         NotConfigured = AddinCommNotConnected,
         FatalError_Init1 = ActivationInitFailed,
         FatalError = TrailIsOver,
+
+        // The add-in's spellings (AddinApp, ribbon, command bar). HasSettings: activated, not yet
+        // connected to the tray program or initialized from it (the tray takes it as Ready).
+        New = ActivationStatusUnknown,
+        HasSettings = AddinCommNotConnected, ServiceNotRunning = AddinCommNotConnected, Uninitialized = AddinCommNotConnected,
+        LibError = ActivationInitFailed, Ready_NotActualizedLib4Team = ActivationInitFailed,
+        TrialOver = TrailIsOver, Ready_TrialOver = TrailIsOver,
+        Running = Ready,
+        CriticalFailureOccured = UnrecoverableFailure,
+        Terminated = Terminating, ShuttingDown = Terminating,
     };
 
     /// <summary>

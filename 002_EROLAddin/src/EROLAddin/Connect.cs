@@ -141,7 +141,9 @@ namespace EROLAddin
                 OnConnection_(ext_ConnectMode.ext_cm_Startup);
             }
 
-            if(m_nConnectStatus == EConnectStatus.Connected)
+            // From Outlook 15 on GetCustomUI may have connected first and started the add-in
+            // already (ext_cm_AfterStartup): it is started once.
+            if(m_nConnectStatus == EConnectStatus.Connected && AddinApp.Instance == null)
             {
                 OnStartupComplete_();
             }

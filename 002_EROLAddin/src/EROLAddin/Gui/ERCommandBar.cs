@@ -1474,7 +1474,8 @@ namespace EROLAddin.Gui
 
             public static stdole.IPictureDisp ToIPictureDisp(Image image)
             {
-                return GetIPictureDispFromPicture(image) as stdole.IPictureDisp;
+                try { return GetIPictureDispFromPicture(image) as stdole.IPictureDisp; }
+                catch (NotImplementedException) { return new PictureDisp(image); } // Mono
             }
         }
         #endregion

@@ -2341,7 +2341,8 @@ namespace EROLAddin.Gui
 
 			public static IPictureDisp ImageToPictureDisp(Image image)
 			{
-				return (IPictureDisp)GetIPictureDispFromPicture(image);
+				try { return (IPictureDisp)GetIPictureDispFromPicture(image); }
+				catch (NotImplementedException) { return new PictureDisp(image); } // Mono
 			}
 			public static IPictureDisp IconToPictureDisp(Icon icon)
 			{

@@ -50,6 +50,19 @@ namespace EROLAddin.Messages
         private string[] m_arSubjects;
         private IList<AutofwdRule> m_lstAFRules;
 
+        /// <summary>New mail comes from RDOSession.OnNewMail (queued, drained every 2 s) and, from Outlook 2003 on, NewMailEx.</summary>
+        public NewMailProcessor()
+            : base(2000)
+        {
+            ClearNewMailQueue();
+            m_handlerNewMail2002 = OnNewMail2002;
+            if (ERUtils.OutlookVersion >= 11)
+            {
+                m_Events2003 = new Outlook2003.ApplicationEvents2003(AddinApp.Instance.OApp);
+                m_handlerNewMail2003 = OnNewMail2003;
+            }
+        }
+
         public override void Dispose()
         {
             base.Dispose();

@@ -9,6 +9,6 @@ namespace EROLAddin.Templates
     /// <summary>
     /// Member order fixes the numeric values; reordering changes any stored or compared integers.
     /// </summary>
-    internal enum ResetAction { AUTO, SYNC_WITH_OL, SOFT, RESTORE, DEFAULTS }
+    internal enum ResetAction { AUTO, SYNC_WITH_OL, SOFT, RESTORE, DEFAULTS, NONE = AUTO }
     #endregion Enums
 }
