@@ -12,7 +12,7 @@
 //                                             visible controls (label, [off] disabled, [x] pressed)
 //   click <caption, label or ribbon id>       a user's click on that entry
 //   appointment <subject> | <minutes> | <busy status 0-4>   from now on, in the Calendar
-//   quit                                      (also at the end of stdin)
+//   quit                                      (also at the end of stdin); open windows are closed
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +72,7 @@ namespace OutlookHost
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
                     string cmd = line.Trim();
-                    if (cmd.Length > 0) invoker.Invoke(new MethodInvoker(() => Run(cmd)));
+                    if (cmd.Length > 0) invoker.BeginInvoke(new MethodInvoker(() => Run(cmd)));
                 }
                 invoker.BeginInvoke(new MethodInvoker(Quit));
             }) { IsBackground = true }.Start();
@@ -102,11 +102,12 @@ namespace OutlookHost
         static void Quit()
         {
             Array custom = new object[0];
+            foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray()) f.Close(); // the user answers what the add-in asked
             app.Quit();
             addin.OnBeginShutdown(ref custom);
             addin.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
             Say("Outlook closed");
-            System.Windows.Forms.Application.ExitThread();
+            Environment.Exit(0);
         }
 
         static void Say(string s) { Console.WriteLine(s); }
@@ -123,7 +124,9 @@ namespace OutlookHost
             foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().Except(windows).ToArray())
             {
                 windows.Add(f);
-                Say("window: " + f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text).Where(t => t.Length > 0)));
+                System.Reflection.FieldInfo message = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance); // Mono's MessageBox
+                Say("window: " + f.Text + ": " + (message != null ? ((string)message.GetValue(f)).Replace("\n", " / ")
+                    : string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text).Where(t => t.Length > 0))));
             }
             windows.RemoveAll(f => f.IsDisposed || !f.Visible);
         }
@@ -164,7 +167,7 @@ namespace OutlookHost
         static void BarClick(string caption)
         {
             CommandBarControl c = app.ActiveExplorer().CommandBars.Cast<CommandBar>().SelectMany(b => Controls(b.Controls))
-                .FirstOrDefault(x => x.Visible && x.Enabled && x is CommandBarButton && x.Caption.Replace("&", "") == caption);
+                .FirstOrDefault(x => x.Visible && x.Enabled && x is CommandBarButton && x.Caption.Replace("&", "").TrimEnd('.') == caption.TrimEnd('.'));
             if (c == null) Say("no visible, enabled entry \"" + caption + "\"");
             else { c.Execute(); Say("clicked " + caption); }
         }
