@@ -33,6 +33,7 @@ namespace OutlookHost
         static EROLAddin.Connect addin;
         static XElement ribbonXml;
         static readonly List<Form> windows = new List<Form>();
+        static readonly List<Items> watched = new List<Items>(); // Outlook raises events only for Items kept alive
 
         [STAThread]
         static void Main(string[] args)
@@ -49,7 +50,8 @@ namespace OutlookHost
             foreach (OlDefaultFolders f in new[] { OlDefaultFolders.olFolderOutbox, OlDefaultFolders.olFolderSentMail })
             {
                 string name = session.GetDefaultFolder(f).Name;
-                session.GetDefaultFolder(f).Items.ItemAdd += item => Say(name + ": " + Describe(item));
+                watched.Add(session.GetDefaultFolder(f).Items);
+                watched.Last().ItemAdd += item => Say(name + ": " + Describe(item));
             }
 
             Array custom = new object[0];
