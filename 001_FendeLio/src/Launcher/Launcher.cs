@@ -323,7 +323,7 @@ namespace FendeLio.Launcher
         {
             string path = executable;
             if (string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(ERUtils.ERInstallRoot))
-                path = ERUtils.ERInstallRoot + "\\ERService.exe";
+                path = Path.Combine(ERUtils.ERInstallRoot, "ERService.exe");
 
             if (showGUI)
                 return LaunchInternal(
