@@ -89,7 +89,7 @@ namespace Tests.Tray
                 Assert.Equal(new[] { (int)ERMenuEntry.Menu_About + ":", "Free:False", "FromSchedule:False", "Disabling",
                                      (int)ERMenuEntry.Menu_Filter + ":", (int)ERMenuEntry.Menu_AutoFwd + ":True", (int)ERMenuEntry.Menu_Wizard + ":" },
                              sent.Messages.Select(Describe));
-                tray.Visible = false;
+                tray.sysTray.Dispose();
             }
             finally
             {
