@@ -397,10 +397,10 @@ namespace FendeLio.Statuses
             return list.ToArray();
         }
 
-        /// <summary>Temporary statuses by name; null when none was ever added.</summary>
+        /// <summary>Temporary statuses by name; empty when there are none (the wizard's status page lists them).</summary>
         public Dictionary<string, StatusItem> GetTempUserItems()
         {
-            return tempItems;
+            return tempItems ?? (tempItems = new Dictionary<string, StatusItem>());
         }
 
         public string GetActiveStatusRootOwnerName()

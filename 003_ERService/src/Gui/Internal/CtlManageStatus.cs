@@ -307,8 +307,9 @@ namespace ERService.Gui.Internal
 		#region event handling
 		void tblStatuses_CellValueChanged(object sender, DataGridViewCellEventArgs e)
 		{
-			// Events raised while the grid has no cells are ignored.
-			if (tblStatuses.GetCellCount(DataGridViewElementStates.None) > 0)
+			// Events raised while the grid has no cells are ignored (counted by rows: Mono's
+			// GetCellCount(None) counts no cell at all).
+			if (tblStatuses.RowCount > 0)
 			{
 				DataGridViewCell dgvCell = tblStatuses[e.ColumnIndex, e.RowIndex];
 				if (e.ColumnIndex == (int) ColumnID.ACTIVE)
