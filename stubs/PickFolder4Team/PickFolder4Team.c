@@ -1,11 +1,16 @@
 /* Stand-in for the maker's native folder picker PickFolder4Team.dll (P/Invoked by
  * 003_ERService/src/PickFolder4Team/PickFolderLib_P4T.cs). It shows no dialog: the picker is
  * one that the user confirms unchanged, so DoModal returns 1 (OK) and the selection is the
- * folders that were preselected (entry ID and store ID, UTF-16 strings as LPWStr marshals them).
+ * folders that were preselected (entry ID and store ID, UTF-16 strings as LPWStr marshals them)
+ * and that it lists: those of the mail store (the files in $ER_MAILSTORE, default
+ * $HOME/.er-mailstore, see stubs/Outlook/MailStore.cs), each with its path "\\<store>\<folder>...";
+ * where there is no mail store, all of them, without a path.
  * The session (the Redemption stand-in, a managed object that Mono passes as an opaque pointer,
  * not a callable COM interface) is not used: the caller resolves the IDs through its own session.
  * Built by PickFolder4Team.proj. */
+#include <dirent.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -13,7 +18,7 @@ typedef uint16_t wchar;
 #define E_INVALIDARG ((int)0x80070057)
 #define E_INSUFFICIENT_BUFFER ((int)0x8007007A)
 
-typedef struct { wchar *entry, *store; } Folder;
+typedef struct { wchar *entry, *store, *path; } Folder;
 typedef struct { Folder *sel; int count; } Picker;
 
 static size_t wlen(const wchar *s) { size_t n = 0; if (s) while (s[n]) n++; return n; }
@@ -31,6 +36,52 @@ static int weq(const wchar *a, const wchar *b)
 {
     size_t n = wlen(a);
     return n == wlen(b) && (n == 0 || !memcmp(a, b, n * sizeof(wchar)));
+}
+
+static wchar *widen(const char *s)
+{
+    size_t n = strlen(s), i;
+    wchar *w = malloc((n + 1) * sizeof(wchar));
+    for (i = 0; i <= n; i++) w[i] = (unsigned char)s[i];
+    return w;
+}
+
+/* The value of "key=" in a file of such lines, or 0. */
+static int read_key(const char *file, const char *key, char *value, size_t cap)
+{
+    char line[1024];
+    size_t n = strlen(key);
+    int found = 0;
+    FILE *f = fopen(file, "r");
+    if (!f) return 0;
+    while (!found && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if ((found = !strncmp(line, key, n) && line[n] == '=')) snprintf(value, cap, "%s", line + n + 1);
+    }
+    fclose(f);
+    return found;
+}
+
+/* Whether the folder of that entry ID is dir or below it; path gets "\\<name>" for each level. */
+static int find_folder(const char *dir, const char *entry, char *path, size_t cap)
+{
+    char file[4400], id[512];
+    size_t n = strlen(path);
+    int found;
+    DIR *d;
+    struct dirent *e;
+    snprintf(file, sizeof file, "%s/.folder", dir);
+    if (read_key(file, "EntryID", id, sizeof id) && !strcmp(id, entry)) return 1;
+    if (!(d = opendir(dir))) return 0;
+    for (found = 0; !found && (e = readdir(d)); ) {
+        if (e->d_name[0] == '.') continue;
+        snprintf(file, sizeof file, "%s/%s", dir, e->d_name);
+        snprintf(path + n, cap - n, "\\%s", e->d_name);
+        found = find_folder(file, entry, path, cap);
+    }
+    closedir(d);
+    if (!found) path[n] = 0;
+    return found;
 }
 
 static int wcopy(wchar *buf, int cch, const wchar *s)
@@ -67,7 +118,7 @@ int PickFolder_SetSelFolder(Picker *p, const wchar *entry, const wchar *store)
     for (i = 0; i < p->count && !(weq(p->sel[i].entry, entry) && weq(p->sel[i].store, store)); i++);
     if (i < p->count) f = p->sel[i];
     else {
-        f.entry = wdup(entry); f.store = wdup(store);
+        f.entry = wdup(entry); f.store = wdup(store); f.path = NULL;
         p->sel = realloc(p->sel, (++p->count) * sizeof(Folder));
     }
     memmove(p->sel + 1, p->sel, i * sizeof(Folder));
@@ -83,7 +134,36 @@ int PickFolder_Create(void *hLib, Picker **pp, void *session, int flags, const w
     return 0;
 }
 
-intptr_t PickFolder_DoModal(Picker *p, void *hwndParent) { return p ? 1 : 0; }
+/* The user confirms the folders offered: those of the preselection that the store holds. */
+intptr_t PickFolder_DoModal(Picker *p, void *hwndParent)
+{
+    char dir[4096], top[4200], ini[4200], path[4096] = "\\\\", entry[512];
+    const char *home = getenv("HOME"), *env = getenv("ER_MAILSTORE");
+    int i, k = 0;
+    size_t j;
+    DIR *d;
+    if (!p) return 0;
+    if (env && *env) snprintf(dir, sizeof dir, "%s", env);
+    else snprintf(dir, sizeof dir, "%s/.er-mailstore", home ? home : ".");
+    snprintf(top, sizeof top, "%s/folders", dir);
+    if (!(d = opendir(top))) return 1;
+    closedir(d);
+    snprintf(ini, sizeof ini, "%s/store.ini", dir);
+    if (!read_key(ini, "DisplayName", path + 2, sizeof path - 2)) path[2] = 0;
+    for (i = 0; i < p->count; i++) {
+        for (j = 0; j < wlen(p->sel[i].entry) && j + 1 < sizeof entry; j++) entry[j] = (char)p->sel[i].entry[j];
+        entry[j] = 0;
+        path[2 + strcspn(path + 2, "\\")] = 0;
+        if (find_folder(top, entry, path, sizeof path)) {
+            p->sel[i].path = widen(path);
+            p->sel[k++] = p->sel[i];
+        } else {
+            free(p->sel[i].entry); free(p->sel[i].store);
+        }
+    }
+    p->count = k;
+    return 1;
+}
 
 int PickFolder_GetSelCount(Picker *p, int *count)
 {
@@ -100,14 +180,14 @@ int PickFolder_GetSelFolder2(Picker *p, int index, wchar *entry, int cchEntry, w
     if (!p || index < 0 || index >= p->count) return E_INVALIDARG;
     if ((hr = wcopy(entry, cchEntry, p->sel[index].entry)) || (hr = wcopy(store, cchStore, p->sel[index].store)))
         return hr;
-    return wcopy(path, cchPath, empty);
+    return wcopy(path, cchPath, p->sel[index].path ? p->sel[index].path : empty);
 }
 
 int PickFolder_Done(Picker *p)
 {
     int i;
     if (!p) return E_INVALIDARG;
-    for (i = 0; i < p->count; i++) { free(p->sel[i].entry); free(p->sel[i].store); }
+    for (i = 0; i < p->count; i++) { free(p->sel[i].entry); free(p->sel[i].store); free(p->sel[i].path); }
     free(p->sel);
     free(p);
     return 0;

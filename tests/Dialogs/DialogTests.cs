@@ -6,7 +6,10 @@ using System.Windows.Forms;
 using ERService.Gui;
 using ERService.Gui.Internal;
 using FendeLio;
+using FendeLio.Settings;
 using FendeLio.Statuses;
+using System.Collections.Generic;
+using Redemption;
 using Xunit;
 using static Tests.Dialogs.TrayProgram;
 
@@ -71,6 +74,35 @@ namespace Tests.Dialogs
             Assert.False(saved.FindItem("Vacation").Reply);
             Assert.Equal(new[] { "Night shift", "Renamed" }, saved.GetUserItems().Select(i => i.Caption).OrderBy(c => c));
             Assert.True(tray.Addin.Heard("statuses "));
+        }
+    
+
+        [Fact]
+        public void SelectCalendars_SavesThePickedFoldersForTheProfile()
+        {
+            RDOSession session = new RDOSession();
+            session.Logon(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            RDOFolder cal = session.GetDefaultFolder(rdoDefaultFolders.olFolderCalendar);
+            RDOFolder team = cal.Folders.Add("Team " + Guid.NewGuid().ToString("N"), rdoDefaultFolders.olFolderCalendar);
+            RDOFolder gone = cal.Folders.Add("Gone " + Guid.NewGuid().ToString("N"), rdoDefaultFolders.olFolderCalendar);
+            CalendarFolderID work = new CalendarFolderID("Work", true, "\\Work\\Calendar", "W1", "S1");
+            Ui(() =>
+            {
+                App.Settings.CalendarFoldersID.Value = new List<CalendarFolderID> { work,
+                    new CalendarFolderID("Outlook", false, "", team.EntryID, team.StoreID), new CalendarFolderID("Outlook", false, "", gone.EntryID, gone.StoreID) };
+                App.CommitSettings(true);
+            });
+            gone.Delete();   // a calendar deleted in Outlook since it was chosen
+
+            FormManageStatus form = tray.Open<FormManageStatus>(ERMenuEntry.MANAGE_STATUSES_MENUITEM);
+            Ui(Field<Button>(Field<CtlManageStatusCal>(form, "msCalendar"), "btnSelectCalendars").PerformClick);
+            Click(Field<Button>(form, "btnOk"));
+            Closed(form);
+
+            List<CalendarFolderID> saved = Reloaded().CalendarFoldersID.Value;
+            Assert.Equal(new[] { "Outlook " + team.EntryID + " " + team.FolderPath, "Work W1 \\Work\\Calendar" },
+                         saved.Select(f => f.ProfileName + " " + f.EntryID + " " + f.FolderPath));
+            Assert.True(tray.Addin.Heard("calendars"));
         }
     }
 }
