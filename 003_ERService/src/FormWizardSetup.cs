@@ -350,7 +350,7 @@ namespace ERService
 			m_bSaveSettingsInProgress = false;
 
 			// создаём состояние
-			m_wd = new TWizardData(lstSchedules, (iStatusScheduleID >= 0)? iStatusScheduleID: -1,
+			m_wd = new TWizardData(lstSchedules, (iStatusScheduleID >= 0)? lstSchedules.FindIndexByID(iStatusScheduleID): -1,
 				(iStatusScheduleID >= 0)? true: bStandaloneMode, bSaveSettings);
 
 			// заполнение значений сразу

@@ -144,7 +144,7 @@ namespace Tests.Core
 
             dropped.RemoveFromStore();
             store.PurgeTemporary();
-            Assert.Null(store.GetTempUserItems());
+            Assert.Empty(store.GetTempUserItems());
             Assert.False(kept.IsInStore());
             Assert.Empty(store.GetUserItems());
             Assert.Empty(tray.Sent);

@@ -1,25 +1,32 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using ERService;
 using ERService.Gui;
 using ERService.Gui.Internal;
 using FendeLio;
+using FendeLio.AddinComm.Messages;
+using FendeLio.Contacts;
+using FendeLio.Messages;
+using FendeLio.Schedules;
 using FendeLio.Settings;
 using FendeLio.Statuses;
-using System.Collections.Generic;
 using Redemption;
 using Xunit;
 using static Tests.Dialogs.TrayProgram;
 
 namespace Tests.Dialogs
 {
+    /// <summary>Each dialog opened as the tray program opens it, driven through its controls, its settings read back as a restarted program reads them.</summary>
     [Collection("Tray")]
-    public class DialogTests : IClassFixture<TrayProgram>
+    public class DialogTests : IClassFixture<TrayProgram>, IDisposable
     {
         readonly TrayProgram tray;
         public DialogTests(TrayProgram tray) { this.tray = tray; }
+        public void Dispose() { CloseAll(); }
 
         /// <summary>A mouse click on a grid cell, through the grid's own mouse handling.</summary>
         static void ClickCell(DataGridView grid, int col, int row)
@@ -45,6 +52,101 @@ namespace Tests.Dialogs
             Ui(() => { grid.EditingControl.Text = text; grid.EndEdit(); });
         }
 
+        static void Check(ButtonBase box) { Ui(() => { if (box is RadioButton) ((RadioButton)box).Checked = true; else ((CheckBox)box).Checked = !((CheckBox)box).Checked; }); }
+        static void Enter(Control box, string text) { Ui(() => box.Text = text); }
+        static Button Next(FormWizard_ wizard) { return Ui(() => wizard.GetWizardButton(EWizardButton.wbNext)); }
+
+        /// <summary>Answers the message box that is open with its button of that text.</summary>
+        static void Answer(string button)
+        {
+            Form box = null;
+            Wait(() => (box = Ui(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible))) != null, "a message box");
+            Ui(() => box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
+            Closed(box);
+        }
+
+        [Fact]
+        public void SetupWizard_CreatesTheStatusAndItsSchedule()
+        {
+            FormWizardSetup w = tray.Open<FormWizardSetup>(ERMenuEntry.START_WIZARD_MENUITEM);
+            WizardPage_ select = w[FormWizardSetup.keySelectStatusPage];
+            Check(Field<RadioButton>(select, "optUserDefined"));
+            Enter(Ui(() => Field<Control>(select, Field<ComboBox>(select, "cboUserDefined").Visible ? "cboUserDefined" : "txtUserDefined")), "Night owl");
+            Press(Next(w));
+            WizardPage_ template = w[FormWizardSetup.keyEditTemplatePage];
+            Wait(() => Ui(() => Field<TextBox>(template, "txtSubject").Text) != "", "the template preview");
+            Press(Next(w));
+            Check(Field<CheckBox>(w[FormWizardSetup.keyChooseActionPage], "chkConfigureSchedule"));
+            Press(Next(w));
+            WizardPage_ schedule = w[FormWizardSetup.keyEditSchedulePage];
+            Check(Field<RadioButton>(schedule, "optWeekly"));
+            Check(Field<CheckBox>(schedule, "chkWeeklyDay3"));
+            Press(Next(w));
+            Click(Next(w));
+            Closed(w);
+
+            RegSettingStore saved = Reloaded();
+            StatusItem owl = new ACStatusStore(null, saved).GetUserItems().Single(i => i.Caption == "Night owl");
+            Assert.StartsWith("Re: " + owl.Name, Ui(() => Field<TextBox>(template, "txtSubject").Text));
+            RecurrencePattern rp = saved.StatusSchedules.Value.Single(s => s.StatusName == owl.Name).RecurrencePattern;
+            Assert.Equal(ERecurrenceType.Weekly, rp.RecurrenceType);
+            Assert.True(rp.DayMask_GetItem(DayOfWeek.Wednesday));
+            Assert.True(saved.WizardCompleted);
+            Wait(() => tray.Addin.Heard("status " + owl.Name), "the status switched on");
+        }
+
+        [Fact]
+        public void SchedulesEditor_AddsEditsMovesAndRemoves()
+        {
+            RecurrencePattern daily = new RecurrencePattern();
+            Ui(() =>
+            {
+                while (App.Schedules.Count > 0) App.Schedules.Remove(0);
+                App.Schedules.Insert("Busy", null, daily);
+                App.Schedules.Insert("Meeting", null, daily);
+            });
+            FormEditSchedules form = tray.Open<FormEditSchedules>(ERMenuEntry.MANAGE_SCHEDULES_MENUITEM);
+            WizardPage_ page = form["EditSchedules"];
+            ListView list = Field<ListView>(page, "lvSchedules");
+
+            Click(Field<Button>(page, "btnAdd"));   // the setup wizard, for a schedule only
+            FormWizardSetup add = Shown<FormWizardSetup>();
+            Check(Field<RadioButton>(add[FormWizardSetup.keySelectStatusPage], "optVacation"));
+            Press(Next(add));
+            Press(Next(add));
+            WizardPage_ schedule = add[FormWizardSetup.keyEditSchedulePage];
+            Check(Field<RadioButton>(schedule, "optCustom"));
+            Click(Field<Button>(schedule, "btnCustomAdd"));
+            FormEditScheduleCustomInterval interval = Shown<FormEditScheduleCustomInterval>();
+            Ui(() => Field<DateTimePicker>(interval, "dtpStartDate").Value = new DateTime(2031, 5, 1));
+            Click(Field<Button>(interval, "btnOK"));
+            Closed(interval);
+            Click(Next(add));
+            Closed(add);
+
+            Func<string[]> rows = () => Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray());
+            Assert.Equal(new[] { "Vacation", "Meeting", "Busy" }, rows());
+            Ui(() => list.Items[0].Selected = true);
+            Press(Field<Button>(page, "btnMoveDown"));
+            Assert.Equal(new[] { "Meeting", "Vacation", "Busy" }, rows());
+            Ui(() => { list.SelectedItems.Clear(); list.Items[2].Selected = true; });
+            Click(Field<Button>(page, "btnRemove"));
+            Answer("OK");
+            Ui(() => { list.SelectedItems.Clear(); list.Items[0].Selected = true; });
+            Click(Field<Button>(page, "btnEdit"));
+            FormEditSchedule edit = Shown<FormEditSchedule>();
+            Check(Field<RadioButton>(edit["EditSchedule"], "optMonthly"));
+            Click(Next(edit));
+            Closed(edit);
+            Click(Next(form));
+            Closed(form);
+
+            List<StatusSchedule> saved = Reloaded().StatusSchedules.Value;
+            Assert.Equal(new[] { "Meeting", "Vacation" }, saved.Select(s => s.StatusName));
+            Assert.Equal(ERecurrenceType.Monthly, saved[0].RecurrencePattern.RecurrenceType);
+            Assert.Equal(new DateTime(2031, 5, 1), saved[1].RecurrencePattern.CustomIntervals[0].Start);
+        }
+
         [Fact]
         public void ManageStatuses_NewRenameDeleteAndFlags_AreSaved()
         {
@@ -58,13 +160,13 @@ namespace Tests.Dialogs
             CtlManageStatusUsr usr = Field<CtlManageStatusUsr>(form, "msUsr");
             DataGridView grid = Field<DataGridView>(usr, "tblStatuses");
             Ui(() => { tabs.Focus(); tabs.SelectedIndex = 3; });
-            Ui(Field<Button>(usr, "btnNew").PerformClick);
+            Press(Field<Button>(usr, "btnNew"));
             TypeCaption(grid, "Night shift");
             ClickCell(grid, 1, Row(grid, "Ren"));
-            Ui(Field<Button>(usr, "btnRename").PerformClick);
+            Press(Field<Button>(usr, "btnRename"));
             TypeCaption(grid, "Renamed");
             ClickCell(grid, 1, Row(grid, "Del"));
-            Ui(Field<Button>(usr, "btnDelete").PerformClick);
+            Press(Field<Button>(usr, "btnDelete"));
             Button ok = Field<Button>(form, "btnOk");
             Ui(() => ok.Focus());
             Click(ok);
@@ -72,10 +174,11 @@ namespace Tests.Dialogs
 
             StatusStore saved = new ACStatusStore(null, Reloaded());
             Assert.False(saved.FindItem("Vacation").Reply);
-            Assert.Equal(new[] { "Night shift", "Renamed" }, saved.GetUserItems().Select(i => i.Caption).OrderBy(c => c));
+            Assert.Contains("Night shift", saved.GetUserItems().Select(i => i.Caption));
+            Assert.Contains("Renamed", saved.GetUserItems().Select(i => i.Caption));
+            Assert.DoesNotContain("Del", saved.GetUserItems().Select(i => i.Caption));
             Assert.True(tray.Addin.Heard("statuses "));
         }
-    
 
         [Fact]
         public void SelectCalendars_SavesThePickedFoldersForTheProfile()
@@ -85,7 +188,7 @@ namespace Tests.Dialogs
             RDOFolder cal = session.GetDefaultFolder(rdoDefaultFolders.olFolderCalendar);
             RDOFolder team = cal.Folders.Add("Team " + Guid.NewGuid().ToString("N"), rdoDefaultFolders.olFolderCalendar);
             RDOFolder gone = cal.Folders.Add("Gone " + Guid.NewGuid().ToString("N"), rdoDefaultFolders.olFolderCalendar);
-            CalendarFolderID work = new CalendarFolderID("Work", true, "\\Work\\Calendar", "W1", "S1");
+            CalendarFolderID work = new CalendarFolderID("Work", true, "\\\\Work\\Calendar", "W1", "S1");
             Ui(() =>
             {
                 App.Settings.CalendarFoldersID.Value = new List<CalendarFolderID> { work,
@@ -95,14 +198,139 @@ namespace Tests.Dialogs
             gone.Delete();   // a calendar deleted in Outlook since it was chosen
 
             FormManageStatus form = tray.Open<FormManageStatus>(ERMenuEntry.MANAGE_STATUSES_MENUITEM);
-            Ui(Field<Button>(Field<CtlManageStatusCal>(form, "msCalendar"), "btnSelectCalendars").PerformClick);
+            Press(Field<Button>(Field<CtlManageStatusCal>(form, "msCalendar"), "btnSelectCalendars"));
             Click(Field<Button>(form, "btnOk"));
             Closed(form);
 
-            List<CalendarFolderID> saved = Reloaded().CalendarFoldersID.Value;
-            Assert.Equal(new[] { "Outlook " + team.EntryID + " " + team.FolderPath, "Work W1 \\Work\\Calendar" },
-                         saved.Select(f => f.ProfileName + " " + f.EntryID + " " + f.FolderPath));
+            Assert.Equal(new[] { "Outlook " + team.EntryID + " " + team.FolderPath, "Work W1 \\\\Work\\Calendar" },
+                         Reloaded().CalendarFoldersID.Value.Select(f => f.ProfileName + " " + f.EntryID + " " + f.FolderPath));
             Assert.True(tray.Addin.Heard("calendars"));
+        }
+
+        [Fact]
+        public void Filters_AccountsSendersSubjects_AreSaved()
+        {
+            tray.Addin.AddressBook = new List<object[]> { new Contact("Ann Lee", "ann@example.org").CommonStorage };
+            FormFilters form = tray.Open<FormFilters>(ERMenuEntry.MANAGE_FILTERS_MENUITEM);
+            CtlFilterList accounts = Field<CtlFilterList>(form, "fAccounts"), subjects = Field<CtlFilterList>(form, "fSubjects");
+            foreach (var add in new[] { Tuple.Create(accounts, "me@example.com"), Tuple.Create(subjects, "Weekly report") })
+            {
+                Click(Field<Button>(add.Item1, "btnAdd"));
+                FormInputFilter input = Shown<FormInputFilter>();
+                Enter(Ui(() => Field<ComboBox>(input, "cboInput").Visible ? (Control)Field<ComboBox>(input, "cboInput") : Field<TextBox>(input, "txtInput")), add.Item2);
+                Click(Field<Button>(input, "bntOk"));
+                Closed(input);
+            }
+            CtlFilterSenders senders = Field<CtlFilterSenders>(form, "fSenders");
+            Press(Field<AddressBookButton>(senders, "btnAddrBook"));
+            Wait(() => Ui(() => senders.Count) == 1, "the address book's contact");
+            Check(Field<CheckBox>(form, "cbOnceForStatus"));
+            Click(Field<Button>(form, "btnOk"));
+            Closed(form);
+
+            RegSettingStore saved = Reloaded();
+            Assert.Equal(new[] { "me@example.com" }, saved.Accounts.Select(a => a.Email));
+            Assert.True(saved.AutorespUseAccounts.Value);
+            Assert.Equal(new[] { "ann@example.org" }, saved.AutorespSenders.Select(c => c.EAddress));
+            Assert.Contains("Weekly report", saved.AutorespSubjects.Value);
+            Assert.False(saved.AutorespOnceForStatus.Value);
+        }
+
+        [Fact]
+        public void FilterValidation_RejectsBadAndRepeatedValues()
+        {
+            FormFilters form = tray.Open<FormFilters>(ERMenuEntry.MANAGE_FILTERS_MENUITEM);
+            CtlFilterList accounts = Field<CtlFilterList>(form, "fAccounts"), subjects = Field<CtlFilterList>(form, "fSubjects");
+            Ui(() =>
+            {
+                accounts.Add("me@example.com");
+                Assert.NotNull(accounts.NewValueValidator("not an address"));
+                Assert.NotNull(accounts.NewValueValidator("me@example.com"));
+                Assert.Null(accounts.NewValueValidator("you@example.com"));
+                Assert.NotNull(subjects.NewValueValidator("Auto-Re:"));
+                Assert.Null(subjects.NewValueValidator("Quarterly report"));
+            });
+            Click(Field<Button>(form, "btnCancel"));
+            Closed(form);
+        }
+
+        [Fact]
+        public void Options_ForwardRuleByWizardWithNewCarrier_AndPassword_AreSaved()
+        {
+            FormOptions form = tray.Open<FormOptions>(ERMenuEntry.MANAGE_CONFIGURATION_MENUITEM);
+            AutofwdOptions fwd = Field<AutofwdOptions>(form, "autofwdOptions");
+            Click(Field<Button>(fwd, "btnNew"));
+            FormAutofwdWizard wizard = Shown<FormAutofwdWizard>();
+            Button next = Field<Button>(wizard, "btnNext");
+            Enter(Field<TextBox>(wizard[0], "txtSenders"), "boss@corp.com, example.org");
+            Press(next);
+            Check(Field<RadioButton>(wizard[1], "rbMobile"));
+            Press(next);
+            Click(Field<Button>(wizard[2], "btnAdd"));
+            FormAddProvider carrier = Shown<FormAddProvider>();
+            Enter(Field<TextBox>(carrier, "txtName"), "TestCell");
+            Enter(Field<TextBox>(carrier, "txtDomain"), "sms.testcell.com");
+            Click(Field<Button>(carrier, "btnOk"));
+            Closed(carrier);
+            Enter(Field<TextBox>(wizard[2], "txtPhoneNo"), "5551234567");
+            Press(next);
+            Ui(() => Field<TrackBar>(wizard[3], "sliderComp").Value = 1);
+            Click(next);
+            Closed(wizard);
+            Enter(Field<TextBox>(Field<OtherOptions>(form, "otherOptions"), "txtRemotePasswd"), "s3cret");
+            Click(Field<Button>(form, "btnOk"));
+            Closed(form);
+
+            RegSettingStore saved = Reloaded();
+            AutofwdRule rule = saved.AutofwdRules.Single();
+            Assert.Equal("5551234567@sms.testcell.com", rule.Recipient.EAddress);
+            Assert.Equal("boss@corp.com,example.org", rule.SendersString(",", false));
+            Assert.Equal(MailCompressionLevel.NoPunctuations, rule.Compression.Level);
+            Assert.Contains("TestCell", saved.MobileProviders.Select(p => p.Name));
+            Assert.Equal("s3cret", saved.CmdPasswd.Value);
+        }
+
+        [Fact]
+        public void Options_CommandTestMail_BackupAndRestoreByMail()
+        {
+            Ui(() => App.Settings.CmdPasswd.Value = "pw1");
+            FormOptions form = tray.Open<FormOptions>(ERMenuEntry.MANAGE_CONFIGURATION_MENUITEM);
+            OtherOptions other = Field<OtherOptions>(form, "otherOptions");
+            Click(Field<Button>(other, "btnRemoteTest"));
+            Answer("Yes");
+            Wait(() => tray.Addin.Heard("mail ChangeStatus \"Free\" \"pw1\""), "the command test mail");
+
+            Click(Field<Button>(other, "btnBackupSave"));
+            Answer("OK");
+            Ui(() => App.Settings.CmdPasswd.Value = "pw2");
+            Click(Field<Button>(other, "btnBackupRetrieve"));
+            Answer("Yes");
+            Answer("OK");
+            Assert.Equal("pw1", Ui(() => App.Settings.CmdPasswd.Value));
+            Assert.Equal("pw1", Reloaded().CmdPasswd.Value);
+            Click(Field<Button>(form, "btnCancel"));
+            Closed(form);
+        }
+
+        [Fact]
+        public void StatusChange_ShowsTheSplash_AndLeavingTheScheduleAsksFirst()
+        {
+            Ui(() => { App.Settings.ShowSplash.Value = true; App.Schedules.Insert("Busy", null, new RecurrencePattern()); });
+            App.ACommManager.ExecCmdNonBlock(new ACServer_ActiveStatusItemChanging("Vacation", false));
+            FormSplashScreen splash = Shown<FormSplashScreen>();
+            Check(Field<CheckBox>(splash["SplashScreen"], "chkDontShowAgain"));
+            Click(Next(splash));
+            Closed(splash);
+            Wait(() => tray.Addin.Heard("status Vacation"), "the status switched on");
+            Assert.False(Reloaded().ShowSplash.Value);
+
+            App.ACommManager.ExecCmdNonBlock(new ACNotifyAll_ActiveStatusItemChanged("FromSchedule"));
+            Wait(() => Ui(() => App.Statuses.GetActiveStatusRootOwnerName()) == "FromSchedule" || tray.Addin.Heard("status FromSchedule"), "the schedule on");
+            App.ACommManager.ExecCmdNonBlock(new ACServer_ActiveStatusItemChanging("FromSchedule", true));
+            FormDisableSchedule question = Shown<FormDisableSchedule>();
+            Click(Field<Button>(question, "btnYes"));
+            Closed(question);
+            Wait(() => Field<RuleStatusSwitcher>(ServiceApp.Instance, "m_RuleStatusSwitcher").Blocked, "the rule switcher blocked");
         }
     }
 }

@@ -88,10 +88,23 @@ namespace Tests.Dialogs
             return Shown<T>();
         }
 
-        public static void Closed(Form form) { Wait(() => !Ui(() => form.Visible), form.Name + " closed"); }
+        /// <summary>Waits until the form is closed and, if it was shown modally, its ShowDialog has returned.</summary>
+        public static void Closed(Form form) { Wait(() => !Ui(() => form.Visible || form.Modal), form.Name + " closed"); }
 
         /// <summary>Clicks the button, on the UI thread; the click's own modal dialogs are waited for by the caller.</summary>
-        public static void Click(Button button) { STAInvoker.Instance.BeginInvoke(new STAInvoker.SimpleDelegate(button.PerformClick)); }
+        public static void Click(Button button) { STAInvoker.Instance.BeginInvoke(new STAInvoker.SimpleDelegate(() => Press(button))); }
+
+        /// <summary>Clicks the button and waits for its handlers.</summary>
+        public static void Press(Button button)
+        {
+            Ui(() => typeof(Button).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty }));
+        }
+
+        /// <summary>Closes the dialogs a test left open, the newest first.</summary>
+        public static void CloseAll()
+        {
+            Ui(() => { foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList()) if (f.Visible) f.Close(); });
+        }
 
         public static T Field<T>(object o, string name)
         {
@@ -109,7 +122,7 @@ namespace Tests.Dialogs
 
         public void Dispose()
         {
-            Ui(() => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close(); });
+            CloseAll();
             Ui(() => App.Terminate());
             Ui(() =>
             {

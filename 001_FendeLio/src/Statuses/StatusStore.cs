@@ -325,12 +325,12 @@ namespace FendeLio.Statuses
             return FindByName(nameOrCaption) ?? items.Find(i => i.Caption == nameOrCaption);
         }
 
-        /// <summary>As FindItem; with includeVirtual a virtual root name gives its VirtualStatusItem.</summary>
+        /// <summary>As FindItem, temporary statuses too (the wizard's template page shows theirs); with includeVirtual a virtual root name gives its VirtualStatusItem.</summary>
         public StatusItem FindItem(string name, bool includeVirtual)
         {
             if (includeVirtual && IsVirtualName(name))
                 return Array.Find(GetVirtualItems(), v => v.Name == name);
-            return FindItem(name);
+            return FindItem(name) ?? FindRootItem(name, true);
         }
 
         /// <summary>As FindItem, ignoring case (names typed in command mails).</summary>

@@ -144,7 +144,6 @@ namespace ERService.Gui
             // 
             // btnHelp
             // 
-            this.btnHelp.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             resources.ApplyResources(this.btnHelp, "btnHelp");
             this.btnHelp.Name = "btnHelp";
             this.btnHelp.UseVisualStyleBackColor = true;
