@@ -65,6 +65,43 @@ namespace Tests.Dialogs
             Closed(box);
         }
 
+        /// <summary>Every control shown lies inside its parent and every button has a caption: the dialog shows laid out and readable.</summary>
+        static void AssertLaidOut(Control parent)
+        {
+            Ui(() =>
+            {
+                foreach (Control c in parent.Controls.Cast<Control>().Where(c => c.Visible))
+                {
+                    Rectangle room = parent.ClientRectangle;
+                    room.Inflate(2, 2);
+                    Assert.True(room.Contains(c.Bounds), c.Name + " " + c.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
+                    Assert.True(!(c is Button) || c.Text.Trim() != "" || ((Button)c).Image != null, c.Name + " of " + parent.Name + " has no caption");
+                    if (c is ContainerControl || c is Panel || c is GroupBox || c is TabControl)
+                        AssertLaidOut(c);
+                }
+            });
+        }
+
+        [Fact]
+        public void DebugWindow_ShowsEveryDialogLaidOut()
+        {
+            FormDebug debug = tray.Open<FormDebug>(ERMenuEntry.TEST_MENUITEM);
+            ComboBox forms = Field<ComboBox>(debug, "cboForm");
+            foreach (string name in Ui(() => forms.Items.Cast<string>().ToList()).Where(n => n != "FormSplashScreen"))
+            {
+                Ui(() => forms.SelectedItem = name);
+                Click(Field<Button>(debug, "btnShowForm"));
+                Form shown = null;
+                Wait(() => (shown = Ui(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != debug && !(f is FendeLio.Gui.FormProgress)))) != null
+                           || (name == "FormProgress" && Ui(() => FendeLio.Gui.FormProgress.Instance.Visible)), name);
+                shown = shown ?? FendeLio.Gui.FormProgress.Instance;
+                AssertLaidOut(shown);
+                Button cancel = Ui(() => (shown.CancelButton as Button) ?? shown.Controls.Find("btnCancel", true).FirstOrDefault() as Button);
+                if (cancel != null) Click(cancel); else Ui(shown.Close);
+                Closed(shown);
+            }
+        }
+
         [Fact]
         public void SetupWizard_CreatesTheStatusAndItsSchedule()
         {
@@ -75,13 +112,16 @@ namespace Tests.Dialogs
             Press(Next(w));
             WizardPage_ template = w[FormWizardSetup.keyEditTemplatePage];
             Wait(() => Ui(() => Field<TextBox>(template, "txtSubject").Text) != "", "the template preview");
+            AssertLaidOut(w);
             Press(Next(w));
             Check(Field<CheckBox>(w[FormWizardSetup.keyChooseActionPage], "chkConfigureSchedule"));
             Press(Next(w));
             WizardPage_ schedule = w[FormWizardSetup.keyEditSchedulePage];
             Check(Field<RadioButton>(schedule, "optWeekly"));
             Check(Field<CheckBox>(schedule, "chkWeeklyDay3"));
+            AssertLaidOut(w);
             Press(Next(w));
+            AssertLaidOut(w);
             Click(Next(w));
             Closed(w);
 
@@ -257,6 +297,7 @@ namespace Tests.Dialogs
         [Fact]
         public void Options_ForwardRuleByWizardWithNewCarrier_AndPassword_AreSaved()
         {
+            Ui(() => App.Settings.AutofwdRules.Clear());
             FormOptions form = tray.Open<FormOptions>(ERMenuEntry.MANAGE_CONFIGURATION_MENUITEM);
             AutofwdOptions fwd = Field<AutofwdOptions>(form, "autofwdOptions");
             Click(Field<Button>(fwd, "btnNew"));
@@ -318,6 +359,7 @@ namespace Tests.Dialogs
             Ui(() => { App.Settings.ShowSplash.Value = true; App.Schedules.Insert("Busy", null, new RecurrencePattern()); });
             App.ACommManager.ExecCmdNonBlock(new ACServer_ActiveStatusItemChanging("Vacation", false));
             FormSplashScreen splash = Shown<FormSplashScreen>();
+            AssertLaidOut(splash);
             Check(Field<CheckBox>(splash["SplashScreen"], "chkDontShowAgain"));
             Click(Next(splash));
             Closed(splash);
@@ -331,6 +373,118 @@ namespace Tests.Dialogs
             Click(Field<Button>(question, "btnYes"));
             Closed(question);
             Wait(() => Field<RuleStatusSwitcher>(ServiceApp.Instance, "m_RuleStatusSwitcher").Blocked, "the rule switcher blocked");
+        }
+
+        [Fact]
+        public void WizardAtStatusChange_ScheduleSwitchedOffBeforeFinish_IsNotKept()
+        {
+            int before = Ui(() => { App.Settings.ShowWizardAtStatusChanging.Value = true; return App.Schedules.Count; });
+            App.ACommManager.ExecCmdNonBlock(new ACServer_ActiveStatusItemChanging("Tentative", false));
+            FormWizardSetup w = Shown<FormWizardSetup>();
+            Assert.True(Ui(() => Field<RadioButton>(w[FormWizardSetup.keySelectStatusPage], "optTentative").Checked));
+            Press(Next(w));
+            Press(Next(w));
+            WizardPage_ action = w[FormWizardSetup.keyChooseActionPage];
+            Check(Field<CheckBox>(action, "chkConfigureSchedule"));
+            Press(Next(w));
+            Press(Next(w));   // the schedules page: the new schedule is listed
+            Assert.Equal(before + 1, Ui(() => Field<ListView>(w[FormWizardSetup.keyEditSchedulesPage], "lvSchedules").Items.Count));
+            Button back = Ui(() => w.GetWizardButton(EWizardButton.wbBack));
+            Press(back);
+            Press(back);
+            Check(Field<CheckBox>(action, "chkConfigureSchedule"));
+            Check(Field<CheckBox>(action, "chkManualEnable"));
+            Click(Next(w));
+            Closed(w);
+
+            Assert.Equal(before, Ui(() => App.Schedules.Count));
+            Assert.Equal(before, Reloaded().StatusSchedules.Value.Count);
+            Assert.False(Reloaded().ShowWizardAtStatusChanging.Value);
+            Assert.False(tray.Addin.Heard("status Tentative"));
+        }
+
+        [Fact]
+        public void ScheduleEditor_RejectsBadRecurrences_AndStartsOnTheFirstOccurrence()
+        {
+            Ui(() => { while (App.Schedules.Count > 0) App.Schedules.Remove(0); App.Schedules.Insert("Busy", null, new RecurrencePattern()); });
+            FormEditSchedules list = tray.Open<FormEditSchedules>(ERMenuEntry.MANAGE_SCHEDULES_MENUITEM);
+            WizardPage_ page = list["EditSchedules"];
+            Ui(() => Field<ListView>(page, "lvSchedules").Items[0].Selected = true);
+            Click(Field<Button>(page, "btnEdit"));
+            FormEditSchedule edit = Shown<FormEditSchedule>();
+            WizardPage_ rp = edit["EditSchedule"];
+            Check(Field<RadioButton>(rp, "optWeekly"));
+            for (int i = 0; i < 7; i++)
+                Ui(() => Field<CheckBox>(rp, "chkWeeklyDay" + i).Checked = false);
+            Click(Next(edit));
+            Answer("OK");   // no day: not a valid recurrence
+            Ui(() => Field<CheckBox>(rp, "chkWeeklyDay1").Checked = true);   // Monday
+            Enter(Field<TextBox>(rp, "txtWeeklyInterval"), "two");
+            Click(Next(edit));
+            Answer("OK");   // not a number
+            Enter(Field<TextBox>(rp, "txtWeeklyInterval"), "2");
+            Ui(() => Field<DateTimePicker>(rp, "dtpStartDate").Value = new DateTime(2031, 1, 1));   // a Wednesday
+            Click(Next(edit));
+            Closed(edit);
+            Click(Next(list));
+            Closed(list);
+
+            RecurrencePattern saved = Reloaded().StatusSchedules.Value.Single().RecurrencePattern;
+            Assert.Equal(ERecurrenceType.Weekly, saved.RecurrenceType);
+            Assert.Equal(2, saved.Interval_Weekly);
+            Assert.Equal(new DateTime(2031, 1, 13), saved.StartDate);   // the Monday of the second week from the start's
+        }
+
+        [Fact]
+        public void Options_EditedRuleTakesTheSlidersCompression_RemovedRuleGoes()
+        {
+            Ui(() =>
+            {
+                App.Settings.AutofwdRules.Clear();
+                foreach (string to in new[] { "a@example.com", "b@example.com" })
+                {
+                    AutofwdRule r = new AutofwdRule(new Contact[0], new Contact(to));
+                    r.AnySender = true;
+                    r.Compression = MailCompression.ConvertFrom(MailCompressionLevel.NoVowels);
+                    App.Settings.AutofwdRules.Add(r);
+                }
+            });
+            FormOptions form = tray.Open<FormOptions>(ERMenuEntry.MANAGE_CONFIGURATION_MENUITEM);
+            AutofwdOptions fwd = Field<AutofwdOptions>(form, "autofwdOptions");
+            DataGridView rules = Field<DataGridView>(fwd, "tblRules");
+            Ui(() => { rules.ClearSelection(); rules.Rows[0].Selected = true; });
+            Click(Field<Button>(fwd, "btnEdit"));
+            FormAutofwdWizard wizard = Shown<FormAutofwdWizard>();
+            Button next = Field<Button>(wizard, "btnNext");
+            Press(next);
+            Press(next);
+            TrackBar slider = Field<TrackBar>(wizard[3], "sliderComp");
+            Assert.Equal(0, Ui(() => slider.Value));   // "Remove vowels"
+            Ui(() => slider.Value = 2);                 // "Remove extra spaces"
+            Click(next);
+            Closed(wizard);
+            Ui(() => { rules.ClearSelection(); rules.Rows[1].Selected = true; });
+            Press(Field<Button>(fwd, "btnRemove"));
+            Click(Field<Button>(form, "btnOk"));
+            Closed(form);
+
+            AutofwdRule rule = Reloaded().AutofwdRules.Single();
+            Assert.Equal("a@example.com", rule.Recipient.EAddress);
+            Assert.Equal(MailCompressionLevel.NoExtraSpace, rule.Compression.Level);
+        }
+
+        [Fact]
+        public void OutlookProfileName_ComesFromTheAddin_AndIsEmptyWithoutOne()
+        {
+            Assert.Equal("Outlook", Ui(() => ServiceApp.Instance.GetOutlookProfileName()));
+            tray.Disconnect();
+            try
+            {
+                var asked = System.Threading.Tasks.Task.Run(() => Ui(() => ServiceApp.Instance.GetOutlookProfileName()));
+                Assert.True(asked.Wait(20000), "GetOutlookProfileName still waits");
+                Assert.Equal("", asked.Result);
+            }
+            finally { tray.Connect(); }
         }
     }
 }
