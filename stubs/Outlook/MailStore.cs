@@ -859,7 +859,7 @@ namespace MailStoreStandIn
 
         /// <summary>Puts a new mail from outside into the Inbox, with the transport headers a mail
         /// server would give it (extra header lines, "Name: value", go first and win).</summary>
-        public Message Deliver(string from, string subject, string body, string headers)
+        public Message Deliver(string from, string subject, string body, string headers, string[] attachments)
         {
             string name, addr;
             Arg.SplitAddress(from, out name, out addr);
@@ -891,6 +891,7 @@ namespace MailStoreStandIn
             m.SetProp(0x0076001E, UserAddress);                                 // PR_RECEIVED_BY_EMAIL_ADDRESS
             m.SetProp(0x0040001E, UserName);                                    // PR_RECEIVED_BY_NAME
             m.SetProp(0x003F0102, AddressEntryId(UserName, UserAddress));      // PR_RECEIVED_BY_ENTRYID
+            foreach (string f in attachments ?? new string[0]) m.Atts.Add(new Attach { FileName = Path.GetFileName(f), Data = File.ReadAllBytes(f) });
             Save(m);
             return m;
         }

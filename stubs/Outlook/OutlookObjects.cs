@@ -73,10 +73,10 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>A new mail from outside (from: "Name &lt;address&gt;" or an address) into the Inbox;
         /// headers: extra transport header lines ("Auto-Submitted: auto-replied"). Raises ItemAdd,
-        /// NewMailEx and RDOSession.OnNewMail. Returns its EntryID.</summary>
-        public string DeliverMail(string from, string subject, string body, string headers = null)
+        /// NewMailEx and RDOSession.OnNewMail; attachments: files attached by value. Returns its EntryID.</summary>
+        public string DeliverMail(string from, string subject, string body, string headers = null, params string[] attachments)
         {
-            string id = store.Deliver(from, subject, body, headers).EntryId;
+            string id = store.Deliver(from, subject, body, headers, attachments).EntryId;
             events11.Raise("NewMailEx", id);
             Hub.NewMail(id);
             return id;

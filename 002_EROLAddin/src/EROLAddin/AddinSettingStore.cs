@@ -82,6 +82,7 @@ namespace EROLAddin
 			this.BarPosition.InitValue(reg.GetInt ("BarPosition"));
 			this.BarRowIndex.InitValue(reg.GetInt ("BarRowIndex"));
 			this.BarTop.InitValue(reg.GetInt      ("BarTop"));
+			this.Enabled.InitValue(reg.GetBool    ("Enabled"));
 			this.FolderID.InitValue(reg.GetString ("FolderID"));
 			this.StoreID.InitValue(reg.GetString  ("StoreID"));
             this.CalendarFoldersID.InitValue(RegRead_CalendarFoldersID(reg.CurrentKey));

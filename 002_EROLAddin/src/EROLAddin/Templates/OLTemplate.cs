@@ -123,7 +123,7 @@ namespace EROLAddin.Templates
 							}
 							catch
 							{
-								log.WarnFormat("Invalid format of the BillingInformation field for the template \"{0}\". Assuming default version ({1}).", info != null ? info : "UNKNOWN_NAME" );
+								log.WarnFormat("Invalid format of the BillingInformation field for the template \"{0}\". Assuming default version.", info != null ? info : "UNKNOWN_NAME" );
 							}
 						}
 					}
