@@ -126,6 +126,7 @@ namespace Tests.Mail
             public void Dispose()
             {
                 if (!process.HasExited) { process.Kill(); process.WaitForExit(); }
+                process.Close();
             }
 
             /// <summary>MailPeer.exe beside Tests.dll: an entry point that calls MailPeer.Main (its config: the tray program's).</summary>

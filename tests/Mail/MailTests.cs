@@ -31,8 +31,9 @@ namespace Tests.Mail
             Assert.Empty(rig.Sent());
             rig.Tray.Call("Status", "Meeting");
             rig.Deliver("Ann Lee <ann@x.org>", "Hello again");
-            Assert.StartsWith("To: ann@x.org\nSubject: Auto-Re: Hello again\n", Assert.Single(rig.Sent()));
-            Assert.Contains("I am in a meeting", rig.Tray.Call("Template", "Meeting"));
+            reply = Assert.Single(rig.Sent());
+            Assert.StartsWith("To: ann@x.org\nSubject: Auto-Re: Hello again\n", reply);
+            Assert.Contains("\n\nHello Ann Lee,\n\nI am in a meeting and will answer your message afterwards.\n", reply);
         }
 
         [Fact]
