@@ -175,6 +175,9 @@ namespace ERService
             UInt32 len = 0;
             int ret = 0;
 
+            if (Environment.OSVersion.Platform == PlatformID.Unix) // Mono has no advapi32: its own registry is read
+                return GetRegistryString(Registry.LocalMachine, "SOFTWARE\\Skype\\Phone", "SkypePath");
+
             try
             {
                 // On 64-bit Windows the 32-bit registry view is requested explicitly, because that
@@ -254,6 +257,13 @@ namespace ERService
 
             IntPtr hKey = IntPtr.Zero;
 
+            if (Environment.OSVersion.Platform == PlatformID.Unix) // Mono has no advapi32: its own registry is read
+            {
+                sClassID = GetRegistryString(Registry.ClassesRoot, "Skype4COM.Application\\CLSID", "");
+                sPath = GetRegistryString(Registry.ClassesRoot, "CLSID\\" + sClassID + "\\InprocServer32", "");
+                return sPath != "" ? sPath : GetRegistryString(Registry.ClassesRoot, "CLSID\\" + sClassID + "\\LocalServer32", "");
+            }
+
             try
             {
                 result = RegOpenKeyEx(HKEY_CLASSES_ROOT, "Skype4COM.Application\\CLSID", 0, (int)RegSAM.QueryValue, out hKey);
@@ -322,6 +332,11 @@ namespace ERService
 
 
             return sPath;
+        }
+        private static string GetRegistryString(RegistryKey root, string sKey, string sValue)
+        {
+            using (RegistryKey key = root.OpenSubKey(sKey))
+                return (key == null ? null : key.GetValue(sValue) as string) ?? "";
         }
         static public bool IsSkypeRunning()
         {

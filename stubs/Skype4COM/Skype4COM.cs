@@ -5,9 +5,13 @@
 // without the "ols" prefix); an optional second line is the user's answer to an attach request
 // (Success, PendingAuthorization or Refused; default Success). The file may change at any time:
 // it is read once a second and the events are raised when what it says changes.
+// Like a COM class, SkypeClass is created only when it is registered: HKCR\CLSID\{CLSID}\InprocServer32
+// (or LocalServer32) names an existing file (README: the stand-in's registry setup).
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Win32;
 
 namespace SKYPE4COMLib
 {
@@ -64,9 +68,20 @@ namespace SKYPE4COMLib
             remove { onlineStatusEvent -= value; }
         }
 
+        /// <summary>The class id under which the stand-in is registered (ProgID Skype4COM.Application).</summary>
+        public const string CLSID = "{9E135F41-6138-49B8-97B0-A2DF66DD2771}";
+
         public SkypeClass()
         {
+            if (!IsRegistered("InprocServer32") && !IsRegistered("LocalServer32"))
+                throw new COMException("Class not registered", unchecked((int)0x80040154)); // REGDB_E_CLASSNOTREG
             watcher = new Timer(delegate { Poll(); }, null, 1000, 1000);
+        }
+
+        private static bool IsRegistered(string server)
+        {
+            string file = Registry.GetValue(@"HKEY_CLASSES_ROOT\CLSID\" + CLSID + @"\" + server, "", null) as string;
+            return !string.IsNullOrEmpty(file) && File.Exists(file);
         }
 
         public static string StateFile

@@ -109,7 +109,7 @@ namespace Tests.Comm
             public void CH_Connected() { Say("CH_Connected"); }
             public void CH_ServerDisconnects() { Say("CH_ServerDisconnects"); }
             public void CH_Disconnected() { Say("CH_Disconnected"); }
-            public void CH_ActiveStatusItemChanged(string name, string owner, string root, string label, string tip) { Say("CH_ActiveStatusItemChanged " + name); }
+            public void CH_ActiveStatusItemChanged(string name, string owner, string root, string label, string tip) { Say("CH_ActiveStatusItemChanged " + name + (string.IsNullOrEmpty(label) ? "" : " (" + label + ")")); }
             public void CH_MenuItemClicked(int entry, object value) { }
             public void CH_TemplateModified(string name, object[] template) { }
             public void CH_SettingsChanged(IList<int> ids, IList<object> storage) { }
