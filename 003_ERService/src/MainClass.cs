@@ -90,6 +90,7 @@ namespace ERService
                 if (parentProcess != null)
                 {
                     parentProcess.WaitForExit();
+                    while (!parentProcess.HasExited) Thread.Sleep(100); // Mono returns at once for a process that is not our child
                 }
                 // The flag is cleared so the switch below sees only the kill bits.
                 sa &= ~CommandLineArgument.RestartedFrom;
@@ -124,9 +125,8 @@ namespace ERService
 
             log = new ERLogger(typeof(MainClass));
             log.DebugFormat("{0} on {1} is starting ...", ERUtils.AppNameAndVersion(), Environment.OSVersion.ToString());
-            // Runs before the mode is chosen, so killer mode is also refused while another live
-            // instance is running.
-            if (CheckForAnotherERServiceInstance() == -1)
+            // Killer mode is not refused: the instances it is asked to end are the ones found here.
+            if (sa == CommandLineArgument.None && CheckForAnotherERServiceInstance() == -1)
             {
                 return -3;
             }
@@ -233,7 +233,7 @@ namespace ERService
             }
             catch (UnrecoverableFailureException ex)
             {
-                log.Log(ex.Level, ex);
+                log.Log(ex.Level, ex.Message, ex);
                 return -1;
             }
             catch (Exception ex)
