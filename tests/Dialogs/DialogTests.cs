@@ -196,6 +196,9 @@ namespace Tests.Dialogs
             DataGridView std = Field<DataGridView>(Field<CtlManageStatusStd>(form, "msStd"), "tblStatuses");
             Ui(() => { tabs.Focus(); tabs.SelectedIndex = 2; });
             ClickCell(std, 2, Row(std, "Vacation"));   // its auto-reply box
+            Click(Field<Button>(Field<CtlManageStatusStd>(form, "msStd"), "btnReset"));
+            Answer("Yes");
+            Wait(() => tray.Addin.Heard("reset templates"), "the standard templates reset");
 
             CtlManageStatusUsr usr = Field<CtlManageStatusUsr>(form, "msUsr");
             DataGridView grid = Field<DataGridView>(usr, "tblStatuses");
