@@ -46,7 +46,7 @@ static wchar *widen(const char *s)
     return w;
 }
 
-/* The value of "key=" in a file of such lines, or 0. */
+/* Puts the value of "key=" in a file of such lines into value; 0 when the file has none. */
 static int read_key(const char *file, const char *key, char *value, size_t cap)
 {
     char line[1024];
