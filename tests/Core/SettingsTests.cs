@@ -29,7 +29,7 @@ namespace Tests.Core
             MoveKey(Backup, RegSettingStore.BasePath);
         }
 
-        static void MoveKey(string from, string to)
+        internal static void MoveKey(string from, string to)
         {
             using (RegistryKey src = Registry.CurrentUser.OpenSubKey(from))
             {

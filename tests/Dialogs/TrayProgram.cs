@@ -29,7 +29,7 @@ namespace Tests.Dialogs
 
         public TrayProgram()
         {
-            MoveKey(Key, Aside);
+            Core.SettingsTests.MoveKey(Key, Aside);
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(RegSettingStore.BasePath))
             {
                 k.SetValue("ShowSplash", 0);
@@ -133,28 +133,7 @@ namespace Tests.Dialogs
             });
             ui.Join(10000);
             Registry.CurrentUser.DeleteSubKeyTree(Key, false);
-            MoveKey(Aside, Key);
-        }
-
-        static void MoveKey(string from, string to)
-        {
-            using (RegistryKey src = Registry.CurrentUser.OpenSubKey(from))
-            {
-                if (src == null) return;
-                using (RegistryKey dst = Registry.CurrentUser.CreateSubKey(to))
-                    CopyKey(src, dst);
-            }
-            Registry.CurrentUser.DeleteSubKeyTree(from);
-        }
-
-        static void CopyKey(RegistryKey src, RegistryKey dst)
-        {
-            foreach (string name in src.GetValueNames())
-                dst.SetValue(name, src.GetValue(name), src.GetValueKind(name));
-            foreach (string name in src.GetSubKeyNames())
-                using (RegistryKey s = src.OpenSubKey(name))
-                using (RegistryKey d = dst.CreateSubKey(name))
-                    CopyKey(s, d);
+            Core.SettingsTests.MoveKey(Aside, Key);
         }
     }
 
