@@ -20,18 +20,24 @@ namespace Tests.Mail
         public readonly string Home = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         public readonly Peer Tray, Addin;
 
-        public MailRig()
+        public MailRig() : this(true) { }
+
+        /// <summary>withTray false: Outlook with the add-in alone, which launches ERService.exe itself.</summary>
+        internal MailRig(bool withTray)
         {
             // the settings of a user who has turned replies on and set a command password
             string settings = Path.Combine(Home, ".mono", "registry", "CurrentUser", "software", "bravebex", "emailresponder", "settings");
             Directory.CreateDirectory(settings);
             File.WriteAllText(Path.Combine(settings, "values.xml"),
                 "<values><value name=\"Enabled\" type=\"int\">1</value><value name=\"CmdPasswd\" type=\"string\">secret</value></values>");
-            Tray = new Peer("tray", Home);
-            Tray.Expect("notif OnAddinCommStateChanged INITIAL OK");
+            if (withTray)
+            {
+                Tray = new Peer("tray", Home);
+                Tray.Expect("notif OnAddinCommStateChanged INITIAL OK");
+            }
             Addin = new Peer("addin", Home);
             for (int i = 0; !Addin.Call("State").StartsWith("True"); i++, Thread.Sleep(200))
-                if (i > 150) throw new XunitException("The add-in did not become ready:\n" + Addin.Output);
+                if (i > 300) throw new XunitException("The add-in did not become ready:\n" + Addin.Output);
         }
 
         /// <summary>Outlook's user: name and address.</summary>
@@ -60,7 +66,15 @@ namespace Tests.Mail
 
         public void Dispose()
         {
-            Tray.Dispose();
+            // an ERService.exe that the add-in launched for this home
+            foreach (Process p in Process.GetProcesses())
+                try
+                {
+                    if (File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("ERService.exe")
+                        && File.ReadAllText("/proc/" + p.Id + "/environ").Split('\0').Contains("HOME=" + Home)) p.Kill();
+                }
+                catch (Exception) { }
+            Tray?.Dispose();
             Addin.Dispose();
             if (Environment.GetEnvironmentVariable("ER_KEEP_MAILSTORE") != "1")
                 try { Directory.Delete(Home, true); } catch (IOException) { }

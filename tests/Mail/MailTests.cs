@@ -235,4 +235,16 @@ namespace Tests.Mail
             Assert.Equal(hash + " settings.xml", rig.Addin.Call("BackupMail"));
         }
     }
+
+    /// <summary>A2: started while the tray program is down, the add-in launches ERService.exe and connects to it.</summary>
+    [Collection("Tray")]
+    public class LaunchTests
+    {
+        [Fact]
+        public void AddinLaunchesTheTrayProgramAndConnects()
+        {
+            using (var rig = new MailRig(false))
+                Assert.True(File.Exists(Path.Combine(rig.Home, ".config", "braveBex", "EmailResponder", "ERService.log")));
+        }
+    }
 }
