@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using PickFolder4Team;
 using Redemption;
@@ -14,8 +13,6 @@ namespace Tests.Tray
         [Fact]
         public void PickerReturnsThePreselectedFolders()
         {
-            if (Environment.GetEnvironmentVariable("ER_MAILSTORE") == null)
-                Environment.SetEnvironmentVariable("ER_MAILSTORE", Path.Combine(Path.GetTempPath(), "er-pickfolder-tests"));
             RDOSession session = new RDOSession();
             session.Logon(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             RDOFolder cal = session.GetDefaultFolder(rdoDefaultFolders.olFolderCalendar);
