@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Threading;
 using FendeLio.AddinComm;
 using Xunit;
-using Xunit.Sdk;
 
 namespace Tests.Comm
 {
@@ -21,7 +17,7 @@ namespace Tests.Comm
 
         Peer Start(string role)
         {
-            Peer peer = new Peer(role, port);
+            Peer peer = NewPeer(role, port);
             peers.Add(peer);
             return peer;
         }
@@ -79,68 +75,10 @@ namespace Tests.Comm
             client.Expect("CH_Connected");
         }
 
-        /// <summary>A CommPeer process; Expect takes its first line (in any order) that starts as given.</summary>
-        internal sealed class Peer : IDisposable
+        /// <summary>A CommPeer process on that port.</summary>
+        internal static Peer NewPeer(string role, string port)
         {
-            static string host;
-            readonly string role;
-            readonly Process process;
-            readonly List<string> lines = new List<string>();
-
-            public Peer(string role, string port)
-            {
-                this.role = role;
-                bool mono = Type.GetType("Mono.Runtime") != null;
-                ProcessStartInfo info = new ProcessStartInfo(mono ? "mono" : Host(), (mono ? "\"" + Host() + "\" " : "") + role);
-                info.UseShellExecute = false;
-                info.RedirectStandardOutput = info.RedirectStandardInput = true;
-                info.EnvironmentVariables[AddinCommConfig.PortVariable] = port;
-                process = Process.Start(info);
-                process.OutputDataReceived += (s, e) => { lock (lines) { if (e.Data != null) lines.Add(e.Data); Monitor.PulseAll(lines); } };
-                process.BeginOutputReadLine();
-            }
-
-            public string Expect(string prefix)
-            {
-                DateTime end = DateTime.UtcNow.AddSeconds(30);
-                lock (lines)
-                {
-                    while (true)
-                    {
-                        string line = lines.Find(l => l.StartsWith(prefix));
-                        if (line != null) { lines.Remove(line); return line; }
-                        TimeSpan left = end - DateTime.UtcNow;
-                        if (left <= TimeSpan.Zero || !Monitor.Wait(lines, left))
-                            throw new XunitException("The " + role + " did not say \"" + prefix + "\"; it said:\n" + string.Join("\n", lines));
-                    }
-                }
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited) { process.Kill(); process.WaitForExit(); }
-            }
-
-            /// <summary>CommPeer.exe beside Tests.dll: an entry point that calls CommPeer.Main.</summary>
-            static string Host()
-            {
-                lock (typeof(Peer))
-                {
-                    if (host != null) return host;
-                    string dir = Path.GetDirectoryName(new Uri(typeof(CommPeer).Assembly.CodeBase).LocalPath);
-                    AssemblyBuilder asm = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("CommPeer"), AssemblyBuilderAccess.Save, dir);
-                    TypeBuilder type = asm.DefineDynamicModule("CommPeer", "CommPeer.exe").DefineType("CommPeerHost", TypeAttributes.Public);
-                    MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, null, new[] { typeof(string[]) });
-                    ILGenerator il = main.GetILGenerator();
-                    il.Emit(OpCodes.Ldarg_0);
-                    il.Emit(OpCodes.Call, typeof(CommPeer).GetMethod("Main"));
-                    il.Emit(OpCodes.Ret);
-                    type.CreateType();
-                    asm.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
-                    asm.Save("CommPeer.exe");
-                    return host = Path.Combine(dir, "CommPeer.exe");
-                }
-            }
+            return new Peer(typeof(CommPeer), role, new Dictionary<string, string> { { AddinCommConfig.PortVariable, port } });
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Threading;
 using Xunit.Sdk;
 
@@ -32,10 +30,10 @@ namespace Tests.Mail
                 "<values><value name=\"Enabled\" type=\"int\">1</value><value name=\"CmdPasswd\" type=\"string\">secret</value></values>");
             if (withTray)
             {
-                Tray = new Peer("tray", Home);
+                Tray = Start("tray");
                 Tray.Expect("notif OnAddinCommStateChanged INITIAL OK");
             }
-            Addin = new Peer("addin", Home);
+            Addin = Start("addin");
             for (int i = 0; !Addin.Call("State").StartsWith("True"); i++, Thread.Sleep(200))
                 if (i > 300) throw new XunitException("The add-in did not become ready:\n" + Addin.Output);
         }
@@ -81,89 +79,12 @@ namespace Tests.Mail
             foreach (string socket in Directory.GetFiles(Path.GetTempPath(), "ERMail." + Path.GetFileName(Home) + "*")) File.Delete(socket);
         }
 
-        /// <summary>A MailPeer process; Expect takes its first line (in any order) that starts as given.</summary>
-        public sealed class Peer : IDisposable
+        /// <summary>A MailPeer process in this home (registry, logs, the mail store in home/mail, a comm port of its own).</summary>
+        Peer Start(string role)
         {
-            static string host;
-            readonly string role;
-            readonly Process process;
-            readonly List<string> lines = new List<string>(), all = new List<string>();
-
-            public Peer(string role, string home)
-            {
-                this.role = role;
-                ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Host() + "\" " + role);
-                info.UseShellExecute = false;
-                info.RedirectStandardOutput = info.RedirectStandardInput = true;
-                info.EnvironmentVariables["HOME"] = home;
-                info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
-                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
-                info.EnvironmentVariables["ER_MAILSTORE"] = Path.Combine(home, "mail");
-                info.EnvironmentVariables["ER_ADDINCOMM_PORT"] = "ERMail." + Path.GetFileName(home);
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                process = Process.Start(info);
-                process.OutputDataReceived += (s, e) =>
-                {
-                    if (e.Data == null) return;
-                    lock (lines) { lines.Add(e.Data.Replace("\\n", "\n")); all.Add(e.Data); Monitor.PulseAll(lines); }
-                };
-                process.BeginOutputReadLine();
-            }
-
-            public string Output { get { lock (lines) return string.Join("\n", all); } }
-
-            public void Send(params string[] parts) { process.StandardInput.WriteLine(string.Join("|", parts)); }
-
-            /// <summary>Runs a MailPeer method there; its result.</summary>
-            public string Call(params string[] parts)
-            {
-                Send(parts);
-                return Expect("=> ").Substring(3);
-            }
-
-            public string Expect(string prefix)
-            {
-                DateTime end = DateTime.UtcNow.AddSeconds(30);
-                lock (lines)
-                {
-                    while (true)
-                    {
-                        string line = lines.Find(l => l.StartsWith(prefix));
-                        if (line != null) { lines.Remove(line); return line; }
-                        TimeSpan left = end - DateTime.UtcNow;
-                        if (left <= TimeSpan.Zero || !Monitor.Wait(lines, left))
-                            throw new XunitException("The " + role + " did not say \"" + prefix + "\"; it said:\n" + Output);
-                    }
-                }
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited) { process.Kill(); process.WaitForExit(); }
-                process.Close();
-            }
-
-            /// <summary>MailPeer.exe beside Tests.dll: an entry point that calls MailPeer.Main (its config: the tray program's).</summary>
-            static string Host()
-            {
-                lock (typeof(Peer))
-                {
-                    if (host != null) return host;
-                    string dir = Path.GetDirectoryName(new Uri(typeof(MailPeer).Assembly.CodeBase).LocalPath);
-                    AssemblyBuilder asm = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("MailPeer"), AssemblyBuilderAccess.Save, dir);
-                    TypeBuilder type = asm.DefineDynamicModule("MailPeer", "MailPeer.exe").DefineType("MailPeerHost", TypeAttributes.Public);
-                    MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, null, new[] { typeof(string[]) });
-                    main.SetCustomAttribute(new CustomAttributeBuilder(typeof(STAThreadAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
-                    ILGenerator il = main.GetILGenerator();
-                    il.Emit(OpCodes.Ldarg_0);
-                    il.Emit(OpCodes.Call, typeof(MailPeer).GetMethod("Main"));
-                    il.Emit(OpCodes.Ret);
-                    type.CreateType();
-                    asm.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
-                    asm.Save("MailPeer.exe");
-                    return host = Path.Combine(dir, "MailPeer.exe");
-                }
-            }
+            return new Peer(typeof(MailPeer), role, new Dictionary<string, string> {
+                { "HOME", Home }, { "XDG_CONFIG_HOME", null }, { "MONO_REGISTRY_PATH", Path.Combine(Home, "registry") },
+                { "ER_MAILSTORE", Path.Combine(Home, "mail") }, { "ER_ADDINCOMM_PORT", "ERMail." + Path.GetFileName(Home) }, { "MONO_IOMAP", "all" } });
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Tests.Tray
                 string state = Path.Combine(home.Home, "skype");
                 File.WriteAllText(state, "Online\n");
                 StartTray(home, state, true, true);
-                using (var client = new Comm.CommTests.Peer("client Ready FromSkype", home.Port))
+                using (var client = Comm.CommTests.NewPeer("client Ready FromSkype", home.Port))
                 {
                     client.Expect(Changed + "FromSkype");
                     string last = client.Expect(Changed);
@@ -76,7 +76,7 @@ namespace Tests.Tray
             using (var home = new TrayHome())
             {
                 StartTray(home, Path.Combine(home.Home, "skype"), skypeInstalled, false);
-                using (var client = new Comm.CommTests.Peer("client Ready FromSkype", home.Port))
+                using (var client = Comm.CommTests.NewPeer("client Ready FromSkype", home.Port))
                 {
                     client.Expect(Changed + "FromSkype");
                     Assert.Equal(Changed + "Offline (" + reason + ")", client.Expect(Changed));

@@ -130,15 +130,15 @@ namespace Tests.Tray
                 Thread.Sleep(1000);
                 home.Start();
                 Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
-                using (var first = new Comm.CommTests.Peer("client Ready", home.Port))
-                using (var second = new Comm.CommTests.Peer("client Ready Busy", home.Port))
+                using (var first = Comm.CommTests.NewPeer("client Ready", home.Port))
+                using (var second = Comm.CommTests.NewPeer("client Ready Busy", home.Port))
                 {
                     Assert.True(home.WaitForLog("Tray menu mode: Normal", 30), home.Log);
                     first.Expect("CH_ActiveStatusItemChanged Busy");
                     second.Expect("CH_ActiveStatusItemChanged Busy");
-                    using (new Comm.CommTests.Peer("client TrailIsOver", home.Port))
+                    using (Comm.CommTests.NewPeer("client TrailIsOver", home.Port))
                         Assert.True(home.WaitForLog("Tray menu mode: HelpAboutExit", 30), home.Log);
-                    using (new Comm.CommTests.Peer("client ActivationInitFailed", home.Port))
+                    using (Comm.CommTests.NewPeer("client ActivationInitFailed", home.Port))
                         Assert.True(home.WaitForLog("Tray menu mode: HelpExit", 30), home.Log);
                 }
                 // The add-ins are gone: within a minute ERService restarts itself, and the new one waits for the old one.
