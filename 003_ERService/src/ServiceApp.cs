@@ -1003,8 +1003,11 @@ namespace ERService
             if (clean) {
                 ConfigureUserInterface();
             }
-            // Every disconnect, clean or not, ends this process and starts a new one.
-            Instance.Terminate(false, true);    // Restart
+            // Every disconnect, clean or not, ends this process and starts a new one, on the UI
+            // thread: the channel's own thread is aborted when Terminate closes the channel.
+            STAInvoker.Instance.BeginInvoke(new STAInvoker.SimpleDelegate(delegate {
+                Instance.Terminate(false, true);    // Restart
+            }));
         }
 
 

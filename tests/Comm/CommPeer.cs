@@ -23,8 +23,9 @@ namespace Tests.Comm
     {
         public static void Main(string[] args)
         {
-            // ends with the test process, which holds our stdin
-            new Thread(() => { Console.In.ReadToEnd(); Environment.Exit(0); }) { IsBackground = true }.Start();
+            // ends with the test process, which holds our stdin; a client told "disconnect" says goodbye, as the add-in does when Outlook quits
+            ClientManager manager = null;
+            new Thread(() => { while (Console.ReadLine() == "disconnect") manager.Terminate(false, true, null); Environment.Exit(0); }) { IsBackground = true }.Start();
             if (args[0] == "server")
             {
                 ServerApp app = new ServerApp();
@@ -33,7 +34,8 @@ namespace Tests.Comm
                 while (true) { Thread.Sleep(300); app.ACommManager.WakeupManager(); }
             }
             ClientHooks hooks = new ClientHooks();
-            new ClientManager(hooks, args).StartManager();
+            manager = new ClientManager(hooks, args);
+            manager.StartManager();
             Thread.Sleep(Timeout.Infinite);
         }
 

@@ -149,6 +149,29 @@ namespace Tests.Tray
         }
 
         [Fact]
+        public void CleanDisconnect_SavesAndRestarts_AndTheNextClientConnects()
+        {
+            using (var home = new TrayHome())
+            {
+                Process er = home.Start();
+                Assert.True(home.WaitForLog("Tray menu mode: LaunchOutlook", NoAddinTimeout), home.Log);
+                string settings = Path.Combine(home.Home, ".mono/registry/CurrentUser/software/bravebex/emailresponder/settings/values.xml");
+                string before = File.ReadAllText(settings);
+                using (var client = Comm.CommTests.NewPeer("client Ready", home.Port))
+                {
+                    Assert.True(home.WaitForLog("Tray menu mode: Normal", 30), home.Log);
+                    client.Send("disconnect");
+                    Assert.True(home.WaitForLog("restarting ERService.exe /RestartedFrom " + er.Id, 30), home.Log);
+                    Assert.True(er.WaitForExit(30000), home.Log);
+                }
+                Assert.NotEqual(before, File.ReadAllText(settings));
+                using (Comm.CommTests.NewPeer("client Ready", home.Port))
+                    Assert.True(home.WaitForLog("Tray menu mode: Normal", NoAddinTimeout, 2), home.Log);
+                Assert.Equal(0, home.Start("/killERService").WaitForExit(60000) ? 0 : 1);
+            }
+        }
+
+        [Fact]
         public void SecondStart_IsRefused()
         {
             using (var home = new TrayHome())
