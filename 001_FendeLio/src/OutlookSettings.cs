@@ -155,6 +155,10 @@ namespace FendeLio {
             uint cch = 0;
             int hRes;
             IntPtr hKey = IntPtr.Zero;
+            if (Environment.OSVersion.Platform == PlatformID.Unix) { // Mono has no advapi32: its own registry is read
+                object clsid = Registry.GetValue(@"HKEY_CLASSES_ROOT\Outlook.Application\CLSID", "", "");
+                return Registry.GetValue(@"HKEY_CLASSES_ROOT\CLSID\" + clsid + @"\LocalServer32", "", null) as string ?? "OUTLOOK.EXE";
+            }
             try {
                 hRes = RegOpenKeyEx(HKEY_CLASSES_ROOT, "Outlook.Application\\CLSID", 0, (int)RegSAM.QueryValue, out hKey);
                 if (hRes == 0) {

@@ -1,18 +1,19 @@
 // Stand-in for the Outlook program (not available here): the host that loads the add-in and does
-// Outlook's part and no more. It registers the Outlook version as Outlook's installer does
-// (HKCR\Outlook.Application\CurVer), creates the stand-in Application, opens the main explorer,
+// Outlook's part and no more. It registers itself as Outlook's installer does (HKCR\Outlook.Application:
+// CurVer the version, CLSID the class whose LocalServer32 is this program), creates the stand-in
+// Application, opens the main explorer,
 // loads EROLAddin.Connect (OnConnection, for 14 and later the ribbon: GetCustomUI and
 // Ribbon_OnLoad, then OnStartupComplete) and runs the message loop. It takes typed commands on
 // stdin and prints what the add-in did: mails that appear in the Outbox or Sent Items, items it
 // displays, windows it opens, and its menu.
 //
-//   OutlookHost.exe [major version, default 12: below 14 the command bar, from 14 on the ribbon]
+//   OUTLOOK.exe [major version, default 12: below 14 the command bar, from 14 on the ribbon]
 //   mail <from> | <subject> | <body>          a new mail in the Inbox
 //   menu                                      the add-in's menu: command bars, or the ribbon's
 //                                             visible controls (label, [off] disabled, [x] pressed)
 //   click <caption, label or ribbon id>       a user's click on that entry
 //   appointment <subject> | <minutes> | <busy status 0-4>   from now on, in the Calendar
-//   quit                                      (also at the end of stdin); open windows are closed
+//   quit                                      open windows are closed (the end of stdin is not a quit)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +34,7 @@ namespace OutlookHost
         static EROLAddin.Connect addin;
         static XElement ribbonXml;
         static readonly List<Form> windows = new List<Form>();
+        const string Clsid = "{0006F03A-0000-0000-C000-000000000046}"; // Outlook.Application's class
         static readonly List<Items> watched = new List<Items>(); // Outlook raises events only for Items kept alive
 
         [STAThread]
@@ -41,6 +43,10 @@ namespace OutlookHost
             int version = args.Length > 0 ? int.Parse(args[0]) : 12;
             using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"Outlook.Application\CurVer"))
                 key.SetValue("", "Outlook.Application." + version);
+            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"Outlook.Application\CLSID"))
+                key.SetValue("", Clsid);
+            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"CLSID\" + Clsid + @"\LocalServer32"))
+                key.SetValue("", typeof(Program).Assembly.Location);
 
             Control invoker = new Control();
             invoker.CreateControl();
@@ -71,12 +77,12 @@ namespace OutlookHost
             new Thread(() =>
             {
                 string line;
-                while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+                while ((line = Console.ReadLine()) != null)
                 {
                     string cmd = line.Trim();
-                    if (cmd.Length > 0) invoker.BeginInvoke(new MethodInvoker(() => Run(cmd)));
+                    if (cmd == "quit") invoker.BeginInvoke(new MethodInvoker(Quit));
+                    else if (cmd.Length > 0) invoker.BeginInvoke(new MethodInvoker(() => Run(cmd)));
                 }
-                invoker.BeginInvoke(new MethodInvoker(Quit));
             }) { IsBackground = true }.Start();
             System.Windows.Forms.Application.Run();
         }

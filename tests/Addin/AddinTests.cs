@@ -23,7 +23,7 @@ namespace Tests.Addin
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(bin, "stubs", "OutlookHost")))
                 bin = Path.GetDirectoryName(bin.TrimEnd('/'));
-            var info = new ProcessStartInfo("mono", "OutlookHost.exe " + outlookVersion)
+            var info = new ProcessStartInfo("mono", "OUTLOOK.exe " + outlookVersion)
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
                 WorkingDirectory = Path.Combine(bin, "bin", "Debug"),

@@ -27,7 +27,10 @@ namespace Tests.Dialogs
         public readonly FakeAddin Addin = new FakeAddin();
         readonly Thread ui;
 
-        public TrayProgram()
+        public TrayProgram() : this(true) { }
+
+        /// <summary>Without the add-in the tray program settles as with no Outlook running.</summary>
+        public TrayProgram(bool addin)
         {
             Core.SettingsTests.MoveKey(Key, Aside);
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(RegSettingStore.BasePath))
@@ -40,7 +43,7 @@ namespace Tests.Dialogs
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             Wait(() => AddinCommCmds.Instance != null && FendeLioApp.Instance.ACommState == AddinCommStatus.OK, "the channel");
-            Connect();
+            if (addin) Connect();
         }
 
         public static FendeLioApp App { get { return FendeLioApp.Instance; } }

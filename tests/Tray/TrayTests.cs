@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using ERService;
+using ERService.Gui;
 using Xunit;
+using static Tests.Dialogs.TrayProgram;
 
 namespace Tests.Tray
 {
@@ -168,6 +172,43 @@ namespace Tests.Tray
                 using (Comm.CommTests.NewPeer("client Ready", home.Port))
                     Assert.True(home.WaitForLog("Tray menu mode: Normal", NoAddinTimeout, 2), home.Log);
                 Assert.Equal(0, home.Start("/killERService").WaitForExit(60000) ? 0 : 1);
+            }
+        }
+
+        [Fact]
+        public void LaunchOutlook_StartsTheRegisteredHost_WhoseAddinConnects()
+        {
+            // Outlook's installation: the host example, run once, registers itself
+            var install = new ProcessStartInfo("mono", "OUTLOOK.exe") { UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = TrayHome.BinDir };
+            install.EnvironmentVariables["ER_ADDINCOMM_PORT"] = "ERInstall." + Guid.NewGuid().ToString("N");
+            using (Process host = Process.Start(install))
+            {
+                host.StandardInput.WriteLine("quit");
+                Assert.True(host.WaitForExit(60000));
+            }
+            try
+            {
+                using (var tray = new Dialogs.TrayProgram(false))
+                {
+                    var systray = Field<SystrayComponent>(ServiceApp.Instance, "systrayComp");
+                    Func<MenuMode> mode = () => Field<MenuMode>(systray, "mode");
+                    Wait(() => mode() == MenuMode.LaunchOutlook, "no Outlook");
+                    Ui(() => systray.GetNormalMenu().Items.Cast<System.Windows.Forms.ToolStripItem>()
+                        .Single(i => i.Text == FendeLio.Globals.Lang["LID_MENU_LAUNCH_OUTLOOK"]).PerformClick());
+                    // the host's add-in connects and reports the licence's answer: the trial is over
+                    Wait(() => mode() == MenuMode.HelpAboutExit, "the add-in", 60);
+                }
+                using (var home = new TrayHome())
+                {
+                    Process killer = home.Start("/killOutlook");
+                    Assert.True(killer.WaitForExit(60000));
+                    Assert.Equal(0, killer.ExitCode);
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("Outlook.Application", false);
+                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\{0006F03A-0000-0000-C000-000000000046}", false);
             }
         }
 
