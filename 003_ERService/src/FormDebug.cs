@@ -124,7 +124,7 @@ namespace ERService
 			foreach (StatusItem standardItem in standardItems)
 			{
 				// Only standard statuses with the Active flag set are listed.
-				if ((standardItem.Type & StatusItemType.Standard_Menu) == StatusItemType.Standard_Menu)
+				if ((standardItem.Type & StatusItem.EStatusItemType.Active) == StatusItem.EStatusItemType.Active)
 				{
 					item = mnuPopup.Items.Add(standardItem.Caption);
 					item.Tag = standardItem.Name;

@@ -492,11 +492,9 @@ namespace ERService
                 FendeLio.Gui.FormProgress.Instance.Stop();
                 m_wizard.Enabled = true;
 
-                // Only a responded command carries results; in any other state the preview says
-                // that Outlook did not answer.
-                if (cmd.State != FendeLio.AddinComm.ACMessageState.acsResponded)
-                    txtBody.Text = Globals.Lang["LID_TEMPLATE_PREVIEW_NO_ANSWER"];
-                else
+                // Only a responded command carries results; in any other state the preview stays
+                // empty.
+                if (cmd.State == FendeLio.AddinComm.ACMessageState.acsResponded)
                 {
                     FendeLio.AddinComm.Messages.ACClient_GetTemplateSubjectAndBodyAndID cmdInit = (FendeLio.AddinComm.Messages.ACClient_GetTemplateSubjectAndBodyAndID)cmd;
                     

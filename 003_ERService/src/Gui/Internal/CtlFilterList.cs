@@ -7,6 +7,12 @@ using System.Windows.Forms;
 namespace ERService.Gui.Internal
 {
     /// <summary>
+    /// Returns true when the value may be added; otherwise errMessage carries the text to show the
+    /// user.
+    /// </summary>
+    public delegate bool FilterNewValueValidator(CtlFilter.Mode theMode, string theNewValue, out string errMessage);
+
+    /// <summary>
     /// Filter editor backed by a multi-select list box of plain string values, for example account
     /// names.
     /// </summary>
@@ -18,7 +24,7 @@ namespace ERService.Gui.Internal
         /// Passed to the input dialog on every Add click, so it must be set before the user can
         /// press Add.
         /// </summary>
-        public FilterNewValueValidator NewValueValidator;
+        public ERService.Gui.FilterNewValueValidator NewValueValidator;
 
         #endregion
 

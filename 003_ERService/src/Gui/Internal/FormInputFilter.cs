@@ -17,7 +17,7 @@ namespace ERService.Gui.Internal
 		{
 		}
 
-        public FormInputFilter(CtlFilter.Mode nMode, FilterNewValueValidator oValidator)
+        public FormInputFilter(CtlFilter.Mode nMode, ERService.Gui.FilterNewValueValidator oValidator)
 		{
 
 			InitializeComponent();
@@ -190,7 +190,7 @@ namespace ERService.Gui.Internal
 		#region Event handlers
 
 		private string m_sResult;
-	    private FilterNewValueValidator m_oValidator;
+	    private ERService.Gui.FilterNewValueValidator m_oValidator;
 
 		//validation
 		private void txtInput_Validating(object sender, System.ComponentModel.CancelEventArgs e)
