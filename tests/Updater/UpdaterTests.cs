@@ -7,6 +7,7 @@ using Auto_Updater;
 using Logger;
 using MainData.Classes;
 using MainData.Enums;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests.Updater
@@ -129,6 +130,27 @@ namespace Tests.Updater
             Until(() => Read(Opened).Contains("lang=FR"));
             Assert.Equal(DateTime.Today.AddDays(14), Products.LoadFromXml(MainApplication.ProductXmlPath).NotifyAfter);
             Assert.Contains("braveBex updater\t" + DateTime.Today.AddDays(15).ToString("yyyy-MM-dd"), Read(Tasks));
+        }
+
+        [Fact]
+        public void WithTheLanguageSetToFrenchTheMenuAndTheUpdateDialogAreInFrench()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Key)) key.SetValue("UpdaterLanguage", "fr");
+            string[] dialogTexts = null;
+            Run(tray =>
+            {
+                var language = (ToolStripMenuItem)MenuItem(tray, "Langue");
+                Assert.Equal(new[] {"English", "Español", "Français", "Български"}, language.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).OrderBy(t => t, StringComparer.Ordinal));
+                Assert.Equal("fr", language.DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Checked).Tag);
+                Assert.Equal("Me le rappeler plus tard", MenuItem(tray, "NotifyLater").Text);
+                ClickBalloon<FormUpdate>(tray, dialog =>
+                {
+                    dialogTexts = new[] {"lblUpdate", "btnLater", "btnNotUpdate", "btnUpdate"}.Select(c => dialog.Controls[c].Text).ToArray();
+                    Click(dialog, "btnLater");
+                });
+                MenuItem(tray, "Fermer").PerformClick();
+            });
+            Assert.Equal(new[] {"Une nouvelle version de " + Name + " est disponible", "Plus tard", "Ne pas mettre à jour", "Mettre à jour..."}, dialogTexts);
         }
 
         [Fact]
