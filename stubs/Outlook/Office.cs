@@ -20,8 +20,6 @@ namespace Microsoft.Office.Core
 
     public interface CommandBars : IEnumerable
     {
-        int Count { get; }
-        CommandBar this[object Index] { get; }
         CommandBar Add([Optional] object Name, [Optional] object Position, [Optional] object MenuBar, [Optional] object Temporary);
         CommandBarControl FindControl([Optional] object Type, [Optional] object Id, [Optional] object Tag, [Optional] object Visible);
     }
@@ -47,7 +45,6 @@ namespace Microsoft.Office.Core
 
     public interface CommandBarControl
     {
-        int Id { get; }
         MsoControlType Type { get; }
         string Caption { get; set; }
         string Tag { get; set; }
@@ -56,7 +53,6 @@ namespace Microsoft.Office.Core
         bool Visible { get; set; }
         bool BeginGroup { get; set; }
         int Priority { get; set; }
-        object Parent { get; }
         void Execute();
         void Delete([Optional] object Temporary);
     }
@@ -92,18 +88,6 @@ namespace Microsoft.Office.Core
             Add("Menu Bar", MsoBarPosition.msoBarMenuBar).Controls.Add(MsoControlType.msoControlPopup, 30010).Caption = "&Help";
             CommandBarControl sendReceive = Add("Standard").Controls.Add(MsoControlType.msoControlButton, 5488);
             sendReceive.Caption = "Send/Re&ceive";
-        }
-
-        public int Count { get { return bars.Count; } }
-
-        public CommandBar this[object Index]
-        {
-            get
-            {
-                CommandBar b = Index is string ? bars.FirstOrDefault(x => x.Name == (string)Index) : bars[Convert.ToInt32(Index) - 1];
-                if (b == null) throw new ArgumentException("No command bar " + Index);
-                return b;
-            }
         }
 
         public IEnumerator GetEnumerator() { return bars.ToArray().GetEnumerator(); }
@@ -145,7 +129,7 @@ namespace Microsoft.Office.Core
             Name = name;
             Visible = true;
             Position = MsoBarPosition.msoBarTop;
-            controls = new ControlsImpl(owner, this);
+            controls = new ControlsImpl(owner);
         }
 
         public string Name { get; set; }
@@ -162,9 +146,8 @@ namespace Microsoft.Office.Core
     {
         internal readonly List<ControlBase> list = new List<ControlBase>();
         readonly CommandBarsImpl root;
-        readonly object parent;
 
-        public ControlsImpl(CommandBarsImpl root, object parent) { this.root = root; this.parent = parent; }
+        public ControlsImpl(CommandBarsImpl root) { this.root = root; }
 
         public int Count { get { return list.Count; } }
         public CommandBarControl this[object Index] { get { return list[Convert.ToInt32(Index) - 1]; } }
@@ -182,8 +165,6 @@ namespace Microsoft.Office.Core
             list.Insert(Math.Max(0, Math.Min(at, list.Count)), c);
             return c;
         }
-
-        internal object Parent { get { return parent; } }
     }
 
     abstract class ControlBase : CommandBarControl
@@ -209,7 +190,6 @@ namespace Microsoft.Office.Core
         public bool Visible { get; set; }
         public bool BeginGroup { get; set; }
         public int Priority { get; set; }
-        public object Parent { get { return container.Parent; } }
         public virtual void Execute() { }
         public void Delete(object Temporary = null) { container.list.Remove(this); }
     }
@@ -242,7 +222,7 @@ namespace Microsoft.Office.Core
     {
         internal readonly ControlsImpl controls;
 
-        public PopupImpl(CommandBarsImpl root, ControlsImpl container) : base(root, container) { controls = new ControlsImpl(root, this); }
+        public PopupImpl(CommandBarsImpl root, ControlsImpl container) : base(root, container) { controls = new ControlsImpl(root); }
 
         public override MsoControlType Type { get { return MsoControlType.msoControlPopup; } }
         public CommandBarControls Controls { get { return controls; } }

@@ -35,9 +35,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _Application
     {
-        Application Application { get; }
-        string Name { get; }
-        string Version { get; }
         NameSpace Session { get; }
         Explorers Explorers { get; }
         NameSpace GetNamespace(string Type);
@@ -56,8 +53,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface NameSpace
     {
-        Application Application { get; }
-        string CurrentProfileName { get; }
         /// <summary>The MAPI session, to be handed to RDOSession.MAPIOBJECT.</summary>
         object MAPIOBJECT { get; }
         SyncObjects SyncObjects { get; }
@@ -75,27 +70,21 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface SyncObject
     {
-        string Name { get; }
         void Start();
     }
 
     public interface Explorers : IEnumerable
     {
-        int Count { get; }
-        Explorer this[object Index] { get; }
-        Explorer Add(object Folder, [Optional] object DisplayMode);
         event ExplorersEvents_NewExplorerEventHandler NewExplorer;
     }
 
     public interface _Explorer
     {
-        Application Application { get; }
         string Caption { get; }
         CommandBars CommandBars { get; }
         MAPIFolder CurrentFolder { get; set; }
         void Activate();
         void Display();
-        void Close();
     }
 
     public interface ExplorerEvents_Event
@@ -114,29 +103,20 @@ namespace Microsoft.Office.Interop.Outlook
         string EntryID { get; }
         string StoreID { get; }
         string Name { get; set; }
-        string FolderPath { get; }
         OlItemType DefaultItemType { get; }
         Items Items { get; }
         Folders Folders { get; }
         object Parent { get; }
-        void Delete();
     }
 
     public interface Folders : IEnumerable
     {
-        int Count { get; }
         MAPIFolder this[object Index] { get; }
-        MAPIFolder Add(string Name, [Optional] object Type);
     }
 
     public interface _Items : IEnumerable
     {
-        int Count { get; }
-        object this[object Index] { get; }
         bool IncludeRecurrences { get; set; }
-        object Add([Optional] object Type);
-        object GetFirst();
-        object GetNext();
         object Find(string Filter);
         object FindNext();
         void Sort(string Property, [Optional] object Descending);
@@ -159,25 +139,18 @@ namespace Microsoft.Office.Interop.Outlook
         Application Application { get; }
         object Parent { get; }
         string EntryID { get; }
-        string MessageClass { get; set; }
         string Subject { get; set; }
         string Body { get; set; }
-        string HTMLBody { get; set; }
         OlBodyFormat BodyFormat { get; set; }
         string To { get; set; }
-        string SenderName { get; }
-        string SenderEmailAddress { get; }
         string BillingInformation { get; set; }
         string Categories { get; set; }
         bool UnRead { get; set; }
-        bool Sent { get; }
         DateTime SentOn { get; }
-        DateTime ReceivedTime { get; }
         OlDownloadState DownloadState { get; }
         void Save();
         void Delete();
         void Display([Optional] object Modal);
-        void Send();
         object Move(MAPIFolder DestFldr);
         MailItem Reply();
         MailItem Forward();
@@ -187,18 +160,12 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _AppointmentItem
     {
-        Application Application { get; }
-        object Parent { get; }
         string EntryID { get; }
-        string MessageClass { get; }
         string Subject { get; set; }
-        string Body { get; set; }
         DateTime Start { get; set; }
         DateTime End { get; set; }
         OlBusyStatus BusyStatus { get; set; }
         void Save();
-        void Delete();
-        void Display([Optional] object Modal);
     }
 
     public interface AppointmentItem : _AppointmentItem, ItemEvents_10_Event { }

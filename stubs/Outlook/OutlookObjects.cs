@@ -43,8 +43,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>The Outlook version, e.g. "12.0.0.0" (command bars) or "14.0.0.0" (ribbon).</summary>
         public string Version { get; set; }
-        public string Name { get { return "Outlook"; } }
-        public Application Application { get { return this; } }
         public NameSpace Session { get { return session; } }
         public Explorers Explorers { get { return explorers; } }
         public NameSpace GetNamespace(string Type) { return session; }
@@ -171,8 +169,6 @@ namespace Microsoft.Office.Interop.Outlook
         readonly ApplicationClass app;
         public NameSpaceClass(ApplicationClass app) { this.app = app; }
 
-        public Application Application { get { return app; } }
-        public string CurrentProfileName { get { return app.store.ProfileName; } }
         public object MAPIOBJECT { get { return app.store; } }
         public SyncObjects SyncObjects { get { return new SyncObjectsClass(this); } }
 
@@ -217,7 +213,6 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
         public IEnumerator GetEnumerator() { return new object[] { this }.GetEnumerator(); }
-        public string Name { get { return "All Accounts"; } }
         public void Start() { session.SendAndReceive(false); }
     }
 
@@ -229,8 +224,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public ExplorersClass(ApplicationClass app) { this.app = app; }
 
-        public int Count { get { return list.Count; } }
-        public Explorer this[object Index] { get { return list[Convert.ToInt32(Index) - 1]; } }
         public IEnumerator GetEnumerator() { return list.ToArray().GetEnumerator(); }
         public event ExplorersEvents_NewExplorerEventHandler NewExplorer;
 
@@ -265,7 +258,6 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The window handle (SafeExplorer.HWnd): this explorer has no window.</summary>
         internal int HWnd { get { return 0; } }
 
-        public Application Application { get { return app; } }
         public string Caption { get { return (current == null ? "" : current.Name + " - ") + "Outlook"; } }
 
         /// <summary>The menu bar (with a Help menu) and the Standard bar (with the built-in
@@ -324,7 +316,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string EntryID { get { return id; } }
         public string StoreID { get { return app.store.StoreId; } }
         public string Name { get { return app.store.FolderName(id); } set { app.store.RenameFolder(id, value); } }
-        public string FolderPath { get { return app.store.FolderPath(id); } }
         public OlItemType DefaultItemType { get { return (OlItemType)app.store.FolderItemType(id); } }
         public Items Items { get { return new ItemsClass(app, id); } }
         public Folders Folders { get { return new FoldersClass(app, id); } }
@@ -337,9 +328,6 @@ namespace Microsoft.Office.Interop.Outlook
                 return p == null ? (object)app.Session : new MAPIFolderClass(app, p);
             }
         }
-
-        /// <summary>Moves the folder into Deleted Items (deletes it for good when it is there).</summary>
-        public void Delete() { app.store.DeleteFolder(id, true); }
     }
 
     sealed class FoldersClass : Folders
@@ -349,8 +337,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public FoldersClass(ApplicationClass app, string parent) { this.app = app; this.parent = parent; }
 
-        public int Count { get { return app.store.SubFolderIds(parent).Count; } }
-
         public MAPIFolder this[object Index]
         {
             get
@@ -359,11 +345,6 @@ namespace Microsoft.Office.Interop.Outlook
                 if (id == null) throw Arg.NotFound("Folder " + Index);
                 return new MAPIFolderClass(app, id);
             }
-        }
-
-        public MAPIFolder Add(string Name, object Type)
-        {
-            return new MAPIFolderClass(app, app.store.CreateFolder(parent, Name, Arg.ItemTypeOfFolderKind(Type)));
         }
 
         public IEnumerator GetEnumerator()
@@ -378,8 +359,8 @@ namespace Microsoft.Office.Interop.Outlook
         readonly string folder;
         string sortField;
         bool sortDescending, listening;
-        List<Message> walk, found;
-        int walkPos, foundPos;
+        List<Message> found;
+        int foundPos;
         Filter filter;
         ItemsEvents_ItemAddEventHandler itemAdd;
         ItemsEvents_ItemChangeEventHandler itemChange;
@@ -389,18 +370,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>Accepted; the store holds no recurring appointments to expand.</summary>
         public bool IncludeRecurrences { get; set; }
-        public int Count { get { return Items().Count; } }
-
-        public object this[object Index]
-        {
-            get
-            {
-                List<Message> all = Items();
-                int i = Convert.ToInt32(Index);
-                if (i < 1 || i > all.Count) throw new IndexOutOfRangeException("Array index out of bounds.");
-                return ApplicationClass.Wrap(app, all[i - 1]);
-            }
-        }
 
         List<Message> Items()
         {
@@ -413,20 +382,6 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public IEnumerator GetEnumerator() { return Items().Select(m => ApplicationClass.Wrap(app, m)).ToArray().GetEnumerator(); }
-
-        public object Add(object Type)
-        {
-            string cls = Arg.MessageClassOf(Type, app.store.FolderItemType(folder));
-            return ApplicationClass.Wrap(app, new Message(folder, cls));
-        }
-
-        public object GetFirst() { walk = Items(); walkPos = 0; return GetNext(); }
-
-        public object GetNext()
-        {
-            if (walk == null || walkPos >= walk.Count) return null;
-            return ApplicationClass.Wrap(app, walk[walkPos++]);
-        }
 
         public object Find(string Filter)
         {
@@ -496,20 +451,13 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public MailItemClass(ApplicationClass app, Message msg) : base(app, msg) { }
 
-        public string MessageClass { get { return msg.Get("MessageClass"); } set { msg.Set("MessageClass", value); } }
-        public string HTMLBody { get { return msg.HtmlBody; } set { msg.HtmlBody = value; } }
         public OlBodyFormat BodyFormat { get { return (OlBodyFormat)msg.GetInt("BodyFormat"); } set { msg.SetInt("BodyFormat", (int)value); } }
         public string To { get { return msg.To; } set { msg.To = value; } }
-        public string SenderName { get { return msg.Get("SenderName"); } }
-        public string SenderEmailAddress { get { return msg.Get("SenderAddress"); } }
         public string BillingInformation { get { return msg.Get("BillingInformation"); } set { msg.Set("BillingInformation", value); } }
         public string Categories { get { return msg.Get("Categories"); } set { msg.Set("Categories", value); } }
         public bool UnRead { get { return msg.GetBool("UnRead"); } set { msg.SetBool("UnRead", value); } }
-        public bool Sent { get { return msg.GetBool("Sent"); } }
         public DateTime SentOn { get { return msg.GetDate("SentOn"); } }
-        public DateTime ReceivedTime { get { return msg.GetDate("ReceivedTime"); } }
         public OlDownloadState DownloadState { get { return OlDownloadState.olFullItem; } }
-        public void Send() { app.store.Send(msg); }
         public MailItem Reply() { return new MailItemClass(app, app.store.Respond(msg, false)); }
         public MailItem Forward() { return new MailItemClass(app, app.store.Respond(msg, true)); }
 
@@ -524,7 +472,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public AppointmentItemClass(ApplicationClass app, Message msg) : base(app, msg) { }
 
-        public string MessageClass { get { return msg.Get("MessageClass"); } }
         public DateTime Start { get { return msg.GetDate("Start"); } set { msg.SetDate("Start", value); } }
         public DateTime End { get { return msg.GetDate("End"); } set { msg.SetDate("End", value); } }
         public OlBusyStatus BusyStatus { get { return (OlBusyStatus)msg.GetInt("BusyStatus"); } set { msg.SetInt("BusyStatus", (int)value); } }

@@ -1,7 +1,6 @@
 // Stand-in for Redemption (the MAPI library; its COM server does not exist here): the interfaces,
 // enums and delegates the add-in and the tray program use. The working objects are in
 // RedemptionObjects.cs, over the same mail store as the Outlook stand-in (MailStore.cs).
-using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using MailStoreStandIn;
@@ -28,14 +27,11 @@ namespace Redemption
     public interface RDOSession
     {
         string ProfileName { get; }
-        bool LoggedOn { get; }
         object MAPIOBJECT { get; set; }
         RDOStores Stores { get; }
         RDOAccounts Accounts { get; }
         RDOAddressBook AddressBook { get; }
-        RDOAddressEntry CurrentUser { get; }
         void Logon([Optional] object ProfileName, [Optional] object Password, [Optional] object ShowDialog, [Optional] object NewSession, [Optional] object ParentWindowHandle, [Optional] object NoMail);
-        void Logoff();
         RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType);
         RDOFolder GetFolderFromID(string EntryIDFolder, [Optional] object EntryIDStore, [Optional] object Flags);
         RDOFolder GetFolderFromPath(string FolderPath);
@@ -55,7 +51,6 @@ namespace Redemption
     public interface RDOStore
     {
         string EntryID { get; }
-        string Name { get; }
         TxStoreKind StoreKind { get; }
         RDOAccount StoreAccount { get; }
         RDOFolder IPMRootFolder { get; }
@@ -73,7 +68,6 @@ namespace Redemption
         RDOFolders Folders { get; }
         RDOItems Items { get; }
         RDOFolder Parent { get; }
-        RDOStore Store { get; }
         void Delete();
         event IRDOFolderEvents_OnDeletedEventHandler OnDeleted;
     }
@@ -85,11 +79,8 @@ namespace Redemption
 
     public interface RDOFolders : IEnumerable
     {
-        int Count { get; }
         RDOFolder Item(object Index);
         RDOFolder Add(string Name, [Optional] object Type);
-        RDOFolder GetFirst();
-        RDOFolder GetNext();
     }
 
     public interface RDOItems : IEnumerable
@@ -130,9 +121,6 @@ namespace Redemption
         string Categories { get; set; }
         bool UnRead { get; set; }
         bool DeleteAfterSubmit { get; set; }
-        DateTime SentOn { get; }
-        DateTime ReceivedTime { get; }
-        string SenderName { get; }
         string SenderEmailAddress { get; }
         string SenderEmailType { get; }
         string SentOnBehalfOfName { get; }
@@ -150,7 +138,6 @@ namespace Redemption
         void Delete([Optional] object DeleteFlags);
         object Move(RDOFolder DestFolder);
         object CopyTo(object DestObj);
-        RDOMail Reply();
         RDOMail Forward();
         event IRDOMailEvents_OnModifiedEventHandler OnModified;
     }
@@ -166,9 +153,6 @@ namespace Redemption
 
     public interface RDORecipient
     {
-        string Name { get; }
-        string Address { get; }
-        int Type { get; }
         RDOAddressEntry AddressEntry { get; }
     }
 
@@ -180,14 +164,7 @@ namespace Redemption
         void Remove(object Index);
     }
 
-    public interface RDOAttachment
-    {
-        string FileName { get; }
-        string DisplayName { get; }
-        /// <summary>The content, byte[].</summary>
-        object AsArray { get; }
-        void SaveAsFile(string Path);
-    }
+    public interface RDOAttachment { }
 
     public interface RDOAccount
     {
@@ -202,8 +179,6 @@ namespace Redemption
 
     public interface RDOAccounts : IEnumerable
     {
-        int Count { get; }
-        RDOAccount Item(object Index);
         RDOAccountOrderList GetOrder(rdoAccountCategory Category);
     }
 
@@ -216,18 +191,13 @@ namespace Redemption
     public interface RDOAddressEntry
     {
         string Name { get; }
-        string Address { get; }
-        string Type { get; }
         string SMTPAddress { get; }
-        string EntryID { get; }
     }
 
     public interface RDOAddressEntries : IEnumerable
     {
         int Count { get; }
-        RDOAddressEntry Item(object Index);
         RDOAddressEntry GetFirst();
-        RDOAddressEntry GetNext();
     }
 
     public interface RDOAddressBook
@@ -250,7 +220,6 @@ namespace Redemption
         string To { get; set; }
         bool UnRead { get; set; }
         string SenderEmailAddress { get; }
-        string SenderEmailType { get; }
         string SentOnBehalfOfName { get; }
         AddressEntry Sender { get; }
         SafeRecipients Recipients { get; }
@@ -271,9 +240,7 @@ namespace Redemption
 
     public interface SafeRecipient
     {
-        string Name { get; }
         string Address { get; }
-        int Type { get; }
         AddressEntry AddressEntry { get; }
     }
 
@@ -281,7 +248,6 @@ namespace Redemption
     {
         string Name { get; }
         string Address { get; }
-        string Type { get; }
         string SMTPAddress { get; }
     }
 
@@ -298,10 +264,8 @@ namespace Redemption
     public interface IAttachment
     {
         string FileName { get; }
-        string DisplayName { get; }
         /// <summary>The content, byte[].</summary>
         object AsArray { get; }
-        void SaveAsFile(string Path);
     }
 
     public interface Attachment : IAttachment { }

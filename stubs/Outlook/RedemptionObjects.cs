@@ -42,9 +42,6 @@ namespace Redemption
             store = s;
         }
 
-        public void Logoff() { store = null; }
-        public bool LoggedOn { get { return store != null; } }
-
         public object MAPIOBJECT
         {
             get { return S; }
@@ -60,7 +57,6 @@ namespace Redemption
         public RDOStores Stores { get { return new RDOStoresClass(S); } }
         public RDOAccounts Accounts { get { return new AccountsClass(S); } }
         public RDOAddressBook AddressBook { get { return new AddressBookClass(S); } }
-        public RDOAddressEntry CurrentUser { get { return new AddressEntryClass(S.UserName, S.UserAddress); } }
         public RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType) { return new RDOStoreClass(S).GetDefaultFolder(FolderType); }
 
         public RDOFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null, object Flags = null)
@@ -138,7 +134,6 @@ namespace Redemption
         public RDOStoreClass(MStore store) { this.store = store; }
 
         public string EntryID { get { return store.StoreId; } }
-        public string Name { get { return store.DisplayName; } }
         public TxStoreKind StoreKind { get { return store.AccountType == "IMAP" ? TxStoreKind.skIMAP : TxStoreKind.skPstUnicode; } }
         public RDOAccount StoreAccount { get { return new AccountClass(store); } }
         public RDOFolder IPMRootFolder { get { return new RDOFolderClass(store, store.RootId); } }
@@ -167,7 +162,6 @@ namespace Redemption
         public int DefaultItemType { get { return store.FolderItemType(id); } }
         public RDOFolders Folders { get { return new RDOFoldersClass(store, id); } }
         public RDOItems Items { get { return new RDOItemsClass(store, id); } }
-        public RDOStore Store { get { return new RDOStoreClass(store); } }
 
         public RDOFolder Parent
         {
@@ -203,12 +197,9 @@ namespace Redemption
     {
         readonly MStore store;
         readonly string parent;
-        List<string> walk;
-        int pos;
 
         public RDOFoldersClass(MStore store, string parent) { this.store = store; this.parent = parent; }
 
-        public int Count { get { return store.SubFolderIds(parent).Count; } }
         public IEnumerator GetEnumerator() { return store.SubFolderIds(parent).Select(f => new RDOFolderClass(store, f)).ToArray().GetEnumerator(); }
 
         /// <summary>By name (null when there is none) or by position from 1.</summary>
@@ -222,9 +213,6 @@ namespace Redemption
         {
             return new RDOFolderClass(store, store.CreateFolder(parent, Name, Arg.ItemTypeOfFolderKind(Type)));
         }
-
-        public RDOFolder GetFirst() { walk = store.SubFolderIds(parent); pos = 0; return GetNext(); }
-        public RDOFolder GetNext() { return walk == null || pos >= walk.Count ? null : new RDOFolderClass(store, walk[pos++]); }
     }
 
     sealed class RDOItemsClass : RDOItems
@@ -279,9 +267,6 @@ namespace Redemption
         public string Categories { get { return msg.Get("Categories"); } set { msg.Set("Categories", value); } }
         public bool UnRead { get { return msg.GetBool("UnRead"); } set { msg.SetBool("UnRead", value); } }
         public bool DeleteAfterSubmit { get { return msg.GetBool("DeleteAfterSubmit"); } set { msg.SetBool("DeleteAfterSubmit", value); } }
-        public DateTime SentOn { get { return msg.GetDate("SentOn"); } }
-        public DateTime ReceivedTime { get { return msg.GetDate("ReceivedTime"); } }
-        public string SenderName { get { return msg.Get("SenderName"); } }
         public string SenderEmailAddress { get { return msg.Get("SenderAddress"); } }
         public string SenderEmailType { get { return msg.Get("SenderType"); } }
         public string SentOnBehalfOfName { get { return msg.Get("SentOnBehalfOfName"); } }
@@ -326,7 +311,6 @@ namespace Redemption
             return new RDOMailClass(store, copy);
         }
 
-        public RDOMail Reply() { return new RDOMailClass(store, store.Respond(msg, false)); }
         public RDOMail Forward() { return new RDOMailClass(store, store.Respond(msg, true)); }
 
         /// <summary>Raised (on the subscriber's synchronization context) when the item's file is
@@ -410,9 +394,7 @@ namespace Redemption
         readonly Recip r;
         public RecipientClass(Recip r) { this.r = r; }
 
-        public string Name { get { return r.Name; } }
         public string Address { get { return r.Address; } }
-        public int Type { get { return r.Type; } }
         public AddressEntry AddressEntry { get { return new AddressEntryClass(r.Name, r.Address); } }
         RDOAddressEntry RDORecipient.AddressEntry { get { return new AddressEntryClass(r.Name, r.Address); } }
     }
@@ -450,9 +432,7 @@ namespace Redemption
         public AttachmentClass(Attach a) { this.a = a; }
 
         public string FileName { get { return a.FileName; } }
-        public string DisplayName { get { return a.FileName; } }
         public object AsArray { get { return a.Data; } }
-        public void SaveAsFile(string Path) { File.WriteAllBytes(Path, a.Data); }
     }
 
     sealed class AccountClass : RDOPOP3Account, RDOIMAPAccount, RDOExchangeAccount
@@ -509,9 +489,7 @@ namespace Redemption
 
         public string Name { get { return name; } }
         public string Address { get { return address; } }
-        public string Type { get { return "SMTP"; } }
         public string SMTPAddress { get { return address; } }
-        public string EntryID { get { return BitConverter.ToString(MStore.AddressEntryId(name, address)).Replace("-", ""); } }
     }
 
     sealed class AddressBookClass : RDOAddressBook, RDOAddressEntries
@@ -573,7 +551,6 @@ namespace Redemption
         public string To { get { return M.To; } set { M.To = value; } }
         public bool UnRead { get { return M.UnRead; } set { M.UnRead = value; } }
         public string SenderEmailAddress { get { return M.SenderEmailAddress; } }
-        public string SenderEmailType { get { return M.SenderEmailType; } }
         public string SentOnBehalfOfName { get { return M.SentOnBehalfOfName; } }
         public AddressEntry Sender { get { return AddressEntryClass.Sender(M.msg); } }
         public SafeRecipients Recipients { get { return (SafeRecipients)M.Recipients; } }
