@@ -30,7 +30,7 @@ namespace Tests.Dialogs
         public TrayProgram() : this(true) { }
 
         /// <summary>Without the add-in the tray program settles as with no Outlook running.</summary>
-        public TrayProgram(bool addin)
+        internal TrayProgram(bool addin)
         {
             Core.SettingsTests.MoveKey(Key, Aside);
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(RegSettingStore.BasePath))
