@@ -593,9 +593,9 @@ namespace FendeLio.AddinComm
 
 		public void RestartManager()
 		{
-			// Only a thread currently running is restarted; a sleeping or suspended one is
-			// reported in WaitSleepJoin and left alone.
-			if (thread == null || thread.ThreadState != System.Threading.ThreadState.Running)
+			// Only a live thread is restarted, whether running, sleeping or blocked; one that
+			// is missing or has ended is left alone.
+			if (thread == null || !thread.IsAlive)
 			{
 				log.WarnFormat("Attempted to restart the manager that it's not running or is suspended (threadstate={0})!",
 					thread != null ? thread.ThreadState.ToString() : "null");
@@ -621,6 +621,9 @@ namespace FendeLio.AddinComm
 		{
 			// Clearing the thread reference lets StartManager create a new one.
 			thread = null;
+			// The unfinished head command stays queued and is issued again by the new thread.
+			if (currentCmd != null && currentCmd.State == ACMessageState.PROCESSING) currentCmd.SetState(ACMessageState.NOT_RUN);
+			currentCmd = null;
 
 			Countdown = 0;
 			Busy = false;
@@ -815,6 +818,7 @@ namespace FendeLio.AddinComm
 								if (sleepFeedback < sleepDuration) sleepDuration = sleepFeedback;
 								// After a remoting failure, processing starts over with the same
 								// queue.
+								currentCmd = null;
 								newline = true;
 							}
 							catch (UnrecoverableFailureException e)
