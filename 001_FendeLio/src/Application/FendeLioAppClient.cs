@@ -243,9 +243,10 @@ namespace FendeLio.Application
                 string oldVBstoreID = hooks.CH_OldVBstoreID;
                 // The add-in supplies the legacy store ID, which is not available when the
                 // application first initializes.
-                LoadSettings(oldVBstoreID);
-
-                m_statuses = new ACStatusStore(addinCommManager, settings);
+                if( LoadSettings(oldVBstoreID) )
+                {
+                    m_statuses = new ACStatusStore(addinCommManager, settings);
+                }
             }
 
             base.SH_ClientConnected(hooks);
