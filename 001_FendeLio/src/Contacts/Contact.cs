@@ -105,10 +105,10 @@ namespace FendeLio.Contacts
                     this.Firstname = names[0].Trim();
                     this.Lastname = string.Join(" ", names, 1, names.Length - 1);
                 }
-                else
+                else if (names.Length == 1)
                 {
-                    // A fullname made only of separators, such as " , ", yields zero tokens, so
-                    // names[0] throws IndexOutOfRangeException.
+                    // A fullname made only of separators, such as " , ", yields zero tokens and
+                    // sets no name.
                     this.Lastname = names[0];
                 }
             }
@@ -337,8 +337,7 @@ namespace FendeLio.Contacts
 
           /// <summary>
           /// Compares Fullname and EAddress by ordinal, case-sensitive equality. GetHashCode
-          /// instead derives from the whole storage, so two equal contacts with different raw
-          /// storage can hash differently.
+          /// derives from the same two values, so equal contacts hash alike.
           /// </summary>
           public override bool Equals(object obj)
           {
@@ -361,7 +360,7 @@ namespace FendeLio.Contacts
           // Override the Object.GetHashCode() method
           public override int	GetHashCode()  
           {
-              return(GetHashCodeFromStorage());
+              return (Fullname ?? string.Empty).GetHashCode() ^ (EAddress ?? string.Empty).GetHashCode();
           }
 
 
