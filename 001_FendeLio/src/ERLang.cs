@@ -886,7 +886,19 @@ namespace FendeLio
 			if( dt != m_dtLMT && dt != DateTime.MinValue )
 			{
 				Globals.logWarning( "ERLang.LocalizeForm", sprintf( "last modification time of file '%s' was changed, reloading file...", m_filename ) );
-				Init( m_filename, m_MainSection );
+				ERLang fresh = new ERLang();
+				if( fresh.Init( m_filename, m_MainSection ) )
+				{
+					m_mapGlobals	= fresh.m_mapGlobals;
+					m_mapmapForms	= fresh.m_mapmapForms;
+					m_filename		= fresh.m_filename;
+					m_langID		= fresh.m_langID;
+					m_langName		= fresh.m_langName;
+					m_MainSection	= fresh.m_MainSection;
+					m_dtLMT			= fresh.m_dtLMT;
+					m_eDumpForms	= fresh.m_eDumpForms;
+					m_bDebugTexts	= fresh.m_bDebugTexts;
+				}
 			}
 
 
