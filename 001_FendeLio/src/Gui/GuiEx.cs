@@ -92,6 +92,7 @@ namespace FendeLio.Gui
                             // A lone word wider than the label, or the final line, is appended
                             // unpadded.
                             justifiedText.Append(lineVersion);
+                            iLastWordInLine = iWord;
                         }
                     }
 
