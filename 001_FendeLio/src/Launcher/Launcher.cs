@@ -269,7 +269,7 @@ namespace FendeLio.Launcher
                                 this.result = LauncherResult.UNKNOWN;
                             else
                                 // a ShowGUI blokkolt, azaz a szálnak végeztével lehetővé válik az indítási eredmény
-                                this.result = Result;
+                                this.result = BlockUntilLaunched();
                         }
                         else
                         {
