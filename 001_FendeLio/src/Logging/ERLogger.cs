@@ -467,7 +467,7 @@ namespace FendeLio.Logging
 			// ERROR and FATAL.
 			if(nInformUser != LogInformUser.No)
 			{
-				InformUserEx(level, nInformUser == LogInformUser.Yes, String.Format(format, args));
+				InformUserEx(level, nInformUser == LogInformUser.Yes, args == null ? format : String.Format(format, args));
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace FendeLio.Logging
 			get
 			{
 				// Short-circuit order matters: log is only read after IsEnabled is true.
-				return IsEnabled && log.IsDebugEnabled;
+				return IsEnabled && log != null && log.IsDebugEnabled;
 			}
 		}
 		/// <summary>
@@ -489,7 +489,7 @@ namespace FendeLio.Logging
 		{
 			get
 			{
-				return IsEnabled && log.IsInfoEnabled;
+				return IsEnabled && log != null && log.IsInfoEnabled;
 			}
 		}
 		/// <summary>
@@ -499,7 +499,7 @@ namespace FendeLio.Logging
 		{
 			get
 			{
-				return IsEnabled && log.IsWarnEnabled;
+				return IsEnabled && log != null && log.IsWarnEnabled;
 			}
 		}
 		/// <summary>
@@ -509,7 +509,7 @@ namespace FendeLio.Logging
 		{
 			get
 			{
-				return IsEnabled && log.IsErrorEnabled;
+				return IsEnabled && log != null && log.IsErrorEnabled;
 			}
 		}
 		/// <summary>
@@ -519,7 +519,7 @@ namespace FendeLio.Logging
 		{
 			get
 			{
-				return IsEnabled && log.IsFatalEnabled;
+				return IsEnabled && log != null && log.IsFatalEnabled;
 			}
 		}
 		/// <summary>
@@ -530,7 +530,7 @@ namespace FendeLio.Logging
 			get
 			{
 				// Returns null rather than throwing when log4net was never configured.
-				return !IsLog4NetEnabled ? null : this.log.Logger;
+				return (!IsLog4NetEnabled || this.log == null) ? null : this.log.Logger;
 			}
 		}
 
@@ -876,11 +876,13 @@ namespace FendeLio.Logging
 				if(m_fErr == null && !string.IsNullOrEmpty(m_sErrFilename))
 				{
 					// The stream is opened lazily, once per logger instance, in append mode with
-					// read sharing so the file can be viewed while the add-in runs.
-					m_fErr	=	new System.IO.StreamWriter(File.Open(m_sErrFilename, FileMode.Append, FileAccess.Write, FileShare.Read), System.Text.Encoding.UTF8);
+					// read and write sharing so the file can be viewed and other loggers can append
+					// while the add-in runs.
+					m_fErr	=	new System.IO.StreamWriter(File.Open(m_sErrFilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), System.Text.Encoding.UTF8);
 				}
 				if(m_fErr != null)
 				{
+					m_fErr.BaseStream.Seek(0, SeekOrigin.End);
 					m_fErr.WriteLine(sType);
 					// Flushing after each line keeps the file current if the process ends without
 					// Dispose.
