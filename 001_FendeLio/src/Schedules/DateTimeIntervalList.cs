@@ -59,12 +59,13 @@ namespace FendeLio.Schedules
          else
          {
             int iCount = this.Count;
+            dtPoint = DateTools.RemoveSeconds(dtPoint);
             for (int i = 0; i < iCount; i++)
             {
                DateTimeInterval dti = this[i];
                // Without merging, intervals may overlap, so every entry is scanned and the first
-               // containing dtPoint wins.
-               if ((dtPoint == dti.Start) || (dtPoint > dti.Start && (dti.NoEnd || dtPoint < dti.End)))
+               // containing dtPoint, or else the first starting after it, wins.
+               if ((dtPoint == dti.Start) || (dtPoint < dti.Start) || (dtPoint > dti.Start && (dti.NoEnd || dtPoint < dti.End)))
                {
                   idResult = i;
                   break;
@@ -285,6 +286,13 @@ namespace FendeLio.Schedules
                   // Mutates the interval object held in the list, so other references to it see
                   // the new End.
                   oPrevious.End = oCurrent.End;
+                  RemoveAt(i + 1);
+                  bResult = true;
+               }
+               else if (oCurrent.NoEnd && oPrevious.End >= oCurrent.Start)
+               {
+                  // The earlier interval becomes open-ended in place, keeping its start.
+                  oPrevious.NoEnd = true;
                   RemoveAt(i + 1);
                   bResult = true;
                }
