@@ -97,8 +97,9 @@ namespace FendeLio.Settings
                     );
                 }
             } else {
-                // objs is not rebuilt here, so after a null init the wrappers can keep items the
-                // storage no longer has.
+                // objs is rebuilt empty here, so the wrappers stay aligned with the new empty
+                // storage.
+                CreateObjs(null);
                 base.InitValue(new List<object[]>(10));
             }
         }
