@@ -187,6 +187,7 @@ namespace FendeLio.Settings {
 		}
 		public RegistryValueKind GetValueKind(string name) {
 			try {
+				Open();
 				return key.GetValueKind(name);
 			}
 			catch(System.Security.SecurityException ex) { // does not extend IOException!
@@ -263,7 +264,10 @@ namespace FendeLio.Settings {
 				Reopen();
 				key.DeleteValue(name);
 			}
-			catch (Exception ){} // value does not exist; no problem
+			catch(System.UnauthorizedAccessException ex) { // key was opened read-only
+				string msg = GetSecurityErrorMsg("delete", true);
+				throw new UnrecoverableFailureException(msg, ex);
+			}
 		}
 
 		public int? GetInt(string name) {
