@@ -1092,7 +1092,7 @@ namespace FendeLio.Settings
 
 			writer.WriteStartElement("autoresponse");
 			WriteXmlAggrSetting<Contact>(AppSetting.AutorespSenders, writer, "senders", "sender");
-			if (AutorespSubjects.Value != null)
+			if (AutorespSubjects.Value != null && AutorespSubjects.Value.Length > 0)
 			{
 				writer.WriteStartElement("subjects");
 				foreach (string subj in AutorespSubjects.Value)
