@@ -214,7 +214,7 @@ namespace FendeLio.Statuses
                 }
             }
 
-            if (storColl == null || force)
+            if (storColl != null || force)
             {
                 // yes, we don't need to call exec prior to notify, because the notifying
                 // happens only during the Load() method (so when Addin is about to initialize) or
