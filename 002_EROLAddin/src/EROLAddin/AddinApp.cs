@@ -1008,14 +1008,13 @@ namespace EROLAddin
 					// the list in the ~ERCommandBar()
 					// Just loop
 					ERCommandBar bar;
-					// Index only advances after each Dispose because every disposed bar is
-					// expected to remove itself from barList; if it does not, the loop reads past
-					// the end and throws an ArgumentOutOfRangeException.
+					// Index only advances when a disposed bar did not remove itself from barList,
+					// so every bar is disposed once and the loop stays within the list.
 					int i = 0;
-					while (barList.Count > 0 && (bar = barList[i]) != null)
+					while (i < barList.Count && (bar = barList[i]) != null)
 					{
 						bar.Dispose();
-						i++; // When a bar is disposed it is removed from the list
+						if (i < barList.Count && barList[i] == bar) i++; // When a bar is disposed it is removed from the list
 					}
 				}
 				newMailProc.Stop();
@@ -1455,6 +1454,10 @@ namespace EROLAddin
 						catch (Exception e)
 						{
 							log.Warn("Exception while handling attachments", e);
+							if (actions == FendeLio.AddinComm.Messages.ACClient_CreateNewMail.Actions.Backup)
+							{
+								return false;
+							}
 						}
 						finally
 						{
