@@ -34,17 +34,18 @@ namespace EROLAddin
 			if (log == null)
 				log = new ERLogger(typeof(AddinSettingStore));
 
-			settingsInitialized = InitializeRegistry();
+			settingsInitialized = InitializeRegistry(true);
 
 			this.changedSettingIds = new List<int>(3);
 			this.changedStorage = new List<object>(3);
 		}
 
 		/// <summary>
-		/// Opens the key only once; on InvalidRegKeyException reg stays null so a later call can
-		/// retry. Returns true whenever a key is already open.
+		/// Opens the key only once, reading the settings from it when retrieve is set; on
+		/// InvalidRegKeyException reg stays null so a later call can retry. Returns true whenever
+		/// a key is already open.
 		/// </summary>
-		private bool InitializeRegistry()
+		private bool InitializeRegistry(bool retrieve)
 		{
 			if (reg == null)
 			{
@@ -55,7 +56,7 @@ namespace EROLAddin
 						"Software\\braveBex\\EmailResponder\\Settings",
 						false,
 						false);
-					RetrieveSettings();
+					if (retrieve) RetrieveSettings();
 
 					return true;
 				}
@@ -92,7 +93,7 @@ namespace EROLAddin
         {
             // Tries to open the key if it is not open yet; a failure only logs and leaves the
             // current folder list unchanged.
-            if (!(reg != null || InitializeRegistry()))
+            if (!(reg != null || InitializeRegistry(true)))
             {
                 log.Warn("registry key could not be opened");
                 return;
@@ -110,7 +111,7 @@ namespace EROLAddin
 		/// </summary>
 		public override void CommitSettings(bool onlyAltered)
 		{
-			if (!InitializeRegistry())
+			if (!InitializeRegistry(false))
 			{
 				log.Warn("Unable to commit addin specific settings because settings registry key could not be opened");
 
@@ -185,9 +186,6 @@ namespace EROLAddin
 
 				changedSettingIds.Add(id);
 				changedStorage.Add((settings[settingIds[i]] as ISetting).CommonStorage);
-				// The break stops after the first matching id, so at most one setting is sent per
-				// event even when several changed.
-				break;
 			}
 
 			if (changedSettingIds.Count > 0)
@@ -218,7 +216,7 @@ namespace EROLAddin
 					// Once the registry is loaded, only a differing value triggers AlterValue.
 					if (!Object.Equals(storage, (this[id] as ISetting).CommonStorage))
 					{
-						(this[id] as ISetting).AlterValue((this[id] as ISetting).CommonStorage);
+						(this[id] as ISetting).AlterValue(storage);
 					}
 				}
 				else
