@@ -753,6 +753,7 @@ namespace EROLAddin.Gui
                     }
                     btnsStdStatuses = null;
                     //userdef statuses
+                    if (this.btnsUsrStatuses != null)
                     foreach (CommandBarButton button in this.btnsUsrStatuses)
                     {
                         CommandBarButton _btn = button;
@@ -854,9 +855,9 @@ namespace EROLAddin.Gui
                 // add virtual statuses
                 VirtualStatusItem[] vitems = store.GetVirtualItems();
 
-                // The list is sized before the null check on vitems, so a null vitems array throws
-                // here.
-                btnsStdStatuses = new List<CommandBarButton>(items.Count + vitems.Length);
+                // The list is sized before the null check on vitems, so a null vitems array counts
+                // as empty here.
+                btnsStdStatuses = new List<CommandBarButton>(items.Count + (vitems == null ? 0 : vitems.Length));
                 if(vitems != null)
                     foreach (VirtualStatusItem vi in vitems) {
                         CommandBarButton viButton = this.AddButton(this.menuStdStatuses);
