@@ -2235,9 +2235,9 @@ namespace EROLAddin.Gui
 				string suffix = "";
 				if (controlId == m_dmnuUsrStatusMore.id)
 				{
-					// The "More" menu lists the visible statuses from position 9 on. The
+					// The "More" menu lists the visible statuses from position 10 on. The
 					// split-button menu already shows the first ones in its fixed slots.
-					startPos = 9;
+					startPos = 10;
 				}
 				else if (controlId == m_ctlHM.dmnuUsrStatus.id)
                 { 
