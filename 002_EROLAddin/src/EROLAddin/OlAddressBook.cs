@@ -21,8 +21,8 @@ namespace EROLAddin
         private bool canceled;
 
         /// <summary>
-        /// The multiSelect argument is never stored, so MultiChoice stays false until the property
-        /// is set.
+        /// The multiSelect argument sets the initial value of MultiChoice, which the property can
+        /// change later.
         /// </summary>
         public OlAddressBook(string title, bool multiSelect)
         {
@@ -33,6 +33,7 @@ namespace EROLAddin
                 log = new ERLogger(typeof(OlAddressBook));
             }
             contacts = new List<Contact>(5);
+            multiChoice = multiSelect;
 
             if (!string.IsNullOrEmpty(title))
             {
