@@ -131,7 +131,7 @@ namespace ERService
                         bError = false;
                         // "t" is the culture's short time pattern, the same one ToShortTimeString
                         // writes. Text this control produced therefore parses back exactly.
-                        dt = DateTime.ParseExact(sTime, "t", ci);
+                        dt = DateTime.ParseExact(sTime, new string[] { "t", "H:mm" }, ci, DateTimeStyles.None);
                     }
                     catch (FormatException exp)
                     {
