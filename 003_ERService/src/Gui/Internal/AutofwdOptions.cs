@@ -268,7 +268,8 @@ namespace ERService.Gui.Internal
 					{
 						//rules have not been added or removed yet, so we're undoing the update
 						modRules.Remove(rule);
-						remRules.Add(origRule);
+						if (origRule != null)
+							remRules.Add(origRule);
 					}
 					else
 					{
