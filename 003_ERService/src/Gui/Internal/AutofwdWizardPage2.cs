@@ -108,7 +108,8 @@ namespace ERService.Gui.Internal
                     return;
                 }
             }
-            cbProviders.SelectedIndex = 0;
+            if (cbProviders.Items.Count > 0)
+                cbProviders.SelectedIndex = 0;
         }
 
         private void SelectProviderByDomain(string domain)
