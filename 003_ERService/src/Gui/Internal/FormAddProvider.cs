@@ -54,8 +54,20 @@ namespace ERService.Gui.Internal
 
 		private void btnOk_Click(object sender, EventArgs e)
 		{
-			// This is the only place Result is set. Closing or cancelling leaves it null.
+			// This is the only place Result is set. Closing or cancelling leaves it null. btnOk
+			// has no DialogResult of its own, so invalid fields keep the dialog open.
+			CancelEventArgs args = new CancelEventArgs();
+			txtName_Validating(this.txtName, args);
+			if (!args.Cancel)
+			{
+				txtDomain_Validating(this.txtDomain, args);
+			}
+			if (args.Cancel)
+			{
+				return;
+			}
 			this.result = new Provider(this.txtName.Text, this.txtDomain.Text);
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void btnCancel_Click(object sender, EventArgs e)
@@ -206,7 +218,6 @@ namespace ERService.Gui.Internal
             // 
             // btnOk
             // 
-            this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
             resources.ApplyResources(this.btnOk, "btnOk");
             this.btnOk.Name = "btnOk";
             this.btnOk.UseVisualStyleBackColor = true;
