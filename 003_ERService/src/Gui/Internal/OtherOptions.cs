@@ -58,11 +58,12 @@ namespace ERService.Gui.Internal
             IsLoaded = false;
 
             AddinUp = FendeLioApp.Instance.IsFullyReady();
-            // With no stored password the text box keeps whatever it already holds.
+            // With no stored password the text box is cleared.
             if (!String.IsNullOrEmpty(FendeLioApp.Instance.Settings.CmdPasswd.Value))
             {
                 txtRemotePasswd.Text = FendeLioApp.Instance.Settings.CmdPasswd.Value;
             }
+            else txtRemotePasswd.Text = String.Empty;
             cbWarnEnableAutoresp.Checked = FendeLioApp.Instance.Settings.WarnOnEnableAutoresp.Value;
             cbWarnEnableAutofwd.Checked = FendeLioApp.Instance.Settings.WarnOnEnableAutofwd.Value;
             cbWarnDisableAutofwd.Checked = FendeLioApp.Instance.Settings.WarnOnDisableAutofwd.Value;
