@@ -844,7 +844,10 @@ namespace ERService
 			//	Single statuses => open immediately   
 			if (mnuEditTemplate.Items.Count <= 1)
 			{
-				OpenTemplate(oSchedule.StatusName);
+				if (mnuEditTemplate.Items.Count == 1)
+				{
+					OpenTemplate(mnuEditTemplate.Items[0].Tag as string);
+				}
 				return;
 			}
 
