@@ -194,7 +194,7 @@ namespace Auto_Updater
                                                                                  "braveBex-Updater"),
                                                                     RegistryKeys.CheckDate.ToString()),
                                         CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern,
-                                        CultureInfo.InvariantCulture);
+                                        CultureInfo.CurrentCulture);
                 _logger.Log("Parsed checkDate from registry, next check should occur on " +
                             checkDate.Date.ToString(CultureInfo.InvariantCulture), LogErrorTypes.Blank);
             }
