@@ -54,6 +54,7 @@ namespace Tests.Dialogs
 
         static void Check(ButtonBase box) { Ui(() => { if (box is RadioButton) ((RadioButton)box).Checked = true; else ((CheckBox)box).Checked = !((CheckBox)box).Checked; }); }
         static void Enter(Control box, string text) { Ui(() => box.Text = text); }
+        static void Leave(Control box) { Ui(() => typeof(Control).GetMethod("OnValidating", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new System.ComponentModel.CancelEventArgs() })); }
         static Button Next(FormWizard_ wizard) { return Ui(() => wizard.GetWizardButton(EWizardButton.wbNext)); }
 
         /// <summary>Answers the message box that is open with its button of that text.</summary>
@@ -156,11 +157,23 @@ namespace Tests.Dialogs
             Press(Next(add));
             WizardPage_ schedule = add[FormWizardSetup.keyEditSchedulePage];
             Check(Field<RadioButton>(schedule, "optCustom"));
-            Click(Field<Button>(schedule, "btnCustomAdd"));
-            FormEditScheduleCustomInterval interval = Shown<FormEditScheduleCustomInterval>();
-            Ui(() => Field<DateTimePicker>(interval, "dtpStartDate").Value = new DateTime(2031, 5, 1));
-            Click(Field<Button>(interval, "btnOK"));
-            Closed(interval);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                // the calls to the UI thread carry this thread's culture
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                Click(Field<Button>(schedule, "btnCustomAdd"));
+                FormEditScheduleCustomInterval interval = Shown<FormEditScheduleCustomInterval>();
+                Ui(() => Field<DateTimePicker>(interval, "dtpStartDate").Value = new DateTime(2031, 5, 1));
+                Check(Field<CheckBox>(interval, "chkAllDay"));
+                Enter(Field<ComboBox>(interval, "cboStartTime"), "13:00");   // a 24-hour time, typed in an AM/PM culture
+                Leave(Field<ComboBox>(interval, "cboStartTime"));
+                Enter(Field<ComboBox>(interval, "cboEndTime"), "14:00");
+                Leave(Field<ComboBox>(interval, "cboEndTime"));
+                Click(Field<Button>(interval, "btnOK"));
+                Closed(interval);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Click(Next(add));
             Closed(add);
 
@@ -184,7 +197,7 @@ namespace Tests.Dialogs
             List<StatusSchedule> saved = Reloaded().StatusSchedules.Value;
             Assert.Equal(new[] { "Meeting", "Vacation" }, saved.Select(s => s.StatusName));
             Assert.Equal(ERecurrenceType.Monthly, saved[0].RecurrencePattern.RecurrenceType);
-            Assert.Equal(new DateTime(2031, 5, 1), saved[1].RecurrencePattern.CustomIntervals[0].Start);
+            Assert.Equal(new DateTime(2031, 5, 1, 13, 0, 0), saved[1].RecurrencePattern.CustomIntervals[0].Start);
         }
 
         [Fact]
@@ -313,6 +326,8 @@ namespace Tests.Dialogs
             Click(Field<Button>(wizard[2], "btnAdd"));
             FormAddProvider carrier = Shown<FormAddProvider>();
             Enter(Field<TextBox>(carrier, "txtName"), "TestCell");
+            Press(Field<Button>(carrier, "btnOk"));   // no domain yet: the carrier is refused
+            Assert.Null(Ui(() => carrier.Result));
             Enter(Field<TextBox>(carrier, "txtDomain"), "sms.testcell.com");
             Click(Field<Button>(carrier, "btnOk"));
             Closed(carrier);
