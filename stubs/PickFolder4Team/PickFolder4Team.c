@@ -1,5 +1,5 @@
 /* Stand-in for the maker's native folder picker PickFolder4Team.dll (P/Invoked by
- * 003_ERService/src/PickFolder4Team/PickFolderLib_P4T.cs). It shows no dialog: the picker is
+ * ERService/src/PickFolder4Team/PickFolderLib_P4T.cs). It shows no dialog: the picker is
  * one that the user confirms unchanged, so DoModal returns 1 (OK) and the selection is the
  * folders that were preselected (entry ID and store ID, UTF-16 strings as LPWStr marshals them)
  * and that it lists: those of the mail store (the files in $ER_MAILSTORE, default

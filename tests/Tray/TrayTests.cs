@@ -28,7 +28,7 @@ namespace Tests.Tray
             get
             {
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(dir, "003_ERService")))
+                while (!Directory.Exists(Path.Combine(dir, "ERService")))
                     dir = Path.GetDirectoryName(dir.TrimEnd('/'));
                 return Path.Combine(dir, "bin", "Debug");
             }
