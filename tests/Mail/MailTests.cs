@@ -8,7 +8,7 @@ namespace Tests.Mail
     // The add-in's mail jobs, each checked in the mail store (Sent Items, the template folder). The add-in
     // runs in the state it has behind the licence (see MailPeer), connected to the tray program's core.
 
-    /// <summary>A3: auto-reply from the active status's template, and the rules of who gets one.</summary>
+    /// <summary>Auto-reply from the active status's template, and the rules of who gets one.</summary>
     public class AutoReplyTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -64,7 +64,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A4: auto-forward by the rules: the recipient, a mobile gateway, compression, attachments.</summary>
+    /// <summary>Auto-forward by the rules: the recipient, a mobile gateway, compression, attachments.</summary>
     public class ForwardTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -103,7 +103,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A5: command mails, carried out by the tray program, answered with SUCCESS or ERROR.</summary>
+    /// <summary>Command mails, carried out by the tray program, answered with SUCCESS or ERROR.</summary>
     public class CommandMailTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -133,7 +133,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A6: the template folder: made from the tray program's default templates, kept in sync with Outlook.</summary>
+    /// <summary>The template folder: made from the tray program's default templates, kept in sync with Outlook.</summary>
     public class TemplateFolderTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -170,7 +170,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A7: with FromCalendar active, the most severe busy state of the appointments now names the status.</summary>
+    /// <summary>With FromCalendar active, the most severe busy state of the appointments now names the status.</summary>
     public class CalendarStatusTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -190,7 +190,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A8: the add-in's services for the tray program: address book, new mail, settings backup.</summary>
+    /// <summary>The add-in's services for the tray program: address book, new mail, settings backup.</summary>
     public class TrayServiceTests : IClassFixture<MailRig>
     {
         readonly MailRig rig;
@@ -236,7 +236,7 @@ namespace Tests.Mail
         }
     }
 
-    /// <summary>A2: started while the tray program is down, the add-in launches ERService.exe and connects to it.</summary>
+    /// <summary>Started while the tray program is down, the add-in launches ERService.exe and connects to it.</summary>
     [Collection("Tray")]
     public class LaunchTests
     {
