@@ -355,7 +355,7 @@ namespace ERService
 			if( (nRule & RuleStatusSwitcher.ExecRule.FromScheduleON) != 0 )
 			{
 				//
-				//	BUG FIX: [#18965]
+				//	BUG FIX:
 				//	SkypeStatusProvider and CalendarStatusProvider can set new statuses independently from the scheduler.
 				//	When sceduled interval has been started then there is no possibility to switch back to previous state
 				//	until sceduled state is active or a new scheduled interval starts.

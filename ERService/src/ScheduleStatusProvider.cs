@@ -182,7 +182,7 @@ namespace ERService
 			{
 				Globals.logAssert( false, "SchedulerStatusProvider.GetCurrentStatusInfoSTA", "Statuses.ContainsItem( oSchedule.StatusName )" );		// This should not happen, as we always check if the status between all active statuses...
 				lstSchedules.SyncWithStatuses();
-				//	BUG FIX: [#10666] & -> &amp;
+				//	BUG FIX: & -> &amp;
 				//	什么地方没有将StatusName更新为xml中name(如果不同的话)
 				return GetCurrentStatusInfoSTA();
 			}

@@ -302,7 +302,7 @@ namespace ERService
 
 		private void  SkypeAPI_AttachmentStatus( TAttachmentStatus nStatus_ )
 		{
-			//	Re-attaching to Skype API Manually - [#17834]
+			//	Re-attaching to Skype API Manually
 			//
 			//	If the AttachmentStatus of the client remains at 3 for any reason,
 			//	a forced call to Attach has to be made even when the network

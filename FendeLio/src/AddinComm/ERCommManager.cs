@@ -162,7 +162,7 @@ namespace FendeLio.AddinComm
                         catch (PortIsBusyException e)
                         {
                             // Quite obviously this should not happen, because we were unable to create
-                            // the channel during test connect! Still... it is a part of ETA #888, where it happened
+                            // the channel during test connect! Still... it has happened
                             if( ( AddinCommStatus.WAITER_CLIENT == previousState ) && ( 0 < Countdown ) )
                             {
                                 // OK. We are waiting for the server that will hopefully soon terminate. So ignore the port in use problem.
