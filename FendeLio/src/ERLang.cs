@@ -617,40 +617,40 @@ namespace FendeLio
 							continue;
 						}
 
-						string sVal = s.Substring( 0, n ).Trim();
-						string sRvl = s.Substring( n + 1 ).Trim();
+						string sName = s.Substring( 0, n ).Trim();
+						string sValue = s.Substring( n + 1 ).Trim();
 						
-						if( sVal.Length == 0 )
+						if( sName.Length == 0 )
 						{
 							Globals.logError( "ERLang.ReadSection", 0, sprintf( "Const's name does not exist, line - %d, file = \"%s\"", i, sFilename ) );
 							continue;
 						}
 
-						sRvl = RemoveComment( sRvl ).Trim();
-						if( sRvl.Length == 0 )
+						sValue = RemoveComment( sValue ).Trim();
+						if( sValue.Length == 0 )
 						{
 							Globals.logError( "ERLang.ReadSection", 0, sprintf( "Const's value does not exist, line - %d, file = \"%s\"", i, sFilename ) );
 							continue;
 						}
 
 						string sErr;
-						if( !UnQuoteString( ref sRvl, out sErr ) )
+						if( !UnQuoteString( ref sValue, out sErr ) )
 						{
 							Globals.logError( "ERLang.ReadSection", 0, sprintf( "Syntactic error - \"%s\", line - %d, file = \"%s\"", sErr, i, sFilename ) );
 							continue;
 						}
 
-						sVal = sVal.ToLower();
+						sName = sName.ToLower();
 						// This check also applies across the calls made by Init for the globals. A
 						// key that is already in the shared map from an earlier section keeps its
 						// earlier value.
-						if( map.ContainsKey( sVal ) )
+						if( map.ContainsKey( sName ) )
 						{
-							Globals.logError( "ERLang.ReadSection", 0, sprintf( "declaration of constant \"%s\" repeats in a line %d of \"%s\" file", sVal, i, sFilename ) );
+							Globals.logError( "ERLang.ReadSection", 0, sprintf( "declaration of constant \"%s\" repeats in a line %d of \"%s\" file", sName, i, sFilename ) );
 							continue;
 						}
 						
-						map.Add( sVal, sRvl );
+						map.Add( sName, sValue );
 					} // bFind
 				} // sr.EndOfStream
 
@@ -1325,15 +1325,15 @@ namespace FendeLio
 					else
 					{
 						s += strFormat.Substring( p_pre, p - p_pre );
-						char kkk = strFormat[ p + 1 ];
-						switch( char.ToLower( kkk ) )
+						char cSpecifier = strFormat[ p + 1 ];
+						switch( char.ToLower( cSpecifier ) )
 {
 						case '%': s += '%'; break;
 						case 's': s += (string)args[ nIndex++ ]; break;
 						case 'd': s += ((int)args[ nIndex++ ]).ToString(); break;
 						// Unknown specifiers are logged and dropped together with their '%'.
 						default:
-							Globals.logError( "ERLang.sprintf", 0, "Invalid format specificator(" + kkk.ToString() + ")", strResult );
+							Globals.logError( "ERLang.sprintf", 0, "Invalid format specificator(" + cSpecifier.ToString() + ")", strResult );
 							break;
 						}
 					}
@@ -1363,17 +1363,17 @@ namespace FendeLio
 				int p = strResult.IndexOf( '\\' );
 				while( p != -1 && p + 1 < strResult.Length )
 				{
-					char kkk = strResult[ p + 1 ];
+					char cEscape = strResult[ p + 1 ];
 					string s;
-					switch( char.ToLower( kkk ) )
+					switch( char.ToLower( cEscape ) )
 					{
 					case '\\': s = "\\"; break;
 					case 'n': s = "\r\n"; break;
 					case 't': s = "\t"; break;
 					case '"': s = "\""; break;
 					default:
-						Globals.logError( "ERLang.ReplaceEscaped", 0, string.Format( @"Invalid escape specificator '\{0}'", kkk ), strFormat );
-						s = "\\" + kkk;
+						Globals.logError( "ERLang.ReplaceEscaped", 0, string.Format( @"Invalid escape specificator '\{0}'", cEscape ), strFormat );
+						s = "\\" + cEscape;
 						break;
 					}
 					

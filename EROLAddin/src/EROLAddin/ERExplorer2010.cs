@@ -179,7 +179,7 @@ namespace EROLAddin
                 {
                     FendeLio.Globals.logInfo3(dbgMODULENAME + ".CheckVisible", "Starting timer at event(" + sFunc + ")"); 
                     m_tmrWait = STAInvoker.Instance.CreateTimer(250);
-                    m_tmrWait.Tick += m_trmWait2_OnTick;
+                    m_tmrWait.Tick += m_tmrWait_OnTick;
                     m_tmrWait.Enabled = true;
                 }
 
@@ -217,7 +217,7 @@ namespace EROLAddin
 
         }
 
-        private void m_trmWait2_OnTick(object sender, EventArgs e)
+        private void m_tmrWait_OnTick(object sender, EventArgs e)
         {
             CheckVisible("OnTick");
         }

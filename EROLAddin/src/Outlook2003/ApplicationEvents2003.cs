@@ -13,7 +13,7 @@ namespace Outlook2003
 public sealed class ApplicationEvents_11_SinkHelper : ApplicationEvents_11
 {
     // event ItemSend implementation
-    public void ItemSend(object obj1, ref bool flagRef1) 
+    public void ItemSend(object Item, ref bool Cancel) 
     {    } 
 
     // event NewMail implementation
@@ -21,11 +21,11 @@ public sealed class ApplicationEvents_11_SinkHelper : ApplicationEvents_11
     {    } 
 
     // event Reminder implementation
-    public void Reminder(object obj1) 
+    public void Reminder(object Item) 
     {    } 
 
     // event OptionsPagesAdd implementation
-    public void OptionsPagesAdd(object pages1) 
+    public void OptionsPagesAdd(object Pages) 
     {    } 
 
     // event Startup implementation

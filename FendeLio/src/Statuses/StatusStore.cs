@@ -219,11 +219,11 @@ namespace FendeLio.Statuses
             lastUsrName = lastUsr;
             lastUnscheduledName = lastUnscheduled;
 
-            StatusItem item0;
+            StatusItem activeItem;
             string r = null, o = null, n = active;
-            if (!Resolve(ref r, ref o, ref n, out item0))
-                item0 = null;
-            SetActive(item0, r, o, n);
+            if (!Resolve(ref r, ref o, ref n, out activeItem))
+                activeItem = null;
+            SetActive(activeItem, r, o, n);
         }
 
         /// <summary>

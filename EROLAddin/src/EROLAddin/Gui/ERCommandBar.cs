@@ -25,7 +25,7 @@ namespace EROLAddin.Gui
         bool useOutlookIcons = false;
         volatile ERExplorerMenuMode curMode;
         string curStatusID = null;
-        string curStatusID_ = null;
+        string curRootStatusID = null;
         bool _autoFwd = false;
         Exception barException = null;
         CommandBar erCmdBar = null; // the command bar
@@ -173,7 +173,7 @@ namespace EROLAddin.Gui
                     {
                         SetButtonFace(btnMainMenu, ERMenuEntry.DisabledSwitch);
                         curStatusID = null;
-                        curStatusID_ = null;
+                        curRootStatusID = null;
                     }
                     menuMain.Caption = reason;
                     string tt = string.IsNullOrEmpty(tooltip) ? reason : tooltip;
@@ -260,9 +260,9 @@ namespace EROLAddin.Gui
                     menuMain.TooltipText = sTooltip;
 
                     curStatusID = oStatus.UniqueID;
-                    // curStatusID_ holds the root status ID for virtual items and the item's own
+                    // curRootStatusID holds the root status ID for virtual items and the item's own
                     // ID otherwise.
-                    curStatusID_ = vi == null ? oStatus.UniqueID : vi.RootStatus.UniqueID;
+                    curRootStatusID = vi == null ? oStatus.UniqueID : vi.RootStatus.UniqueID;
                 }
                 if (btnDisabled != null)
                 {

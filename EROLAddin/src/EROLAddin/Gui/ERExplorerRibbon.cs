@@ -82,7 +82,7 @@ namespace EROLAddin.Gui
         private volatile ERExplorerMenuMode m_curMode = ERExplorerMenuMode.None;
         private string m_curStatusID;
         //
-        private string m_curStatusID_;
+        private string m_curRootStatusID;
         
         private bool m_bAutoFwd;
 
@@ -826,7 +826,7 @@ namespace EROLAddin.Gui
                 FendeLio.Statuses.StatusStore statuses = AddinApp.Instance.Statuses;
                 // A null current status id is what makes the current-status button act as Enable.
                 this.m_curStatusID = null;
-                this.m_curStatusID_ = null;
+                this.m_curRootStatusID = null;
 
                 this.m_btnCurrentStatus.tag = "";
                 this.m_btnCurrentStatus.SetFace(Properties.Resources.icoStatus_Disabled);
@@ -881,17 +881,17 @@ namespace EROLAddin.Gui
 
             try
             {
-                VirtualStatusItem viritem_ = item as VirtualStatusItem;
+                VirtualStatusItem virtualItem = item as VirtualStatusItem;
 
                 this.m_curStatusID = item.UniqueID;
-                // For a virtual status, m_curStatusID_ holds the root status id. m_curStatusID
+                // For a virtual status, m_curRootStatusID holds the root status id. m_curStatusID
                 // keeps the virtual item's own id.
-                this.m_curStatusID_ = viritem_ != null ? viritem_.RootStatus.UniqueID : item.UniqueID;
+                this.m_curRootStatusID = virtualItem != null ? virtualItem.RootStatus.UniqueID : item.UniqueID;
 
-                String roostatus_name = viritem_ != null ? viritem_.RootStatus.Name : item.Name;
+                String rootStatusName = virtualItem != null ? virtualItem.RootStatus.Name : item.Name;
                 // The current-status button is tagged with the root name.
                 // m_tbtnsStatuses_RefreshIcons and ToggleStatus match buttons by this name.
-                this.m_btnCurrentStatus.tag = roostatus_name;
+                this.m_btnCurrentStatus.tag = rootStatusName;
                 this.m_btnCurrentStatus.SetFace(StatusItem_Icon(item));
                 this.m_btnCurrentStatus.caption = item.Caption +
                     (String.IsNullOrEmpty(sStateLabel) ? "" : " (" + sStateLabel + ")");
@@ -910,7 +910,7 @@ namespace EROLAddin.Gui
                 InvalidateControl(this.m_tbtnAutoForwarding);
 
                 // Statuses
-                m_tbtnsStatuses_ToggleStatus(roostatus_name);
+                m_tbtnsStatuses_ToggleStatus(rootStatusName);
                 return true;
             }
             catch (Exception e)
@@ -1250,9 +1250,9 @@ namespace EROLAddin.Gui
                     ctl_clone.Large = false;
                     ctl_clone_list.Add(ctl_clone);
                     m_mapRibbonCtls_Add(ctlOriginal);
-                    foreach (ERRibbonTBtn ctl_1 in ctl_clone_list)
+                    foreach (ERRibbonTBtn clone in ctl_clone_list)
                     {
-                        m_mapRibbonCtls_Add(ctl_1);
+                        m_mapRibbonCtls_Add(clone);
                     }
                     m_mapID2CloneCtls.Add(ctlOriginal.id, ctl_clone_list);
 

@@ -35,16 +35,16 @@ namespace ERService.Gui.Internal
 				
 				// Overflow amounts, zero when the icon fits; the larger overflow decides which
 				// side is scaled to fill the cell.
-				int subibuteHeight =
+				int overflowHeight =
 					(icon.Size.Height > cellBounds.Height) ?
 						icon.Size.Height - cellBounds.Height : 0;
-				int subibuteWidth =
+				int overflowWidth =
 					(icon.Size.Width > cellBounds.Width) ?
 						icon.Size.Width - cellBounds.Width : 0;
 
 				// Example: icon 40x20 in a 30x30 cell gives overflow 0 tall, 10 wide, so it is
 				// drawn 30 wide and 20*30/40 = 15 high at the top-left.
-				if (subibuteHeight > subibuteWidth)
+				if (overflowHeight > overflowWidth)
 				{
 					//** Priority = vertical
 					//** Zoom icon with proportions
@@ -53,7 +53,7 @@ namespace ERService.Gui.Internal
 					iconRect.X = cellBounds.X;
 					iconRect.Y = cellBounds.Y;
 				}
-				else if (subibuteWidth > subibuteHeight)
+				else if (overflowWidth > overflowHeight)
 				{
 					//** Prioriry = horizontal
 					//** Zoom icon with proportions
