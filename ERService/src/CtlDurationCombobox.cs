@@ -72,9 +72,9 @@ namespace ERService
 			double fWeeks	= ( double )iMinutes / ( double )10080;
 			double fDays	= ( double )iMinutes / ( double )1440;
 			double fHours	= ( double )iMinutes / ( double )60;
-			bool bIsWeek	= DurationToString_Is5PecentRounded( ( int ) iMinutes, 10080 );
-			bool bIsDay		= DurationToString_Is5PecentRounded( ( int ) iMinutes, 1440 );
-			bool bIsHour	= DurationToString_Is5PecentRounded( ( int ) iMinutes, 60 );
+			bool bIsWeek	= DurationToString_Is5PecentRounded( iMinutes, 10080 );
+			bool bIsDay		= DurationToString_Is5PecentRounded( iMinutes, 1440 );
+			bool bIsHour	= DurationToString_Is5PecentRounded( iMinutes, 60 );
 
 			// Larger units win only when the value in that unit is at least 1 and a multiple of
 			// 0.05. For example, 2520 minutes is 0.25 weeks, which passes, but 1.75 days wins

@@ -140,7 +140,7 @@ namespace ERService
         {
             FendeLio.Application.FendeLioApp app = FendeLio.Application.FendeLioApp.Instance;
             Dictionary<string, FendeLio.Statuses.StatusItem> dctNewStatuses
-                = ((FendeLio.Statuses.StatusStore)app.Statuses).GetTempUserItems();
+                = app.Statuses.GetTempUserItems();
             List<FendeLio.Statuses.StatusItem> lstNewStatuses = null;
 
             bool bSaveSchedules = false;
@@ -191,7 +191,7 @@ namespace ERService
                 FendeLio.Gui.FormProgress.Instance.PerformStep(
                     FendeLio.Globals.Lang["LID_ServiceRes_ManageStatus_New"],
                     cItem.Caption);
-                ((FendeLio.Statuses.StatusStore)app.Statuses).Add(cItem);
+                app.Statuses.Add(cItem);
             }
 
             // The progress form is started with one step per new status, and this is one more step

@@ -38,7 +38,7 @@ namespace ERService
 					if( dtiCurrent != null )
 						return (int)dtiCurrent.Tag;
 					else
-						return (int)-1;
+						return -1;
 				}
 			}
 		}

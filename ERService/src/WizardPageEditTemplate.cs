@@ -182,7 +182,7 @@ namespace ERService
                 if (!FendeLio.Statuses.StatusStore.IsVirtualName(sStatusName))
                     return;
                 
-                IList<FendeLio.Statuses.StatusItem> collSubItems = ((FendeLio.Statuses.StatusStore)FendeLio.Application.FendeLioApp.Instance.Statuses).FindVirtualSubItems(sStatusName, true);
+                IList<FendeLio.Statuses.StatusItem> collSubItems = FendeLio.Application.FendeLioApp.Instance.Statuses.FindVirtualSubItems(sStatusName, true);
                 foreach (FendeLio.Statuses.StatusItem oSubItem in collSubItems)
                 {
                     // For the FromCalendar status, "Working Elsewhere" is left out while
@@ -320,7 +320,7 @@ namespace ERService
 
             try
             {
-                return ((FendeLio.Statuses.StatusStore)FendeLio.Application.FendeLioApp.Instance.Statuses).FindItem(sStatusName, true);
+                return FendeLio.Application.FendeLioApp.Instance.Statuses.FindItem(sStatusName, true);
             }
             catch (Exception e)
             {
@@ -366,7 +366,7 @@ namespace ERService
                 {
                     try
                     {
-                        FendeLio.Statuses.StatusItem oActiveStatus = ((FendeLio.Statuses.StatusStore)FendeLio.Application.FendeLioApp.Instance.Statuses).ActiveStatus;
+                        FendeLio.Statuses.StatusItem oActiveStatus = FendeLio.Application.FendeLioApp.Instance.Statuses.ActiveStatus;
                         // Editing the active status's template changes the reply sent for all
                         // mail, so the user must confirm first; if the check itself fails, the
                         // error is logged and the edit goes ahead.
@@ -400,7 +400,7 @@ namespace ERService
                 if (nOUTLOOKProcessId != 0)
                     FendeLio.ERUtils.AllowSetForegroundWindow(nOUTLOOKProcessId);
 
-                ((FendeLio.AddinComm.AddinCommManager)FendeLio.Application.FendeLioApp.Instance.ACommManager).ExecCmdNonBlock(cmd, callback);
+                FendeLio.Application.FendeLioApp.Instance.ACommManager.ExecCmdNonBlock(cmd, callback);
                 return true;
             }
             catch (Exception e)
@@ -471,7 +471,7 @@ namespace ERService
                 else
                     cmd = new FendeLio.AddinComm.Messages.ACClient_GetTemplateSubjectAndBodyAndID(oStatus.Name, false);
 
-                ((FendeLio.AddinComm.AddinCommManager)FendeLio.Application.FendeLioApp.Instance.ACommManager).ExecCmdNonBlock(cmd,
+                FendeLio.Application.FendeLioApp.Instance.ACommManager.ExecCmdNonBlock(cmd,
                     ActiveTemplate_OnInit);
 
                 // Only reached once the command is sent; if sending throws, the wizard stays

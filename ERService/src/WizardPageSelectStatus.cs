@@ -62,7 +62,7 @@ namespace ERService
         private void optStatus_Init(RadioButton optStatus, string sStatusName)
         {
             string sCaption = sStatusName;
-            StatusItem rootItem = ((StatusStore) FendeLioApp.Instance.Statuses).FindRootItem(sStatusName);
+            StatusItem rootItem = FendeLioApp.Instance.Statuses.FindRootItem(sStatusName);
             if (rootItem == null)
             {
                 Globals.logError(dbgMODULENAME + ".optStatus_Init", "Status \"" + sStatusName + "\" not exists!");
@@ -242,7 +242,7 @@ namespace ERService
                     // its generated name is used. Applying again with the same caption before the
                     // list is rebuilt registers another temporary status.
                     StatusItem statusNew = new StatusItem(m_sStatusCaption, true, true);
-                    ((StatusStore) FendeLioApp.Instance.Statuses).AddTemporary(statusNew);
+                    FendeLioApp.Instance.Statuses.AddTemporary(statusNew);
 
                     m_sStatusName = statusNew.Name;
                 }
@@ -310,8 +310,8 @@ namespace ERService
         {
             ACStatusStore statusStore = FendeLioApp.Instance.Statuses;
 
-            IList<StatusItem> persistItems = ((StatusStore) statusStore).GetUserItems();
-            Dictionary<string, StatusItem> tempItems = ((StatusStore) statusStore).GetTempUserItems();
+            IList<StatusItem> persistItems = statusStore.GetUserItems();
+            Dictionary<string, StatusItem> tempItems = statusStore.GetTempUserItems();
 
             cboUserDefined.Text = "";
             cboUserDefined.Items.Clear();

@@ -881,7 +881,7 @@ namespace EROLAddin
 					list = new List<object[]>(book.ChosenContacts.Count);
 					foreach (Contact c in book.ChosenContacts)
 					{
-						list.Add((object[])c.CommonStorage);
+						list.Add(c.CommonStorage);
 					}
 				}
 				book.Dispose();

@@ -263,7 +263,7 @@ namespace EROLAddin
 
         public void Merge(SettingStore settings, bool announce)
         {
-            this.Merge((object[])settings.CommonStorage, announce);
+            this.Merge(settings.CommonStorage, announce);
         }
 
 		public override void Dispose()

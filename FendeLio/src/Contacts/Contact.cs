@@ -242,8 +242,8 @@ namespace FendeLio.Contacts
 
         public new object this[Prop i]
         {
-            get { return (object)base[(int)i]; }
-            set { base[(int)i] = (object)value; }
+            get { return base[(int)i]; }
+            set { base[(int)i] = value; }
         }
 
         public string Firstname

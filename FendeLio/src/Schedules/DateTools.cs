@@ -306,7 +306,7 @@ namespace FendeLio.Schedules
 				{
 					if ((nMask & n[i]) == n[i])
 					{
-						sMask += (((sMask.Length>0) ? "|" : "") + (string)s[i]);
+						sMask += (((sMask.Length>0) ? "|" : "") + s[i]);
 					}
 				}
 			}

@@ -1145,7 +1145,7 @@ namespace FendeLio.Schedules
 				default:
 					Globals.logAssert(false, "RecurrencePattern.ToString", "895");
 					strRet = string.Format(Globals.Lang["LID_RP_OCCURRENCE_FORMAT_DAILY_ERR", new object[0]],
-						(int)Interval, DateTools.DayOfWeekMask2Str(DayMask));
+						Interval, DateTools.DayOfWeekMask2Str(DayMask));
 					break;
 				}
 				break;
@@ -1156,7 +1156,7 @@ namespace FendeLio.Schedules
 						DateTools.DayOfWeekMask2Str(DayMask));
 				else
 					strRet = string.Format(Globals.Lang["LID_RP_OCCURRENCE_FORMAT_WEEKLY_EN", new object[0]],
-						(int)Interval, DateTools.DayOfWeekMask2Str(DayMask));
+						Interval, DateTools.DayOfWeekMask2Str(DayMask));
 				break;
 
 			case ERecurrenceType.Monthly:

@@ -1122,7 +1122,7 @@ namespace EROLAddin.Gui
                         // Enabling reactivates the disabled-status item when the store has one.
                         // Otherwise it opens the wizard.
                         if (!string.IsNullOrEmpty(store.DisabledStatusName) && store.FindItem(store.DisabledStatusName) != null)
-                            Exec_ActiveStatusItemChanged(((FendeLio.Statuses.StatusStore)AddinApp.Instance.Statuses).DisabledStatusName, false);
+                            Exec_ActiveStatusItemChanged(AddinApp.Instance.Statuses.DisabledStatusName, false);
                         else
                             AddinApp.Instance.ACommManager.ExecCmdNonBlock(new FendeLio.AddinComm.Messages.ACNotifyAll_MenuItemClicked(ERMenuEntry.Wizard, null));
                     }

@@ -209,7 +209,7 @@ namespace ERService.Gui.Internal
                     if (!status.IsInStore())
                     {
                         status.Caption = caption;
-                        ((StatusStore)MSForm.Statuses).AddTemporary(status);
+                        MSForm.Statuses.AddTemporary(status);
                     }
                 }
             }

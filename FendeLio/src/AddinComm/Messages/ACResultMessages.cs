@@ -131,7 +131,7 @@ namespace FendeLio.AddinComm.Messages
 			if (lst == null) return "";
 			if (lst.Count <= i) return "";
 			
-			return (string)lst[i];
+			return lst[i];
 		}
 	}
 
