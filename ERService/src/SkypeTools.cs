@@ -53,8 +53,7 @@ namespace ERService
 
             static public IntPtr Find(SkypeTools.ESkypeWindow nWindow)
             {
-                SkypeWindowFinder finder = new SkypeWindowFinder(nWindow);
-                return finder.Find();
+                return new SkypeWindowFinder(nWindow).Find();
             }
 
             /// <summary>

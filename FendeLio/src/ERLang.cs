@@ -1400,8 +1400,7 @@ namespace FendeLio
       {
       	try
       	{
-			FileInfo fi = new FileInfo( sFilename );
-			return fi.LastWriteTime;
+			return new FileInfo( sFilename ).LastWriteTime;
       	}
       	catch
       	{

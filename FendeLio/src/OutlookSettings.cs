@@ -236,8 +236,7 @@ namespace FendeLio {
                 if (rk == null) {
                     throw new Exception("key is not exists");
                 }
-                int dwValue = (int)rk.GetValue(name, dwDefValue);
-                return dwValue;
+                return (int)rk.GetValue(name, dwDefValue);
             }
             catch (Exception ex) {
                 Globals.logError("OutlookSettings.RegReadDWORD", ex);

@@ -265,8 +265,7 @@ namespace ERService.Gui
                     // Fill array with new items (if any present).
                     foreach (object obj in fSubjects.Values)
                     {
-                        string item = (string)obj;
-                        newArr[i] = item;
+                        newArr[i] = (string)obj;
                         FormProgress.Instance.PerformStep();
                         i++;
                     }

@@ -43,10 +43,9 @@ namespace FendeLio.Settings
     #region Private
 
         private void CreateObjs(ICollection<object[]> value) {
-            ICollection<object[]> value1 = value;
-            if (value1 != null) {
-                objs = new List<T>(value1.Count);
-                foreach (object[] os in value1) {
+            if (value != null) {
+                objs = new List<T>(value.Count);
+                foreach (object[] os in value) {
                     // T needs a constructor taking one object[]; each wrapper shares that array
                     // with the common storage.
                     objs.Add( (T)Activator.CreateInstance(typeof(T), new object[] { os }));

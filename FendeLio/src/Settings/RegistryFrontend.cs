@@ -366,8 +366,7 @@ namespace FendeLio.Settings {
 					return (string[])value;
 				
 				// A single-string value is returned as a one-element array.
-				string[] retval = new string[]{value.ToString()};
-				return retval;
+				return new string[]{value.ToString()};
 			}
 
 			//important change: do not assume every setting is not empty by default

@@ -176,8 +176,7 @@ namespace EROLAddin.Gui
                         curRootStatusID = null;
                     }
                     menuMain.Caption = reason;
-                    string tt = string.IsNullOrEmpty(tooltip) ? reason : tooltip;
-                    menuMain.TooltipText = tt;
+                    menuMain.TooltipText = string.IsNullOrEmpty(tooltip) ? reason : tooltip;
                     if (btnDisabled != null)
                     {
                         btnDisabled.Visible = false;
