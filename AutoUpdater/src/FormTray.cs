@@ -475,7 +475,7 @@ namespace Auto_Updater
 				if (entry.Key.ToString().StartsWith(t))
 				{
 					ToolStripMenuItem languageItem = new ToolStripMenuItem(entry.Value.ToString(), null, this.LanguageToolStripMenuItemClick);
-					languageItem.Tag = entry.Key.ToString().Substring(4);
+					languageItem.Tag = entry.Key.ToString().Substring(t.Length);
 					//Current
 					if (String.Compare(languageItem.Tag.ToString(), this.language, StringComparison.OrdinalIgnoreCase) == 0)
 					{

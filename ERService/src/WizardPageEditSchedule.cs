@@ -1773,7 +1773,7 @@ namespace ERService
 			DateTime dateStart = System.DateTime.Now.Date;
 			dateStart = dateStart.AddDays(-(dateStart.Day - 1)); // start of current month
 
-			DateTimeIntervalList months = rp.GetOccurrencesEx(dateStart, dateStart.AddMonths(1 * 12), 999, false, true);
+			DateTimeIntervalList months = rp.GetOccurrencesEx(dateStart, dateStart.AddMonths(1 * 12), RecurrencePattern.MAX_OCCURRENCES, false, true);
 			string sDump = "";
 			for (int i = 0; i < months.Count; i++)
 			{

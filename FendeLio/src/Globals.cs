@@ -185,10 +185,10 @@ namespace FendeLio {
                 if (m_pnLogLevel is null) {
                     // Holds the default while the registry is read, so a log call made by the
                     // read uses it instead of reading again.
-                    m_pnLogLevel = (ERLogLevel)1;
+                    m_pnLogLevel = ERLogLevel.loglMin;
                     // Current-user value first, then local-machine, then 1; the raw DWORD is cast
                     // without checking that it names an ERLogLevel member.
-                    m_pnLogLevel = (ERLogLevel)RegReadDWORD(Registry.CurrentUser, REG_PATH, REG_PARAM_LOG_LEVEL, RegReadDWORD(Registry.LocalMachine, REG_PATH, REG_PARAM_LOG_LEVEL, 1));
+                    m_pnLogLevel = (ERLogLevel)RegReadDWORD(Registry.CurrentUser, REG_PATH, REG_PARAM_LOG_LEVEL, RegReadDWORD(Registry.LocalMachine, REG_PATH, REG_PARAM_LOG_LEVEL, (int)ERLogLevel.loglMin));
                 }
                 return (ERLogLevel)m_pnLogLevel;
             }

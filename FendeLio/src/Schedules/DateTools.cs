@@ -34,7 +34,7 @@ namespace FendeLio.Schedules
 			int i;
 			int n;
 			// Only the low seven bits, one per weekday, are counted.
-			for (n = 0, i = ((int)nMask) & 127; i > 0; i >>= 1)
+			for (n = 0, i = ((int)nMask) & (int)FendeLio.Schedules.DayOfWeekMask.Days; i > 0; i >>= 1)
 			{
 				if ((i & 1) == 1)
 				{
@@ -77,13 +77,13 @@ namespace FendeLio.Schedules
 		    int nDaysInMonth = System.DateTime.DaysInMonth(nYear, nMonth);
 			// Instance 5 is treated as the last matching day; out-of-range instance or mask is
 			// logged and 0 returned.
-			if (nInstance > 5 || nInstance < 1 || ((int)nMask <= 0) || ((int)nMask > (int)127))
+			if (nInstance > (int)ERecurrenceInstance.Last || nInstance < (int)ERecurrenceInstance.First || ((int)nMask <= 0) || ((int)nMask > (int)FendeLio.Schedules.DayOfWeekMask.Days))
 			{
 				Globals.logError(dbgMODULENAME+".InstanceDayOfMonth", 0, "Invalid arguments");
 				return 0;
 			}
 
-			if (nInstance == 5)
+			if (nInstance == (int)ERecurrenceInstance.Last)
 			{
 				for (int i = nDaysInMonth; i >= 1; i--)
 				{
