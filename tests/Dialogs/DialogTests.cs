@@ -252,15 +252,17 @@ namespace Tests.Dialogs
                 App.CommitSettings(true);
             });
             gone.Delete();   // a calendar deleted in Outlook since it was chosen
+            lock (tray.Addin.Calls) tray.Addin.Calls.Clear();
 
             FormManageStatus form = tray.Open<FormManageStatus>(ERMenuEntry.MANAGE_STATUSES_MENUITEM);
             Press(Field<Button>(Field<CtlManageStatusCal>(form, "msCalendar"), "btnSelectCalendars"));
             Click(Field<Button>(form, "btnOk"));
             Closed(form);
 
+            // The form closes once the add-in has the statuses; the settings are committed, and the add-in told, after that.
+            Wait(() => tray.Addin.Heard("calendars"), "the calendars sent to the add-in");
             Assert.Equal(new[] { "Outlook " + team.EntryID + " " + team.FolderPath, "Work W1 \\\\Work\\Calendar" },
                          Reloaded().CalendarFoldersID.Value.Select(f => f.ProfileName + " " + f.EntryID + " " + f.FolderPath));
-            Assert.True(tray.Addin.Heard("calendars"));
         }
 
         [Fact]
