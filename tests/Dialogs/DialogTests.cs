@@ -228,11 +228,17 @@ namespace Tests.Dialogs
             Click(ok);
             Closed(form);
 
-            StatusStore saved = new ACStatusStore(null, Reloaded());
-            Assert.False(saved.FindItem("Vacation").Reply);
-            Assert.Contains("Night shift", saved.GetUserItems().Select(i => i.Caption));
-            Assert.Contains("Renamed", saved.GetUserItems().Select(i => i.Caption));
-            Assert.DoesNotContain("Del", saved.GetUserItems().Select(i => i.Caption));
+            // The form closes once the add-in has the statuses; its worker thread commits the settings after that.
+            Wait(() =>
+            {
+                try
+                {
+                    StatusStore saved = new ACStatusStore(null, Reloaded());
+                    string[] captions = saved.GetUserItems().Select(i => i.Caption).ToArray();
+                    return !saved.FindItem("Vacation").Reply && captions.Contains("Night shift") && captions.Contains("Renamed") && !captions.Contains("Del");
+                }
+                catch (Exception) { return false; }   // read while it is being written
+            }, "the statuses saved");
             Assert.True(tray.Addin.Heard("statuses "));
         }
 
