@@ -84,6 +84,7 @@ namespace Tests.Core
             pop.AccountType = ERAccountType.NonOutlook;
             pop.Pop.Server = "pop.x.com";
             pop.Pop.Port = 995;
+            pop.Pop.Password = "pop secret";
             pop.Smtp.SSL = true;
             s.Accounts.Add(pop);
             s.AutorespSenders.Add(new Contact("John Smith", "john@x.com"));
@@ -110,6 +111,7 @@ namespace Tests.Core
             Assert.Equal(ERAccountType.NonOutlook, s.Accounts[1].AccountType);
             Assert.Equal("pop.x.com", s.Accounts[1].Pop.Server);
             Assert.Equal(995, s.Accounts[1].Pop.Port);
+            Assert.Equal("pop secret", s.Accounts[1].Pop.Password);
             Assert.Equal(465, s.Accounts[1].Smtp.Port);
             Assert.Equal(new Contact("John Smith", "john@x.com"), s.AutorespSenders[0]);
             Assert.Equal(new string[] { "Out of office", "Undeliverable" }, s.AutorespSubjects.Value);
@@ -132,6 +134,9 @@ namespace Tests.Core
                 Fill(s);
                 s.CommitSettings(false);
             }
+            // the mail password is not kept in plain text
+            using (RegistryKey acc = Registry.CurrentUser.OpenSubKey(RegSettingStore.BasePath + @"\Accounts\1"))
+                Assert.IsType<byte[]>(acc.GetValue("PopPassword"));
             using (RegSettingStore s = new RegSettingStore(false))
                 AssertFilled(s);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Security.Cryptography;
 using Microsoft.Win32;
 using Logging = FendeLio.Logging;
 using Statuses = FendeLio.Statuses;
@@ -280,12 +281,12 @@ namespace FendeLio.Settings
                         acc.Pop.Server = regAcc.GetString("PopServer");
                         acc.SetIfNonNull(3, regAcc.GetInt("PopPort"));
                         acc.Pop.Username = regAcc.GetString("PopUsername");
-                        acc.Pop.Password = regAcc.GetString("PopPassword");
+                        acc.Pop.Password = GetPassword(regAcc, "PopPassword");
                         acc.Smtp.Server = regAcc.GetString("SmtpServer");
                         acc.SetIfNonNull(7, regAcc.GetInt("SmtpPort"));
                         acc.SetIfNonNull(10, regAcc.GetBool("SmtpUseAuth"));
                         acc.Smtp.Username = regAcc.GetString("SmtpUsername");
-                        acc.Smtp.Password = regAcc.GetString("SmtpPassword");
+                        acc.Smtp.Password = GetPassword(regAcc, "SmtpPassword");
                         acc.SetIfNonNull(11, regAcc.GetBool("SmtpSSL"));
                     }
 
@@ -337,12 +338,12 @@ namespace FendeLio.Settings
                                 regAcc.SetString("PopServer", acc.Pop.Server);
                                 regAcc.SetInt("PopPort", acc.Pop.Port);
                                 regAcc.SetString("PopUsername", acc.Pop.Username);
-                                regAcc.SetString("PopPassword", acc.Pop.Password);
+                                SetPassword(regAcc, "PopPassword", acc.Pop.Password);
                                 regAcc.SetString("SmtpServer", acc.Smtp.Server);
                                 regAcc.SetInt("SmtpPort", acc.Smtp.Port);
                                 regAcc.SetBool("SmtpUseAuth", acc.Smtp.UseAuth);
                                 regAcc.SetString("SmtpUsername", acc.Smtp.Username);
-                                regAcc.SetString("SmtpPassword", acc.Smtp.Password);
+                                SetPassword(regAcc, "SmtpPassword", acc.Smtp.Password);
                                 regAcc.SetBool("SmtpSSL", acc.Smtp.SSL);
                             }
                             i++;
@@ -355,6 +356,24 @@ namespace FendeLio.Settings
                 if (regAcc != null)   regAcc.Close();
                 if (regAccs != null)  regAccs.Close();
             }
+        }
+
+        /// <summary>
+        /// Mail passwords are stored encrypted for the current user (DPAPI) as binary values. A
+        /// string value is one saved in plain text before, and is read as it is.
+        /// </summary>
+        private static string GetPassword(RegistryFrontend regAcc, string name)
+        {
+            byte[] data = regAcc.GetValue(name) as byte[];
+            if (data == null)
+                return regAcc.GetString(name);
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
+        }
+
+        private static void SetPassword(RegistryFrontend regAcc, string name, string password)
+        {
+            byte[] data = (password == null)? null: ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser);
+            regAcc.SetValue(name, data, RegistryValueKind.Binary);
         }
 
         /// <summary>
