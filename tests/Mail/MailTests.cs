@@ -164,6 +164,11 @@ namespace Tests.Mail
 
             Assert.Equal("restored", rig.Addin.Call("DeleteTemplate", "Busy"));
             Assert.Equal("Busy\nDear %ToName%, I am busy.", rig.Tray.Call("Template", "Busy"));
+            // a template mail gone from the store unnoticed is restored when a reply needs it
+            File.Delete(Directory.GetFiles(Path.Combine(rig.Home, "mail", "folders", "Email Responder Templates"), "*.item")
+                .Single(f => File.ReadAllText(f).Contains("BillingInformation=Busy\\r\\n")));
+            rig.Deliver("Fay <fay@v.org>", "Plans");
+            Assert.Contains("\n\nDear Fay, I am busy.\n", Assert.Single(rig.Sent(1)));
 
             Assert.Equal("Executed", rig.Tray.Call("ResetTemplates"));
             Assert.Equal("Busy\n" + BusyText, rig.Tray.Call("Template", "Busy"));

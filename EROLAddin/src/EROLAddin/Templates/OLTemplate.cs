@@ -498,8 +498,16 @@ namespace EROLAddin.Templates
 			{
 				string storeID = null;
 				string defaultStoreID = AddinApp.Instance.DefaultStoreID;
-				// Mail is read here before the null check below, so the restore step runs only
-				// when Mail was found here but has gone missing since.
+
+				store.EventsEnabled = false;
+
+				// A template mail that has gone missing from the store is restored before it is read.
+				if (Mail == null)
+				{
+					store.RestoreRemovedTemplates();
+					DisposeMail();
+				}
+
 				string responderStoreID = Mail.StoreID;
 				string originalStoreID = oOriginal.StoreID;
 
@@ -509,14 +517,6 @@ namespace EROLAddin.Templates
 				string strMsgHeader = oOriginal.GenerateOrigMsgHeader(Mail.IsBodyHtml());
 
 				log.DebugFormat("Sending a \"{0}\" response to {1} <{2}>", Name, to, toEmail);
-
-				store.EventsEnabled = false;
-
-				if (Mail == null)
-				{
-					store.RestoreRemovedTemplates();
-					DisposeMail();
-				}
 
 				// The reply is copied to the Outbox of the original message's store; on failure it
 				// falls back to the default store and then to the template's store, and the first
