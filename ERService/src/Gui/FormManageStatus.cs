@@ -364,6 +364,14 @@ namespace ERService.Gui
             msSkype.DoStatusItemUpdates();
             msStd.DoStatusItemUpdates();
             msUsr.DoStatusItemUpdates();
+            // The calendar tab is read while the form can't close yet, and the host is only told
+            // about calendar folders when they actually changed. Settings are committed before the
+            // notification is sent.
+            if (this.msCalendar.CalendarFoldersID_IsDirty())
+            {
+                must_update_calendar_folders = true;
+                this.msCalendar.CalendarFoldersID_UpdateSettings();
+            }
 
             FormProgress.Instance.PerformStep(Globals.Lang["LID_ServiceRes_ManageStatusForm_SyncAndSaving"]);
             // The field is cleared before DoMultiSync, so FormClosing no longer cancels once the
@@ -373,13 +381,6 @@ namespace ERService.Gui
             // finishes. It stops the progress form and queues Close back onto the STA thread,
             // because this method runs on a worker thread.
             this.Statuses.DoMultiSync(true, Save_Done);
-            // The dirty flag is read here, and the host is only told about calendar folders when
-            // they actually changed. Settings are committed before the notification is sent.
-            if (this.msCalendar.CalendarFoldersID_IsDirty())
-            {
-                must_update_calendar_folders = true;
-                this.msCalendar.CalendarFoldersID_UpdateSettings();
-            }
             FendeLioApp.Instance.UpdateAndCommitSettings(true);
             if (must_update_calendar_folders)
                 FendeLioApp.Instance.ACommManager.ExecCmdNonBlock(new ACClient_CalendarFoldersModified());
