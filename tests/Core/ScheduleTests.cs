@@ -101,6 +101,8 @@ namespace Tests.Core
             l.Move(1, 0);
             Assert.Equal(new[] { "01.02 09-11" }, Text(busy.BuildedIntervals));
             Assert.Equal(new[] { "01.03 09-11", "01.04 09-11" }, Text(busy.BuildedConflicts));
+            // An interval that ends before the open-ended one starts is left whole.
+            Assert.Equal(new[] { "01.02 09-11" }, Text(DateTimeInterval.GetSubstraction(busy.BuildedIntervals[0], custom.CustomIntervals[0])));
         }
 
         static string[] Text(DateTimeIntervalList l)

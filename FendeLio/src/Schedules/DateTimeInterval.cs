@@ -311,6 +311,10 @@ namespace FendeLio.Schedules
 					 oInterval2.Start // second doesn't have end - so the first one stays there all the time
 				 ));
 			 }
+			 else if (oInterval1.End <= oInterval2.Start)
+			 {
+				 oResult.Add(new DateTimeInterval(oInterval1)); // first interval ends before the second starts
+			 }
 		  }
 		  else if (oInterval1.Start > oInterval2.End || oInterval1.End < oInterval2.Start)
 		  {
